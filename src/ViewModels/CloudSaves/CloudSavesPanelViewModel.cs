@@ -421,7 +421,7 @@ namespace GameLauncher.ViewModels.CloudSaves
 
             var detail = local.LastErrorTimeUtc.HasValue
                 ? DesktopLocalization.Get(
-                    DesktopLocalizationID.Desktop_CloudSaves_Error_LastFailed,
+                    DesktopLocalizationID.Desktop_CloudSaves_Error_LastAttempt,
                     local.LastErrorTimeUtc.Value.ToLocalTime().ToString("g", CultureInfo.CurrentCulture))
                 : string.Empty;
             this.SetNotice(

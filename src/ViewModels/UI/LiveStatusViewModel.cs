@@ -221,7 +221,7 @@ namespace GameLauncher.ViewModels.UI
                 : snapshot.Text?.Trim() ?? "";
 
             if (string.IsNullOrWhiteSpace(template))
-                return raw.Length > 0 ? raw : DesktopLocalization.Get(isOnline ? DesktopLocalizationID.LiveStatusOnline : DesktopLocalizationID.LiveStatusOffline);
+                return raw.Length > 0 ? raw : DesktopLocalization.Get(isOnline ? DesktopLocalizationID.Desktop_Common_Online : DesktopLocalizationID.Desktop_Common_Offline);
 
             if (!template.Contains(ValueToken, StringComparison.OrdinalIgnoreCase))
                 return template.Trim();
@@ -229,7 +229,7 @@ namespace GameLauncher.ViewModels.UI
             // If the template needs a value and none exists, the localised word is shown, so the
             // line never reads as a template with a blank hole.
             if (raw.Length == 0)
-                return DesktopLocalization.Get(isOnline ? DesktopLocalizationID.LiveStatusOnline : DesktopLocalizationID.LiveStatusOffline);
+                return DesktopLocalization.Get(isOnline ? DesktopLocalizationID.Desktop_Common_Online : DesktopLocalizationID.Desktop_Common_Offline);
 
             return template.Replace(ValueToken, raw, StringComparison.OrdinalIgnoreCase).Trim();
         }

@@ -234,7 +234,7 @@ public partial class LogoDropdownMenuControl : Avalonia.Controls.UserControl, IL
             DesktopLocalization.Get(DesktopLocalizationID.Desktop_Common_Logout),
             DesktopLocalization.Get(DesktopLocalizationID.Desktop_Menu_Exit),
             DesktopLocalization.Get(DesktopLocalizationID.Desktop_Settings_CreatedWith),
-            DesktopLocalization.Get(DesktopLocalizationID.Desktop_Settings_LanvaFen));
+            DesktopLocalization.Get(DesktopLocalizationID.Desktop_Settings_GameLauncherCloud));
         
         // The update item text also depends on language, so it is refreshed with the other labels.
         UpdateLauncherUpdateUIState();

@@ -259,35 +259,35 @@ namespace GameLauncher.Views.UI
 
             // Registered only while attached and unregistered on detach, so a detached control is
             // not kept alive by the manager.
-            LocalizationManager.Instance.RegisterControl(this);
+            LocalizationManager.Register(this);
         }
 
         protected override void OnDetachedFromVisualTree(VisualTreeAttachmentEventArgs e)
         {
             base.OnDetachedFromVisualTree(e);
 
-            LocalizationManager.Instance.UnregisterControl(this);
+            LocalizationManager.Unregister(this);
         }
 
         #region Generated Properties
 
-        public string WebsiteLinkTooltip => LocalizationManager.Instance["Nav_Website"];
+        public string WebsiteLinkTooltip => DesktopLocalization.Get(DesktopLocalizationID.Desktop_Tooltip_VisitWebsite);
 
-        public string PatchNotesLinkTooltip => LocalizationManager.Instance["Nav_PatchNotes"];
+        public string PatchNotesLinkTooltip => DesktopLocalization.Get(DesktopLocalizationID.Desktop_Tooltip_ViewPatchNotes);
 
-        public string SupportLinkTooltip => LocalizationManager.Instance["Nav_Support"];
+        public string SupportLinkTooltip => DesktopLocalization.Get(DesktopLocalizationID.Desktop_Tooltip_GetSupport);
 
-        public string ForumsLinkTooltip => LocalizationManager.Instance["Nav_Forums"];
+        public string ForumsLinkTooltip => DesktopLocalization.Get(DesktopLocalizationID.Desktop_Menu_Forums);
 
-        public string PrivacyPolicyLinkTooltip => LocalizationManager.Instance["Nav_PrivacyPolicy"];
+        public string PrivacyPolicyLinkTooltip => DesktopLocalization.Get(DesktopLocalizationID.Desktop_Common_PrivacyPolicy);
 
-        public string TermsOfServiceLinkTooltip => LocalizationManager.Instance["Nav_TermsOfService"];
+        public string TermsOfServiceLinkTooltip => DesktopLocalization.Get(DesktopLocalizationID.Desktop_Common_TermsOfService);
 
-        public string ReportBugLinkTooltip => LocalizationManager.Instance["Nav_ReportABug"];
+        public string ReportBugLinkTooltip => DesktopLocalization.Get(DesktopLocalizationID.Desktop_Common_ReportABug);
 
-        public string MyAccountLinkTooltip => LocalizationManager.Instance["Nav_MyAccount"];
+        public string MyAccountLinkTooltip => DesktopLocalization.Get(DesktopLocalizationID.Desktop_Common_MyAccount);
 
-        public string StoreLinkTooltip => LocalizationManager.Instance["Nav_Store"];
+        public string StoreLinkTooltip => DesktopLocalization.Get(DesktopLocalizationID.Desktop_Common_Store);
 
         #endregion
 
@@ -336,20 +336,20 @@ namespace GameLauncher.Views.UI
             };
             Content = linksPanel;
 
-            WebsiteLink = AddLink(linksPanel, nameScope, "WebsiteLink", "Website", "fa-globe", "Website", WebsiteLink_MouseDown);
+            WebsiteLink = AddLink(linksPanel, nameScope, "WebsiteLink", "Website", "fa-globe", "Site", WebsiteLink_MouseDown);
             PatchNotesLink = AddLink(linksPanel, nameScope, "PatchNotesLink", "PatchNotes", "fa-file-lines", "PatchNotes", PatchNotesLink_MouseDown);
             SupportLink = AddLink(linksPanel, nameScope, "SupportLink", "Support", "fa-question-circle", "Support", SupportLink_MouseDown);
             MyAccountLink = AddLink(linksPanel, nameScope, "MyAccountLink", "MyAccount", "fa-user-circle", "MyAccount", MyAccountLink_MouseDown);
             ReportBugLink = AddLink(linksPanel, nameScope, "ReportBugLink", "ReportBug", "fa-bug", "ReportBug", ReportBugLink_MouseDown);
-            ForumsLink = AddLink(linksPanel, nameScope, "ForumsLink", "Forums", "fa-comments", "ExternalLink", ForumsLink_MouseDown);
-            PrivacyPolicyLink = AddLink(linksPanel, nameScope, "PrivacyPolicyLink", "PrivacyPolicy", "fa-shield-halved", "ExternalLink", PrivacyPolicyLink_MouseDown);
-            TermsOfServiceLink = AddLink(linksPanel, nameScope, "TermsOfServiceLink", "TermsOfService", "fa-file-contract", "ExternalLink", TermsOfServiceLink_MouseDown);
-            StoreLink = AddLink(linksPanel, nameScope, "StoreLink", "Store", "fa-store", "ExternalLink", StoreLink_MouseDown);
-            CustomExternalLinkLink = AddLink(linksPanel, nameScope, "CustomExternalLinkLink", "CustomExternalLink", null, "ExternalLink", CustomExternalLinkLink_MouseDown);
-            CustomExternalLink2Link = AddLink(linksPanel, nameScope, "CustomExternalLink2Link", "CustomExternalLink2", null, "ExternalLink", CustomExternalLink2Link_MouseDown);
-            CustomExternalLink3Link = AddLink(linksPanel, nameScope, "CustomExternalLink3Link", "CustomExternalLink3", null, "ExternalLink", CustomExternalLink3Link_MouseDown);
-            CustomExternalLink4Link = AddLink(linksPanel, nameScope, "CustomExternalLink4Link", "CustomExternalLink4", null, "ExternalLink", CustomExternalLink4Link_MouseDown);
-            CustomExternalLink5Link = AddLink(linksPanel, nameScope, "CustomExternalLink5Link", "CustomExternalLink5", null, "ExternalLink", CustomExternalLink5Link_MouseDown);
+            ForumsLink = AddLink(linksPanel, nameScope, "ForumsLink", "Forums", "fa-comments", "OpenExternalLink", ForumsLink_MouseDown);
+            PrivacyPolicyLink = AddLink(linksPanel, nameScope, "PrivacyPolicyLink", "PrivacyPolicy", "fa-shield-halved", "OpenExternalLink", PrivacyPolicyLink_MouseDown);
+            TermsOfServiceLink = AddLink(linksPanel, nameScope, "TermsOfServiceLink", "TermsOfService", "fa-file-contract", "OpenExternalLink", TermsOfServiceLink_MouseDown);
+            StoreLink = AddLink(linksPanel, nameScope, "StoreLink", "Store", "fa-store", "OpenExternalLink", StoreLink_MouseDown);
+            CustomExternalLinkLink = AddLink(linksPanel, nameScope, "CustomExternalLinkLink", "CustomExternalLink", null, "OpenExternalLink", CustomExternalLinkLink_MouseDown);
+            CustomExternalLink2Link = AddLink(linksPanel, nameScope, "CustomExternalLink2Link", "CustomExternalLink2", null, "OpenExternalLink", CustomExternalLink2Link_MouseDown);
+            CustomExternalLink3Link = AddLink(linksPanel, nameScope, "CustomExternalLink3Link", "CustomExternalLink3", null, "OpenExternalLink", CustomExternalLink3Link_MouseDown);
+            CustomExternalLink4Link = AddLink(linksPanel, nameScope, "CustomExternalLink4Link", "CustomExternalLink4", null, "OpenExternalLink", CustomExternalLink4Link_MouseDown);
+            CustomExternalLink5Link = AddLink(linksPanel, nameScope, "CustomExternalLink5Link", "CustomExternalLink5", null, "OpenExternalLink", CustomExternalLink5Link_MouseDown);
 
             NameScope.SetNameScope(this, nameScope);
             nameScope.Complete();
