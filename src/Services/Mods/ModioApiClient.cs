@@ -21,7 +21,7 @@ namespace GameLauncher.Services.Mods
     /// </summary>
     public class ModioApiClient : IModioApiClient
     {
-        private const string API_BASE_URL_FORMAT = "https://g-{0}.modapi.io/v1";
+        private static string API_BASE_URL_FORMAT => GameLauncher.Models.Patcher.LauncherSettings.Get("ModioApiBaseUrl") ?? "https://g-{0}.modapi.io/v1";
         private const int DOWNLOAD_BUFFER_SIZE = 81920; // 80 KB copy buffer
 
         private readonly HttpClient _httpClient;
