@@ -1,0 +1,4 @@
+#!/bin/sh
+# Star Hopper 1.1.0: stand-in game started by the launcher.
+echo "Star Hopper 1.1.0 running with: $*"
+sleep "${GAME_SECONDS:-5}"
