@@ -78,5 +78,10 @@ public enum AppStatus
     /// <summary>
     /// The active cloud save tier does not grant this app.
     /// </summary>
-    tierLocked
+    tierLocked,
+
+    /// <summary>
+    /// The patcher is installing the game for the first time.
+    /// </summary>
+    installingGame
 }

@@ -1,4 +1,4 @@
-using GameLauncher.Models.Patcher.Manifest;
+using GameLauncher.Models.Patcher;
 
 namespace GameLauncher.Services.App;
 

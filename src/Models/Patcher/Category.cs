@@ -1,0 +1,15 @@
+namespace GameLauncher.Models.Patcher;
+
+/// <summary>
+/// Game library filters.
+/// </summary>
+public enum Category
+{
+    All,
+    FreeToPlay,
+    Multiplayer,
+    MacOS,
+    Mobile,
+    Installed,
+    Favorites
+}
