@@ -606,7 +606,7 @@ public partial class App : Application
         DownloadMonitorService = new DownloadMonitorService();
         // DownloadStateManager is set up here with the monitor alone, and again in StartupAsync at
         // step 5d together with the main window.
-        DownloadStateManager.Instance.Initialize(DownloadMonitorService);
+        DownloadStateManager.Instance.Initialize(DownloadMonitorService, null!);
     }
     
     /// <summary>

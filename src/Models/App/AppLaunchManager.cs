@@ -580,7 +580,7 @@ namespace GameLauncher.Models.App
                                     currentGame.App.Id.ToString(CultureInfo.InvariantCulture),
                                     currentGame.App.Title ?? string.Empty,
                                     installed.BuildId ?? env?.AppBuildId,
-                                    installed.Version ?? env?.CustomVersion);
+                                    installed.BranchVersion ?? env?.CustomVersion);
                             }
                         }
                         catch (Exception ex)

@@ -68,7 +68,7 @@ public class DownloadQueueService : IDownloadQueueService
             {
                 // Only an explicit Verify request is re-resolved; the default derived from
                 // IsInstalled is never Verify, so no verify is ever promoted unless asked for.
-                kind = ResolveVerifyKind(gameInfo, environment, installedBuild.appBuildId);
+                kind = ResolveVerifyKind(gameInfo, environment, installedBuild.BuildId);
             }
             var queueItem = new DownloadQueueItem
             {
@@ -81,8 +81,8 @@ public class DownloadQueueService : IDownloadQueueService
                 QueuedAt = DateTime.Now,
                 IsFreshInstall = kind == DownloadOperationKind.Install,
                 OperationKind = kind,
-                FromAppBuildId = installedBuild.appBuildId,
-                FromAppVersion = installedBuild.appVersion
+                FromAppBuildId = installedBuild.BuildId,
+                FromAppVersion = installedBuild.BranchVersion
             };
 
             _downloadQueue.Enqueue(queueItem);

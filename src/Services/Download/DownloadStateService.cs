@@ -588,8 +588,8 @@ namespace GameLauncher.Services.Download
             var installed = InstalledVersionReader.GetInstalledBuild(queueItem.InstallDirectory);
             // The install directory is used only when it yields a build id. Its version falls back
             // to the environment's custom version when it is missing.
-            if (installed.AppBuildId != null)
-                return (installed.AppBuildId, installed.Version ?? queueItem.Environment?.CustomVersion);
+            if (installed.BuildId != null)
+                return (installed.BuildId, installed.BranchVersion ?? queueItem.Environment?.CustomVersion);
 
             // Fallback: environment defines a single build (old flow without version_info.config)
             return (queueItem.Environment?.AppBuildId, queueItem.Environment?.CustomVersion);
