@@ -819,7 +819,7 @@ public partial class App : Application
                 signInWindow.Close();
                 
                 // Fade in MainWindow smoothly
-                await mainWindow.FadeIn();
+                await mainWindow.FadeIn(0.3);
 
                 // Runs after the fade, which left the window's transparency hint at Transparent.
                 ThemeManager.ApplyStoredTransparencyMode();

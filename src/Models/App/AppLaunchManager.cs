@@ -171,7 +171,7 @@ namespace GameLauncher.Models.App
                         if (!string.IsNullOrWhiteSpace(linkUrl))
                         {
                             GameLauncher.App.LogErrorToFile("[LAUNCH_MANAGER] Game is link-only, opening URL: " + linkUrl);
-                            Utility.OpenURL(linkUrl, analyticsSource: "link-misc", analyticsLabel: "link-only-app", appTitle: currentGame.App?.Title, appId: currentGame.App?.Id);
+                            Utility.OpenURL(linkUrl, "link-misc", "link-only-app", currentGame.App?.Title, currentGame.App?.Id);
                         }
                         else
                         {
@@ -494,7 +494,7 @@ namespace GameLauncher.Models.App
                     GameLauncher.App.LogErrorToFile($"[LAUNCH_MANAGER] Cloud Saves: sync down outcome = {syncDownResult}");
 
                     // Fire-and-forget sync-down event (never blocks launch).
-                    if (syncDownResult.Outcome == CloudSaveSyncOutcome.Success)
+                    if (syncDownResult.Outcome == CloudSaveSyncOutcome.Synced)
                     {
                         AnalyticsService.TrackAppEvent(currentGame.App.Id, AnalyticsAppEventTypes.sync_down, currentGame.App.Title);
                     }
@@ -816,7 +816,7 @@ namespace GameLauncher.Models.App
                                     GameLauncher.App.LogErrorToFile($"[LAUNCH_MANAGER] Cloud Saves: sync up outcome = {result}");
 
                                     // Fire-and-forget sync-up event (never blocks cleanup).
-                                    if (result.Outcome == CloudSaveSyncOutcome.Success)
+                                    if (result.Outcome == CloudSaveSyncOutcome.Synced)
                                     {
                                         AnalyticsService.TrackAppEvent(exitedApp.Id, AnalyticsAppEventTypes.sync_up, exitedApp.Title);
                                     }

@@ -130,7 +130,7 @@ public class AppLibraryManager : IAppLibraryManager
                 }
             }
 
-            var platformSettings = gameInfo.GetPlatformSettings();
+            var platformSettings = gameInfo.GetPlatformSettings(null);
             // Link-only apps have nothing to install, so they never get the requireInstall status.
             if (!platformSettings.IsLinkOnly)
             {

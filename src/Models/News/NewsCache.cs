@@ -16,7 +16,7 @@ namespace GameLauncher.Models.News
         /// all go through this path.
         /// </summary>
         public static string CacheFilePath(long appId) =>
-            Path.Combine(GameLauncher.Utility.GetAppDataCacheDirectory(), "News", $"news_cache_{appId}.json");
+            Path.Combine(GameLauncher.Models.Utility.GetAppDataCacheDirectory(), "News", $"news_cache_{appId}.json");
 
         public static async Task SaveAsync(long appId, NewsContent json)
         {
