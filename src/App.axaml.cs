@@ -606,7 +606,7 @@ public partial class App : Application
         DownloadMonitorService = new DownloadMonitorService();
         // DownloadStateManager is set up here with the monitor alone, and again in StartupAsync at
         // step 5d together with the main window.
-        DownloadStateManager.Instance.Initialize(DownloadMonitorService);
+        DownloadStateManager.Instance.Initialize(DownloadMonitorService, null!);
     }
     
     /// <summary>
@@ -819,7 +819,7 @@ public partial class App : Application
                 signInWindow.Close();
                 
                 // Fade in MainWindow smoothly
-                await mainWindow.FadeIn();
+                await mainWindow.FadeIn(0.3);
 
                 // Runs after the fade, which left the window's transparency hint at Transparent.
                 ThemeManager.ApplyStoredTransparencyMode();
