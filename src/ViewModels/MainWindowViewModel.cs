@@ -244,7 +244,7 @@ namespace GameLauncher.ViewModels
             
             // Log initial state
             Console.WriteLine($"[MAINWINDOWVM/CONSTRUCTOR] Initial state - PatchAndNews: {PatchAndNewsContentVisible}, GameLibrary: {GameLibraryContentVisible}, Downloads: {DownloadsPageContentVisible}");
-            App.LogErrorToFile($"MainWindowViewModel Constructor: Initial state - PatchAndNews: {PatchAndNewsContentVisible}, GameLibrary: {GameLibraryContentVisible}, Downloads: {DownloadsPageContentVisible}");
+            GameLauncher.App.LogErrorToFile($"MainWindowViewModel Constructor: Initial state - PatchAndNews: {PatchAndNewsContentVisible}, GameLibrary: {GameLibraryContentVisible}, Downloads: {DownloadsPageContentVisible}");
         }
 
         #endregion
@@ -376,8 +376,8 @@ namespace GameLauncher.ViewModels
         {
             // Only logs the start and the end. No view state changes here, and with no await the
             // method completes synchronously.
-            App.LogErrorToFile("MainWindowViewModel: NavigateToNewsDetailAsync - Start");
-            App.LogErrorToFile("MainWindowViewModel: NavigateToNewsDetailAsync - Complete");
+            GameLauncher.App.LogErrorToFile("MainWindowViewModel: NavigateToNewsDetailAsync - Start");
+            GameLauncher.App.LogErrorToFile("MainWindowViewModel: NavigateToNewsDetailAsync - Complete");
         }
 
         /// <summary>
@@ -387,8 +387,8 @@ namespace GameLauncher.ViewModels
         {
             // Only logs the start and the end, like NavigateToNewsDetailAsync. No visibility flags
             // are restored.
-            App.LogErrorToFile("MainWindowViewModel: NavigateBackFromNewsDetailAsync - Start");
-            App.LogErrorToFile("MainWindowViewModel: NavigateBackFromNewsDetailAsync - Complete");
+            GameLauncher.App.LogErrorToFile("MainWindowViewModel: NavigateBackFromNewsDetailAsync - Start");
+            GameLauncher.App.LogErrorToFile("MainWindowViewModel: NavigateBackFromNewsDetailAsync - Complete");
         }
 
         #endregion

@@ -29,8 +29,8 @@ public partial class CriticalErrorWindow : Window
         ViewModel.ErrorMessage = errorMessage;
         ViewModel.LogFilePath = logFilePath;
         SubscribeToCommands();
-        App.LogErrorToFile($"[CriticalErrorWindow] Opened with error: {errorMessage}");
-        App.LogErrorToFile($"[CriticalErrorWindow] Log file path: {logFilePath}");
+        GameLauncher.App.LogErrorToFile($"[CriticalErrorWindow] Opened with error: {errorMessage}");
+        GameLauncher.App.LogErrorToFile($"[CriticalErrorWindow] Log file path: {logFilePath}");
     }
 
     private void SubscribeToCommands()
@@ -48,7 +48,7 @@ public partial class CriticalErrorWindow : Window
             AnalyticsService.TrackUiClick("action-launcher", "open-error-log", "Open Error Log");
             if (File.Exists(ViewModel.LogFilePath))
             {
-                App.LogErrorToFile($"[CriticalErrorWindow] Opening log file: {ViewModel.LogFilePath}");
+                GameLauncher.App.LogErrorToFile($"[CriticalErrorWindow] Opening log file: {ViewModel.LogFilePath}");
                 // UseShellExecute opens the file in its associated program; without it, the path
                 // would be started as an executable.
                 Process.Start(new ProcessStartInfo
@@ -59,12 +59,12 @@ public partial class CriticalErrorWindow : Window
             }
             else
             {
-                App.LogErrorToFile($"[CriticalErrorWindow] Log file not found: {ViewModel.LogFilePath}");
+                GameLauncher.App.LogErrorToFile($"[CriticalErrorWindow] Log file not found: {ViewModel.LogFilePath}");
             }
         }
         catch (Exception ex)
         {
-            App.LogErrorToFile($"[CriticalErrorWindow] Error opening log file: {ex.Message}");
+            GameLauncher.App.LogErrorToFile($"[CriticalErrorWindow] Error opening log file: {ex.Message}");
         }
         // Runs whether opening succeeded, threw, or the file was missing.
         Close();
@@ -72,7 +72,7 @@ public partial class CriticalErrorWindow : Window
 
     private void HandleCloseCommand()
     {
-        App.LogErrorToFile("[CriticalErrorWindow] Closed by user");
+        GameLauncher.App.LogErrorToFile("[CriticalErrorWindow] Closed by user");
         Close();
     }
 

@@ -110,7 +110,7 @@ namespace GameLauncher.Views
             }
             catch (Exception ex)
             {
-                App.LogErrorToFile("[LauncherSettingsWindow] Error opening diagnostics: " + ex.Message);
+                GameLauncher.App.LogErrorToFile("[LauncherSettingsWindow] Error opening diagnostics: " + ex.Message);
             }
         }
 
@@ -143,12 +143,12 @@ namespace GameLauncher.Views
                     Process.Start("open", appDataDir);
                 }
 
-                App.LogErrorToFile($"[LauncherSettingsWindow] Opened AppData folder: {appDataDir}");
+                GameLauncher.App.LogErrorToFile($"[LauncherSettingsWindow] Opened AppData folder: {appDataDir}");
             }
             catch (Exception ex)
             {
                 Console.WriteLine($"[LauncherSettingsWindow] Error opening AppData folder: {ex.Message}");
-                App.LogErrorToFile($"LauncherSettingsWindow: Error opening AppData folder: {ex.Message}");
+                GameLauncher.App.LogErrorToFile($"LauncherSettingsWindow: Error opening AppData folder: {ex.Message}");
             }
         }
 
@@ -169,7 +169,7 @@ namespace GameLauncher.Views
                     SettingsManager.Settings.MaxDownloadSpeedMBps = 0;
                     GameLauncherCore.PatchParameters.MaxBandwidthBytesPerSecond = 0;
                     SettingsManager.SaveSettings();
-                    App.LogErrorToFile("[LauncherSettingsWindow] Download speed limit disabled (unlimited)");
+                    GameLauncher.App.LogErrorToFile("[LauncherSettingsWindow] Download speed limit disabled (unlimited)");
                 }
             }
         }
@@ -193,7 +193,7 @@ namespace GameLauncher.Views
             // across restarts.
             SettingsManager.SaveSettings();
 
-            App.LogErrorToFile($"[LauncherSettingsWindow] Resolution changed to: {width}x{height}");
+            GameLauncher.App.LogErrorToFile($"[LauncherSettingsWindow] Resolution changed to: {width}x{height}");
         }
 
         private void AdjustSettingsWindow(int width, int height)
@@ -301,12 +301,12 @@ namespace GameLauncher.Views
                     // Failures while refreshing are caught below and only logged, so a click never
                     // throws out of this async void handler.
                     await _offlineModeService.RefreshStatusAsync();
-                    App.LogErrorToFile("[LauncherSettingsWindow] Offline status refreshed by user click");
+                    GameLauncher.App.LogErrorToFile("[LauncherSettingsWindow] Offline status refreshed by user click");
                 }
             }
             catch (Exception ex)
             {
-                App.LogErrorToFile($"[LauncherSettingsWindow] Error refreshing offline status: {ex.Message}");
+                GameLauncher.App.LogErrorToFile($"[LauncherSettingsWindow] Error refreshing offline status: {ex.Message}");
             }
         }
 

@@ -50,8 +50,8 @@ public partial class LauncherSettingsWindow : Window, ILocalizable
         _viewModel = new LauncherSettingsWindowViewModel();
         DataContext = _viewModel;
         
-        _userSessionService = App.ServiceProvider?.GetService(typeof(IUserSessionService)) as IUserSessionService;
-        _offlineModeService = App.ServiceProvider?.GetService(typeof(IOfflineModeService)) as IOfflineModeService;
+        _userSessionService = GameLauncher.App.ServiceProvider?.GetService(typeof(IUserSessionService)) as IUserSessionService;
+        _offlineModeService = GameLauncher.App.ServiceProvider?.GetService(typeof(IOfflineModeService)) as IOfflineModeService;
         if (_offlineModeService != null)
         {
             _offlineModeService.OfflineModeChanged += OnOfflineModeChanged;
@@ -63,7 +63,7 @@ public partial class LauncherSettingsWindow : Window, ILocalizable
         }
 
         // Subscribe to update service for auto-updating button text
-        if (Avalonia.Application.Current is App app && app.LauncherSelfUpdateService != null)
+        if (Avalonia.Application.Current is GameLauncher.App app && app.LauncherSelfUpdateService != null)
         {
             _updateService = app.LauncherSelfUpdateService;
             _updateService.PropertyChanged += OnUpdateServicePropertyChanged;
@@ -128,7 +128,7 @@ public partial class LauncherSettingsWindow : Window, ILocalizable
     /// </summary>
     private void LauncherSettingsWindow_Opened(object? sender, EventArgs e)
     {
-        App.LogErrorToFile("[LauncherSettingsWindow] Window opened");
+        GameLauncher.App.LogErrorToFile("[LauncherSettingsWindow] Window opened");
 
         // Subscribe to ReactiveCommand execution events (ReactiveObject pattern)
         _viewModel.CloseCommand.Subscribe(_ => HandleCloseCommand());
@@ -191,7 +191,7 @@ public partial class LauncherSettingsWindow : Window, ILocalizable
     /// </summary>
     private void LauncherSettingsWindow_Closed(object? sender, EventArgs e)
     {
-        App.LogErrorToFile("[LauncherSettingsWindow] Window closed");
+        GameLauncher.App.LogErrorToFile("[LauncherSettingsWindow] Window closed");
         LocalizationManager.Unregister(this);
 
         // Unsubscribe from language changes
@@ -249,7 +249,7 @@ public partial class LauncherSettingsWindow : Window, ILocalizable
                 ? lifetime.MainWindow as Views.MainWindow
                 : null;
             
-            var launcherConfigService = window?.LauncherConfigService ?? App.ServiceProvider?.GetService<GameLauncher.Services.Configuration.ILauncherConfigurationService>();
+            var launcherConfigService = window?.LauncherConfigService ?? GameLauncher.App.ServiceProvider?.GetService<GameLauncher.Services.Configuration.ILauncherConfigurationService>();
             
             if (launcherConfigService != null)
             {
@@ -259,7 +259,7 @@ public partial class LauncherSettingsWindow : Window, ILocalizable
         catch (Exception ex)
         {
             // Any failure hides the watermark rather than letting the error reach the caller.
-            App.LogErrorToFile($"[LauncherSettingsWindow] Error loading watermark visibility: {ex.Message}");
+            GameLauncher.App.LogErrorToFile($"[LauncherSettingsWindow] Error loading watermark visibility: {ex.Message}");
             _viewModel.IsAboutWatermarkVisible = false;
         }
 

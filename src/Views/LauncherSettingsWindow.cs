@@ -115,11 +115,11 @@ ComboBox_OnAppLaunchAction.SelectedIndex = index;
 
 UpdateSettingsUpdateState();
 
-App.LogErrorToFile($"[LauncherSettingsWindow] RefreshLocalization completed - FlowDirection: {FlowDirection}");
+GameLauncher.App.LogErrorToFile($"[LauncherSettingsWindow] RefreshLocalization completed - FlowDirection: {FlowDirection}");
 }
 catch (Exception ex)
 {
-App.LogErrorToFile($"[LauncherSettingsWindow] Error in RefreshLocalization: {ex.Message}");
+GameLauncher.App.LogErrorToFile($"[LauncherSettingsWindow] Error in RefreshLocalization: {ex.Message}");
 }
 }
 
@@ -163,7 +163,7 @@ true);
 // The corrected value is used only for the selection here. It is not written back to settings.
 if (corrected != currentResolution)
 {
-App.LogErrorToFile($"[LauncherSettingsWindow] Resolution auto-corrected from {currentResolution} to {corrected} for screen {screenWidth}x{screenHeight}");
+GameLauncher.App.LogErrorToFile($"[LauncherSettingsWindow] Resolution auto-corrected from {currentResolution} to {corrected} for screen {screenWidth}x{screenHeight}");
 currentResolution = corrected;
 }
 
@@ -299,7 +299,7 @@ mainWindow.Position = new PixelPoint(
 
 private void HandleCloseCommand()
 {
-App.LogErrorToFile("[LauncherSettingsWindow] Close button clicked");
+GameLauncher.App.LogErrorToFile("[LauncherSettingsWindow] Close button clicked");
 Close();
 }
 
@@ -308,7 +308,7 @@ private void HandleApplySpeedLimitCommand()
 // With the limit disabled, the stored and active limits are left as they were.
 if (!_viewModel.EnableSpeedLimit)
 {
-App.LogErrorToFile("[LauncherSettingsWindow] Speed limit is disabled, not applying");
+GameLauncher.App.LogErrorToFile("[LauncherSettingsWindow] Speed limit is disabled, not applying");
 return;
 }
 
@@ -331,11 +331,11 @@ SettingsManager.SaveSettings();
 // MB here is decimal. Example: 2.5 MB/s becomes 2,500,000 bytes per second.
 global::GameLauncherCore.PatchParameters.MaxBandwidthBytesPerSecond = (long)(speedLimit * 1000000);
 
-App.LogErrorToFile($"[LauncherSettingsWindow] Download speed limit set to: {speedLimit} MB/s");
+GameLauncher.App.LogErrorToFile($"[LauncherSettingsWindow] Download speed limit set to: {speedLimit} MB/s");
 }
 else
 {
-App.LogErrorToFile("[LauncherSettingsWindow] Invalid speed limit value. Please enter a valid number.");
+GameLauncher.App.LogErrorToFile("[LauncherSettingsWindow] Invalid speed limit value. Please enter a valid number.");
 // Unparsable input writes 0 to both the saved setting and the live patch parameter.
 SettingsManager.Settings.MaxDownloadSpeedMBps = 0;
 SettingsManager.SaveSettings();
@@ -348,7 +348,7 @@ private void HandleOpenTermsOfServiceCommand()
 // Integrated documents open in their own tab. Only external ones go to a browser.
 if (LauncherManifestFunctions.IsTermsOfServiceIntegrated)
 {
-App.LogErrorToFile("[LauncherSettingsWindow] Opening Terms of Service (Integrated)");
+GameLauncher.App.LogErrorToFile("[LauncherSettingsWindow] Opening Terms of Service (Integrated)");
 AnalyticsService.TrackUiClick("link-misc", "settings-terms", "Terms of Service (Settings, Integrated)");
 if (tabTermsOfService != null)
 {
@@ -359,7 +359,7 @@ return;
 
 var url = LauncherManifestFunctions.TermsOfServiceUrl;
 
-App.LogErrorToFile($"[LauncherSettingsWindow] Opening Terms of Service: {url}");
+GameLauncher.App.LogErrorToFile($"[LauncherSettingsWindow] Opening Terms of Service: {url}");
 Models.Utility.OpenURL(url, "link-misc", "settings-terms", "Terms of Service (Settings)");
 }
 
@@ -367,7 +367,7 @@ private void HandleOpenPrivacyPolicyCommand()
 {
 if (LauncherManifestFunctions.IsPrivacyPolicyIntegrated)
 {
-App.LogErrorToFile("[LauncherSettingsWindow] Opening Privacy Policy (Integrated)");
+GameLauncher.App.LogErrorToFile("[LauncherSettingsWindow] Opening Privacy Policy (Integrated)");
 AnalyticsService.TrackUiClick("link-misc", "settings-privacy", "Privacy Policy (Settings, Integrated)");
 if (tabPrivacyPolicy != null)
 {
@@ -378,7 +378,7 @@ return;
 
 var url = LauncherManifestFunctions.PrivacyPolicyUrl;
 
-App.LogErrorToFile($"[LauncherSettingsWindow] Opening Privacy Policy: {url}");
+GameLauncher.App.LogErrorToFile($"[LauncherSettingsWindow] Opening Privacy Policy: {url}");
 Models.Utility.OpenURL(url, "link-misc", "settings-privacy", "Privacy Policy (Settings)");
 }
 
@@ -398,14 +398,14 @@ return $"Last Updated: {updatedAt.Value:MMMM d, yyyy}";
 private void HandleOpenGameLauncherCommand()
 {
 var url = "https://assetstore.unity.com/packages/slug/217526";
-App.LogErrorToFile($"[LauncherSettingsWindow] Opening Game Launcher: {url}");
+GameLauncher.App.LogErrorToFile($"[LauncherSettingsWindow] Opening Game Launcher: {url}");
 Models.Utility.OpenURL(url, "link-misc", "settings-game-launcher", "Game Launcher (Asset Store)");
 }
 
 private void HandleOpenGameLauncherCloudCommand()
 {
 var url = "https://gamelauncher.cloud/";
-App.LogErrorToFile($"[LauncherSettingsWindow] Opening Game Launcher Cloud: {url}");
+GameLauncher.App.LogErrorToFile($"[LauncherSettingsWindow] Opening Game Launcher Cloud: {url}");
 Models.Utility.OpenURL(url, "link-misc", "settings-game-launcher-cloud", "Game Launcher Cloud");
 }
 
@@ -418,19 +418,19 @@ private async void HandleSignOutCommand()
 try
 {
 AnalyticsService.TrackUiClick("action-launcher", "sign-out", "Sign Out (Settings)");
-App.LogErrorToFile("[LauncherSettingsWindow] Logout initiated");
+GameLauncher.App.LogErrorToFile("[LauncherSettingsWindow] Logout initiated");
 
 var app = Avalonia.Application.Current?.ApplicationLifetime;
 if (app is not IClassicDesktopStyleApplicationLifetime desktop)
 {
-App.LogErrorToFile($"[LauncherSettingsWindow] ApplicationLifetime is not IClassicDesktopStyleApplicationLifetime");
+GameLauncher.App.LogErrorToFile($"[LauncherSettingsWindow] ApplicationLifetime is not IClassicDesktopStyleApplicationLifetime");
 return;
 }
 
 var currentWindow = desktop.MainWindow;
 if (currentWindow == null)
 {
-App.LogErrorToFile($"[LauncherSettingsWindow] desktop.MainWindow is null");
+GameLauncher.App.LogErrorToFile($"[LauncherSettingsWindow] desktop.MainWindow is null");
 return;
 }
 
@@ -443,11 +443,11 @@ if (!string.IsNullOrEmpty(supabaseUrl) && !string.IsNullOrEmpty(supabaseAnonKey)
 {
 var authService = new SupabaseAuthService();
 await authService.InitializeAsync(supabaseUrl, supabaseAnonKey);
-App.LogErrorToFile("[LauncherSettingsWindow] Signing out from Supabase");
+GameLauncher.App.LogErrorToFile("[LauncherSettingsWindow] Signing out from Supabase");
 await authService.SignOutAsync();
-App.LogErrorToFile("[LauncherSettingsWindow] Sign out successful");
+GameLauncher.App.LogErrorToFile("[LauncherSettingsWindow] Sign out successful");
 
-var sessionService = App.ServiceProvider?.GetService(typeof(GameLauncher.Services.Session.IUserSessionService)) as GameLauncher.Services.Session.IUserSessionService;
+var sessionService = GameLauncher.App.ServiceProvider?.GetService(typeof(GameLauncher.Services.Session.IUserSessionService)) as GameLauncher.Services.Session.IUserSessionService;
 sessionService?.ClearSession();
 }
 
@@ -467,12 +467,12 @@ signInWindow.Show();
 signInWindow.Activate();
 
 currentWindow.Close();
-App.LogErrorToFile("[LauncherSettingsWindow] Logout completed, SignInWindow shown");
+GameLauncher.App.LogErrorToFile("[LauncherSettingsWindow] Logout completed, SignInWindow shown");
 });
 }
 catch (Exception ex)
 {
-App.LogErrorToFile($"[LauncherSettingsWindow] Logout error: {ex.Message}\n{ex.StackTrace}");
+GameLauncher.App.LogErrorToFile($"[LauncherSettingsWindow] Logout error: {ex.Message}\n{ex.StackTrace}");
 }
 }
 
@@ -559,7 +559,7 @@ FlowDirection = DesktopLocalization.CurrentFlowDirection;
 
 SettingsManager.Settings.Language = targetLanguage;
 SettingsManager.SaveSettings();
-App.LogErrorToFile($"[LauncherSettingsWindow] Language changed to: {targetLanguage}, FlowDirection: {FlowDirection}");
+GameLauncher.App.LogErrorToFile($"[LauncherSettingsWindow] Language changed to: {targetLanguage}, FlowDirection: {FlowDirection}");
 }
 
 private void ComboBox_WindowSize640x360_PointerPressed(object sender, Avalonia.Input.PointerPressedEventArgs e)

@@ -61,11 +61,11 @@ public partial class MoveFilesWindow : Window, ILocalizable
         try
         {
             FlowDirection = Localization.DesktopLocalization.CurrentFlowDirection;
-            App.LogErrorToFile($"[MoveFilesWindow] RefreshLocalization completed - FlowDirection: {FlowDirection}");
+            GameLauncher.App.LogErrorToFile($"[MoveFilesWindow] RefreshLocalization completed - FlowDirection: {FlowDirection}");
         }
         catch (Exception ex)
         {
-            App.LogErrorToFile($"[MoveFilesWindow] Error in RefreshLocalization: {ex.Message}");
+            GameLauncher.App.LogErrorToFile($"[MoveFilesWindow] Error in RefreshLocalization: {ex.Message}");
         }
     }
 

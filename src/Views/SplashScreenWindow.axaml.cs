@@ -188,18 +188,18 @@ namespace GameLauncher.Views
 
                         SplashImage.Source = bitmap;
                         SplashImage.IsVisible = true;
-                        App.LogErrorToFile($"SplashScreen: Successfully loaded image from {imageSource}");
+                        GameLauncher.App.LogErrorToFile($"SplashScreen: Successfully loaded image from {imageSource}");
                     }
                     catch (Exception ex)
                     {
-                        App.LogErrorToFile($"SplashScreen: Failed to load image from {imageSource}: {ex.Message}");
+                        GameLauncher.App.LogErrorToFile($"SplashScreen: Failed to load image from {imageSource}: {ex.Message}");
                         onFailure?.Invoke();
                     }
                 });
             }
             catch (Exception ex)
             {
-                App.LogErrorToFile($"SplashScreen: Exception in LoadImageWithUtility: {ex.Message}");
+                GameLauncher.App.LogErrorToFile($"SplashScreen: Exception in LoadImageWithUtility: {ex.Message}");
                 Dispatcher.UIThread.InvokeAsync(() => onFailure?.Invoke());
             }
         }

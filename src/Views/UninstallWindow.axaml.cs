@@ -32,16 +32,16 @@ public partial class UninstallWindow : Window, ILocalizable
         var mainWindow = (Avalonia.Application.Current?.ApplicationLifetime as Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime)?.MainWindow as MainWindow;
         if (mainWindow == null)
         {
-            App.LogErrorToFile("[UninstallWindow] Cannot initialize - MainWindow is null");
+            GameLauncher.App.LogErrorToFile("[UninstallWindow] Cannot initialize - MainWindow is null");
             return;
         }
         
         var installationService = mainWindow!.GameInstallationService;
-        var dialogService = App.ServiceProvider?.GetService(typeof(IDialogService)) as IDialogService;
+        var dialogService = GameLauncher.App.ServiceProvider?.GetService(typeof(IDialogService)) as IDialogService;
 
         if (installationService == null || dialogService == null)
         {
-            App.LogErrorToFile("[UninstallWindow] Cannot initialize - Required services are null");
+            GameLauncher.App.LogErrorToFile("[UninstallWindow] Cannot initialize - Required services are null");
             return;
         }
         
@@ -51,11 +51,11 @@ public partial class UninstallWindow : Window, ILocalizable
             // A failing environment lookup is only logged, so the dialog still opens and the view
             // model receives a null environment.
             currentEnvironment = mainWindow.GameEnvironmentService?.CurrentSelectedEnvironment;
-            App.LogErrorToFile("[UninstallWindow] Current environment: " + (currentEnvironment?.Name ?? "null"));
+            GameLauncher.App.LogErrorToFile("[UninstallWindow] Current environment: " + (currentEnvironment?.Name ?? "null"));
         }
         catch (Exception ex)
         {
-            App.LogErrorToFile("[UninstallWindow] Error getting environment: " + ex.Message);
+            GameLauncher.App.LogErrorToFile("[UninstallWindow] Error getting environment: " + ex.Message);
         }
         
         ViewModel = new UninstallWindowViewModel(gameInfo, installationService, dialogService, currentEnvironment);
@@ -88,11 +88,11 @@ public partial class UninstallWindow : Window, ILocalizable
             // Right-to-left languages mirror the layout here; failures are logged rather than
             // thrown.
             this.FlowDirection = DesktopLocalization.CurrentFlowDirection;
-            App.LogErrorToFile($"[UninstallWindow] RefreshLocalization completed - FlowDirection: {FlowDirection}");
+            GameLauncher.App.LogErrorToFile($"[UninstallWindow] RefreshLocalization completed - FlowDirection: {FlowDirection}");
         }
         catch (Exception ex)
         {
-            App.LogErrorToFile($"[UninstallWindow] Error in RefreshLocalization: {ex.Message}");
+            GameLauncher.App.LogErrorToFile($"[UninstallWindow] Error in RefreshLocalization: {ex.Message}");
         }
     }
 

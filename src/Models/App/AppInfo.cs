@@ -11,6 +11,7 @@ using GameLauncher;
 
 namespace GameLauncher.Models.App
 {
+    using App = global::GameLauncher.App;
     /// <summary>
     /// Holds one app's saved record plus runtime state. Members marked [JsonIgnore] are not saved,
     /// so after loading they hold only their initializer or default values.

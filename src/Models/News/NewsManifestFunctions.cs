@@ -5,6 +5,7 @@ using GameLauncher.Models.News;
 using Newtonsoft.Json;
 
 namespace GameLauncher.Models.News;
+using App = global::GameLauncher.App;
 
 /// <summary>
 /// Functions for managing the news manifest - the central control for all news functionality

@@ -1,5 +1,6 @@
 namespace GameLauncher.Models.Patcher
 {
+    using App = global::GameLauncher.App;
     using System;
     using GameLauncher;
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Text.Json;
 
 namespace GameLauncher.Models.Patcher;
+using App = global::GameLauncher.App;
 
 /// <summary>
 /// Read-only view of the launcher's configuration sources.

@@ -23,6 +23,7 @@ using GameLauncher.Views;
 
 namespace GameLauncher.Services.Analytics
 {
+    using App = global::GameLauncher.App;
     /// <summary>
     /// Service for tracking user analytics to the backend
     /// </summary>

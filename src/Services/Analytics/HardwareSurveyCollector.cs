@@ -7,6 +7,7 @@ using GameLauncher.Models.Analytics;
 
 namespace GameLauncher.Services.Analytics
 {
+    using App = global::GameLauncher.App;
     /// <summary>
     /// Collects the launcher's hardware/OS survey payload.
     /// The snapshot is probed once per launcher process and cached for later reads.

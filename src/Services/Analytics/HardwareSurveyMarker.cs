@@ -6,6 +6,7 @@ using GameLauncher.Models;
 
 namespace GameLauncher.Services.Analytics
 {
+    using App = global::GameLauncher.App;
     /// <summary>
     /// Per-device "already sent" marker for the hardware survey beacon.
     /// Stores one line per scope: SCOPE=HASH|UNIX_SECONDS

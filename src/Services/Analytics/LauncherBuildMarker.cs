@@ -6,6 +6,7 @@ using GameLauncher.Models;
 
 namespace GameLauncher.Services.Analytics
 {
+    using App = global::GameLauncher.App;
     /// <summary>
     /// Stores the patcher build id most recently applied to each launcher.
     /// </summary>

@@ -7,6 +7,7 @@ using GameLauncher.Localization;
 
 namespace GameLauncher.Services.Configuration
 {
+    using App = global::GameLauncher.App;
     /// <summary>
     /// Central store of launcher settings: which links are enabled, their addresses, labels and
     /// icons, how each appears in the navigation bar, and UI layout choices. Setters are mostly

@@ -13,6 +13,7 @@ using GameLauncher.Utilities;
 
 namespace GameLauncher.Services.Licensing
 {
+    using App = global::GameLauncher.App;
     /// <summary>
     /// Player entitlement snapshot returned by the licensing backend.
     /// </summary>

@@ -13,6 +13,7 @@ using Newtonsoft.Json.Linq;
 
 namespace GameLauncher.Services.LiveStatus
 {
+    using App = global::GameLauncher.App;
     /// <summary>
     /// Polls an app's URL for a live indicator on the Play button. The
     /// address holds {environment}, {environmentAlias}, {environmentId}

@@ -28,6 +28,7 @@ using System.Threading.Tasks;
 
 namespace GameLauncher.Services.Mods
 {
+    using App = global::GameLauncher.App;
     /// <summary>
     /// Lifecycle of a single mod operation, reported through
     /// <see cref="IModInstallService.StatusChanged"/>.

@@ -14,6 +14,7 @@ using Newtonsoft.Json;
 
 namespace GameLauncher.Services.Mods
 {
+    using App = global::GameLauncher.App;
     /// <summary>
     /// Minimal mod.io v1 REST client. Uses the game's API Key (no user OAuth needed)
     /// and streams mod zip files straight to disk with integrity verification,

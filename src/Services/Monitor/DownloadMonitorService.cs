@@ -13,6 +13,7 @@ using GameLauncherCore.DownloadMonitor.Services;
 using System.Collections.Generic;
 namespace GameLauncher.Services.Monitor
 {
+    using App = global::GameLauncher.App;
     /// <summary>
     /// Service for managing downloads with real-time progress monitoring.
     ///

@@ -13,6 +13,7 @@ using System.Linq;
 using System.Threading.Tasks;
 namespace GameLauncher.Services.News
 {
+    using App = global::GameLauncher.App;
     /// <summary>
     /// Builds the launcher's news area on the main window: the featured story (image or embedded
     /// video, with an optional click target), the rows of sub-news tiles, the optional pinned tiles

@@ -6,6 +6,7 @@ using GameLauncher.Services.Configuration;
 using GameLauncher.Services.Connectivity;
 
 namespace GameLauncher.Services.Offline;
+using App = global::GameLauncher.App;
 
 /// <summary>
 /// Central launcher-facing offline-mode contract.

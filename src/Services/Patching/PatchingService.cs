@@ -17,6 +17,7 @@ using GameLauncher.Services.Patching;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace GameLauncher.Services.Patching;
+using App = global::GameLauncher.App;
 
 /// <summary>
 /// Handles all patching and update operations

@@ -23,6 +23,7 @@ using Avalonia.Controls.ApplicationLifetimes;
 
 namespace GameLauncher.Services.Update
 {
+    using App = global::GameLauncher.App;
     /// <summary>
     /// Holds update state as change-notifying properties for binding. Every setter is private and
     /// raises PropertyChanged only when the value actually changes.

@@ -23,6 +23,7 @@ using System.Threading.Tasks;
 
 namespace GameLauncher.ViewModels.Auth
 {
+    using App = global::GameLauncher.App;
     public class SignInWindowViewModel : ViewModelBase
     {
         // Interactions for communicating with Code-Behind

@@ -1,5 +1,6 @@
 namespace GameLauncher.ViewModels.CloudSaves
 {
+    using App = global::GameLauncher.App;
     using System;
     using System.Collections.ObjectModel;
     using System.Globalization;

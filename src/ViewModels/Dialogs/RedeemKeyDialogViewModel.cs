@@ -7,6 +7,7 @@ using GameLauncher.Services.Session;
 using ReactiveUI;
 
 namespace GameLauncher.ViewModels.Dialogs;
+using App = global::GameLauncher.App;
 
 /// <summary>
 /// Dialog for redeeming a product key. CloseRequested carries true only when a key was redeemed, so

@@ -9,6 +9,7 @@ using GameLauncher.Models.Dlc;
 using GameLauncher.Services.Dlc;
 
 namespace GameLauncher.ViewModels.Dlc;
+using App = global::GameLauncher.App;
 
 /// <summary>
 /// Lists one app's add-on content and marks each entry owned or not. Both collections receive the

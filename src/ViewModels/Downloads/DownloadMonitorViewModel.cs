@@ -11,6 +11,7 @@ using GameLauncher.ViewModels.Base;
 using Microsoft.Extensions.Logging;
 
 namespace GameLauncher.ViewModels.Downloads;
+using App = global::GameLauncher.App;
 
 /// <summary>
 /// ViewModel for the Download Monitor (embedded in DownloadBar)

@@ -5,6 +5,7 @@ using Avalonia.Media;
 using GameLauncher;
 
 namespace GameLauncher.ViewModels.Launcher;
+using App = global::GameLauncher.App;
 
 /// <summary>
 /// ViewModel for the launcher alert dropdown in the navbar

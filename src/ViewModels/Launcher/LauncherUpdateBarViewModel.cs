@@ -7,6 +7,7 @@ using GameLauncher.ViewModels.Base;
 using Avalonia.Media;
 
 namespace GameLauncher.ViewModels.Launcher;
+using App = global::GameLauncher.App;
 
 /// <summary>
 /// ViewModel for the launcher update bar (similar to download bar)

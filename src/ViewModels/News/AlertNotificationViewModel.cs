@@ -11,6 +11,7 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 
 namespace GameLauncher.ViewModels.News;
+using App = global::GameLauncher.App;
 /// <summary>
 /// Drives the news banner: holds the active alerts in display order, exposes one at a time through
 /// CurrentAlert, and sets styling, navigation and count properties for the view to bind to.

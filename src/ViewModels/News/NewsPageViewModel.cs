@@ -16,6 +16,7 @@ using Microsoft.Extensions.Logging;
 
 namespace GameLauncher.ViewModels.News
 {
+    using App = global::GameLauncher.App;
     /// <summary>
     /// Detail page for one article. State is copied from the MainNews passed to LoadNews; like and
     /// comment actions mutate that same MainNews instance so the model and the bound properties

@@ -24,6 +24,7 @@ using System.Linq;
 
 namespace GameLauncher.ViewModels.News
 {
+    using App = global::GameLauncher.App;
     /// <summary>
     /// ViewModel for NewsSlideshowControl
     /// </summary>

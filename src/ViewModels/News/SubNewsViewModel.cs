@@ -12,6 +12,7 @@ using System.Globalization;
 
 namespace GameLauncher.ViewModels.News
 {
+    using App = global::GameLauncher.App;
 	// ViewModel for individual sub-news item with content display capabilities
 	public class SubNewsViewModel : ControlViewModelBase
 	{

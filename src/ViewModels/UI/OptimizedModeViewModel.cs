@@ -24,6 +24,7 @@ using ReactiveUI;
 
 namespace GameLauncher.ViewModels.UI
 {
+    using App = global::GameLauncher.App;
     /// <summary>
     /// This view model drives the compact mode shown while the current app runs. It derives every
     /// button from the platform settings of the current environment and the execution service's

@@ -15,6 +15,7 @@ using GameLauncher.Services.Analytics;
 using ReactiveUI;
 
 namespace GameLauncher.ViewModels.UI;
+using App = global::GameLauncher.App;
 
 /// <summary>
 /// Represents a game item in the OtherGames (Optimized Mode) tab.

@@ -10,6 +10,7 @@ using GameLauncher.Helpers;
 
 namespace GameLauncher.ViewModels.UI
 {
+    using App = global::GameLauncher.App;
 	/// <summary>
 	/// View state for the play button in three layouts (single, single with an executable dropdown,
 	/// two buttons), each drawn as a default or a pill variant. Every click goes through the main

@@ -20,6 +20,7 @@ using Newtonsoft.Json;
 using ReactiveUI;
 
 namespace GameLauncher.ViewModels.UI;
+using App = global::GameLauncher.App;
 
 /// <summary>
 /// Status strip view model: mirrors the shared progress service's streams into bindable text and

@@ -16,6 +16,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace GameLauncher.ViewModels.Windows
 {
+    using App = global::GameLauncher.App;
     public class DiagnosticsWindowViewModel : ReactiveObject
     {
         // Backing fields for existing properties

@@ -19,6 +19,7 @@ using System.Reactive;
 using System.Threading.Tasks;
 
 namespace GameLauncher.ViewModels.Windows;
+using App = global::GameLauncher.App;
 
 public sealed class DlcManagerWindowViewModel : ReactiveObject
 {

@@ -23,6 +23,7 @@ using ReactiveUI;
 using GameLauncher.Services.Analytics;
 
 namespace GameLauncher.ViewModels.Windows;
+using App = global::GameLauncher.App;
 
 public class InstallWindowViewModel : ReactiveObject
 {

@@ -23,6 +23,7 @@ using Microsoft.Extensions.DependencyInjection;
 using ReactiveUI;
 
 namespace GameLauncher.ViewModels.Windows;
+using App = global::GameLauncher.App;
 
 /// <summary>
 /// View model for the launcher settings window. It holds the tab and label texts, the window-size

@@ -21,6 +21,7 @@ using MsBox.Avalonia.Enums;
 using ReactiveUI;
 
 namespace GameLauncher.Views.Auth;
+using App = global::GameLauncher.App;
 
 public partial class SignInWindow : Window, ILocalizable
 {

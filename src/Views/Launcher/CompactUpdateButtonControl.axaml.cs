@@ -15,6 +15,7 @@ using System.Reactive.Linq;
 using GameLauncher.Localization;
 
 namespace GameLauncher.Views.Launcher;
+using App = global::GameLauncher.App;
 
 public partial class CompactUpdateButtonControl : UserControl, ILocalizable
 {

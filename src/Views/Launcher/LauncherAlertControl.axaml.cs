@@ -12,6 +12,7 @@ using System;
 using GameLauncher;
 
 namespace GameLauncher.Views.Launcher;
+using App = global::GameLauncher.App;
 
 public partial class LauncherAlertControl : UserControl
 {

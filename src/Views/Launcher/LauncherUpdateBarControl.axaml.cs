@@ -8,6 +8,7 @@ using GameLauncher.ViewModels.Launcher;
 using System;
 
 namespace GameLauncher.Views.Launcher;
+using App = global::GameLauncher.App;
 
 public partial class LauncherUpdateBarControl : UserControl
 {

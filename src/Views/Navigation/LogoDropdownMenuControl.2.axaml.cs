@@ -15,6 +15,7 @@ using GameLauncher.Views.Auth;
 using GameLauncher.Models.Patcher.Manifest;
 
 namespace GameLauncher.Views.Navigation;
+using App = global::GameLauncher.App;
 
 public partial class LogoDropdownMenuControl : UserControl, ILocalizable
 {

@@ -12,6 +12,7 @@ using GameLauncher.Services.Analytics;
 using AvaloniaBrireTro.Helpers;
 
 namespace GameLauncher.Views.Navigation;
+using App = global::GameLauncher.App;
 
 public partial class LogoDropdownMenuControl : Avalonia.Controls.UserControl, ILocalizable
 {

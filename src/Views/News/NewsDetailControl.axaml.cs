@@ -9,6 +9,7 @@ using GameLauncher.ViewModels.News;
 using GameLauncher.Localization;
 
 namespace GameLauncher.Views.News;
+using App = global::GameLauncher.App;
 
 public partial class NewsDetailControl : UserControl, INotifyPropertyChanged
 {

@@ -9,6 +9,7 @@ using GameLauncher;
 
 namespace GameLauncher.Views.News
 {
+    using App = global::GameLauncher.App;
     public partial class NewsSlideshowControl : UserControl
     {
         public bool navigationCompleted = false;

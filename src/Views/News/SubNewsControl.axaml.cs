@@ -4,6 +4,7 @@ using Avalonia.Markup.Xaml;
 using GameLauncher.ViewModels.News;
 
 namespace GameLauncher.Views.News;
+using App = global::GameLauncher.App;
 
 public partial class SubNewsControl : UserControl
 {

@@ -6,6 +6,7 @@ using Avalonia;
 using Avalonia.Media;
 
 namespace GameLauncher.Views.UI;
+using App = global::GameLauncher.App;
 
 public partial class DropDownMenuItem : UserControl
 {

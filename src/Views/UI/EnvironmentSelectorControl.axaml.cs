@@ -7,6 +7,7 @@ using GameLauncher.Localization;
 using GameLauncher.ViewModels.UI;
 
 namespace GameLauncher.Views.UI;
+using App = global::GameLauncher.App;
 
 public partial class EnvironmentSelectorControl : UserControl, ILocalizable
 {

@@ -2,6 +2,7 @@ using Avalonia.Controls;
 using GameLauncher.ViewModels.UI;
 
 namespace GameLauncher.Views.UI;
+using App = global::GameLauncher.App;
 
 public partial class MarkdownViewer : UserControl
 {

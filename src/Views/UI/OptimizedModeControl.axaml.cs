@@ -9,6 +9,7 @@ using System;
 using System.Reactive;
 
 namespace GameLauncher.Views.UI;
+using App = global::GameLauncher.App;
 
 public partial class OptimizedModeControl : UserControl, ILocalizable
 {

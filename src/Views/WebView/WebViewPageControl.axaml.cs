@@ -12,6 +12,7 @@ using Newtonsoft.Json;
 using GameLauncher;
 
 namespace GameLauncher.Views.WebView;
+using App = global::GameLauncher.App;
 
 /// <summary>
 /// Hosts an embedded WebView2 surface that loads a remote page described by a

@@ -15,6 +15,7 @@ using GameLauncher.Views.Dialogs;
 using ReactiveUI;
 
 namespace GameLauncher.Views.Windows;
+using App = global::GameLauncher.App;
 
 public partial class DlcManagerWindow : Window, ILocalizable
 {

@@ -26,6 +26,7 @@ using Avalonia;
 
 namespace GameLauncher.Models.Patcher.Manifest
 {
+    using App = global::GameLauncher.App;
     /// <summary>
     /// Static holder for the active launcher manifest and the startup sequence. All the properties
     /// below read CurrentManifest on each access and fall back to fixed defaults until a manifest
