@@ -7,18 +7,13 @@ using MsBox.Avalonia.Enums;
 using GameLauncher.Localization;
 using GameLauncher.Services;
 using GameLauncher.Services.CloudSaves;
-using GameLauncher.Services.Localization;
-using GameLauncher.Services.Media;
 using GameLauncher.Services.Navigation;
 using GameLauncher.Services.Patching;
 using GameLauncher.Services.UI;
 using GameLauncher.Services.Tiers;
 using GameLauncher.Services.Analytics;
-using GameLauncher.Services.UI.Messages;
-using GameLauncher.Services.Audio;
 using GameLauncher.Views;
 using GameLauncher.Views.App;
-using GameLauncher.Views.Common;
 using GameLauncher.Views.Downloads;
 using GameLauncher.Views.News;
 using GameLauncher.Views.Navigation;
@@ -39,7 +34,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Web;
-using GameLauncherCore.Utils;
 
 namespace GameLauncher
 {

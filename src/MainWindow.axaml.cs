@@ -30,7 +30,6 @@ using GameLauncher.Services.Patching;
 using GameLauncher.Services.News;
 using GameLauncher.Services.UI;
 using GameLauncher.Services.App;
-using GameLauncher.Services.Authentication;
 using GameLauncher.Services.LiveStatus;
 using GameLauncher.Services.Analytics;
 using GameLauncher.Services.Offline;

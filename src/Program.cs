@@ -12,7 +12,6 @@ using System.Security.Cryptography;
 using GameLauncher.Models;
 using GameLauncher.Models.Patcher;
 using GameLauncher.ViewModels;
-using GameLauncher.ViewModels.Sections;
 using GameLauncher.Helpers;
 using Sentry;
 using GameLauncher.Utilities;

@@ -2,7 +2,6 @@ using ReactiveUI;
 using System.Threading.Tasks;
 using System.Reactive;
 using System;
-using System.Reactive.Disposables.Fluent;
 using GameLauncher.ViewModels.Base;
 using GameLauncher.ViewModels.UI;
 using GameLauncher.Models;

@@ -3,7 +3,6 @@ using GameLauncher.API.Models.AppModel;
 using GameLauncher.Models.App;
 using GameLauncher.Models.App.Interfaces;
 using GameLauncher.Models.Discord;
-using GameLauncher.Models.Security;
 using GameLauncher.Services.Discord;
 using GameLauncher.Utilities;
 using System;

@@ -4,7 +4,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
-using GameLauncher.Services.Platform;
 
 namespace GameLauncher.Services.Firewall
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using GameLauncher.Models.License;
 
 namespace GameLauncher.Services.Licensing;
 

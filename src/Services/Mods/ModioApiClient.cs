@@ -7,8 +7,6 @@ using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
 using Avalonia.Threading;
-using GameLauncher.App.Classes;
-using GameLauncher.App.Classes.Interfaces;
 using GameLauncher.Models;
 using Newtonsoft.Json;
 

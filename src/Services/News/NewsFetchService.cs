@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using GameLauncher.Localization;
 using GameLauncher.Models;
 using GameLauncher.Models.App;
-using GameLauncher.Models.Cdn;
 using GameLauncher.Models.News;
 using GameLauncher.Models.Patcher;
 using Microsoft.Extensions.Logging;

@@ -7,12 +7,8 @@ using GameLauncher.Models;
 using GameLauncher.Models.App;
 using GameLauncher.Models.Downloads;
 using GameLauncher.Models.Patcher;
-using GameLauncher.Models.Security;
-using GameLauncher.Services.Api;
-using GameLauncher.Services.Authentication;
 using GameLauncher.Services.Configuration;
 using GameLauncher.Services.Dlc;
-using GameLauncher.Services.GameManager;
 using GameLauncher.Services.Patching;
 using Microsoft.Extensions.DependencyInjection;
 

@@ -1,14 +1,11 @@
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Threading;
-using GameLauncher.Models.App.Settings;
 using ReactiveUI;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Collections.Concurrent;
 using System.Net.Http;
-using GameLauncher.Services.Storage;
-using GameLauncher.Models.Storage;
 
 namespace GameLauncher.ViewModels.App
 {

@@ -1,6 +1,4 @@
-using GameLauncher.Models.App.Settings;
 using GameLauncher.Services.App;
-using GameLauncher.Services.Storage.Interfaces;
 using ReactiveUI;
 
 namespace GameLauncher.ViewModels.App

@@ -1,4 +1,3 @@
-using GameLauncher.Models.App.Settings;
 using ReactiveUI;
 
 namespace GameLauncher.ViewModels.App

@@ -1,10 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using GameLauncher.Models.App.Interfaces;
-using GameLauncher.Models.Shared;
 using GameLauncher.Services.App;
-using GameLauncher.Services.Storage;
-using GameLauncher.Utils;
 using GameLauncher.ViewModels.Base;
 using ReactiveUI;
 using System.Reactive;

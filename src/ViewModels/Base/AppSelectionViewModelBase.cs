@@ -3,7 +3,6 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Disposables;
 using System.Linq.Expressions;
-using System.Reactive.Disposables.Fluent;
 using ReactiveUI;
 
 namespace GameLauncher.ViewModels.Base

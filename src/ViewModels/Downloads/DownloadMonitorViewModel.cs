@@ -6,7 +6,6 @@ using Avalonia.Threading;
 using GameLauncher.Localization;
 using GameLauncher.Models.Downloads;
 using GameLauncher.Services.Download;
-using GameLauncher.Services.Settings;
 using GameLauncher.ViewModels.Base;
 using Microsoft.Extensions.Logging;
 

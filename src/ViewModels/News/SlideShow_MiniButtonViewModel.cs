@@ -1,6 +1,5 @@
 using System;
 using System.Reactive;
-using System.Reactive.Disposables.Fluent;
 using Avalonia.Media;
 using GameLauncher.ViewModels.Base;
 using ReactiveUI;

@@ -2,12 +2,10 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Layout;
 using GameLauncher.Models.Downloads;
-using GameLauncher.UI.Controls;
 using ReactiveUI;
 using Newtonsoft.Json;
 using GameLauncher.Localization;
 using Avalonia.Media;
-using GameLauncherCore.DownloadSystem.Models;
 using GameLauncher.Views;
 
 namespace GameLauncher.ViewModels.UI;

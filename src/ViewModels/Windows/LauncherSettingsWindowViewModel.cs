@@ -18,7 +18,6 @@ using GameLauncher.Services.Analytics;
 using GameLauncher.Services.Auth;
 using GameLauncher.Services.Session;
 using GameLauncher.Services.CloudSaves;
-using GameLauncher.Services.CloudSaves.Models;
 using Microsoft.Extensions.DependencyInjection;
 using ReactiveUI;
 

@@ -1,7 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Threading;
-using GameLauncher.Launcher;
 using GameLauncher.Localization;
+using GameLauncher.Models.Patcher;
 using GameLauncher.Models.App;
 using GameLauncher.ViewModels.App;
 using GameLauncher.Views.Navigation;

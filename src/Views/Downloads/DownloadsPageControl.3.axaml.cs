@@ -18,21 +18,12 @@ using Avalonia.Media.Imaging;
 using Avalonia.Media.Transformation;
 using Avalonia.Platform.Storage;
 using GameLauncher.Controls;
-using GameLauncher.Extensions.Games.Types;
 using GameLauncher.Localization;
-using GameLauncher.ViewModels.Settings;
 using GameLauncher.Views.App;
 using GameLauncher.Views.UI;
-using GameLauncherCore.HttpClients;
-using GameLauncherCore.Services;
-using GameLauncherCore.Services.Manifest;
 using Projektanker.Icons.Avalonia;
 using GameLauncher.ViewModels.Downloads;
-using GameLauncher.ViewModels.Downloads.Services;
-using GameLauncher.Custom;
 using GameLauncher.Services;
-using GameLauncher.ViewModels.Services;
-using GameLauncher.Extensions.Downloads;
 using Newtonsoft.Json;
 
 namespace GameLauncher.Views.Downloads

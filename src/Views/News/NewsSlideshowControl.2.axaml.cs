@@ -16,7 +16,6 @@ using Avalonia.Media.Imaging;
 using Avalonia.Media.Immutable;
 using Avalonia.Styling;
 using Avalonia.Threading;
-using GameLauncher.Launching;
 using GameLauncher.Localization;
 using GameLauncher.ViewModels;
 using GameLauncher.Views.UI;

@@ -1,16 +1,10 @@
 using Avalonia.Controls.ApplicationLifetimes;
-using GameLauncher.API.Services.Profiles;
 using GameLauncher.Helpers;
 using GameLauncher.Localization;
-using GameLauncher.Services.Authentication;
-using GameLauncher.Services.Authentication.Interfaces;
 using GameLauncher.Services.Connectivity;
 using GameLauncher.Services.Dialog;
 using GameLauncher.Services.Configuration;
-using GameLauncher.Services.Marketplace;
-using GameLauncher.Services.Profiles;
 using GameLauncher.Models.Patcher.Manifest;
-using GameLauncher.Utils;
 using GameLauncher.Models.Window;
 using GameLauncher.Views.Dialogs;
 using DiscordRPC;
