@@ -1,6 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Threading;
-using GameLauncher.Launcher;
+using GameLauncher.Models.Patcher;
 using GameLauncher.Localization;
 using GameLauncher.Models.App;
 using GameLauncher.ViewModels.App;

@@ -217,99 +217,6 @@ namespace GameLauncher.Views.UI
     }
     public partial class AppLinksControl : UserControl, ILocalizable
     {
-        public AppLinksControl()
-        {
-            InitializeComponent();
-
-            _service = new AppLinksService(new AppLinksConfig
-            {
-                ConfigUrl = "https://links.example/storeurlchanger-publish.json",
-                CacheFile = "config/applinks_config.json",
-                LocalFallback = "storeurlchanger-publish.json",
-                TimeoutSeconds = 10,
-                Debug = false
-            });
-        }
-
-        private readonly AppLinksService _service;
-
-        private string _appName = "EvmeRo";
-
-        protected override void OnAttachedToVisualTree(VisualTreeAttachmentEventArgs e)
-        {
-            base.OnAttachedToVisualTree(e);
-
-            // Links start hidden until the asynchronous lookup decides. This avoids a flash of
-            // links that have no address.
-            WebsiteLink.IsVisible = false;
-            SupportLink.IsVisible = false;
-            CustomExternalLinkLink.IsVisible = false;
-            CustomExternalLink2Link.IsVisible = false;
-            CustomExternalLink3Link.IsVisible = false;
-            CustomExternalLink4Link.IsVisible = false;
-            CustomExternalLink5Link.IsVisible = false;
-            PrivacyPolicyLink.IsVisible = false;
-            TermsOfServiceLink.IsVisible = false;
-            MyAccountLink.IsVisible = false;
-            StoreLink.IsVisible = false;
-
-            // Fire-and-forget. It resumes on the UI thread after the await, and any exception it
-            // throws is not observed here.
-            _ = UpdateLinkVisibility();
-
-            // Registered only while attached and unregistered on detach, so a detached control is
-            // not kept alive by the manager.
-            LocalizationManager.Instance.RegisterControl(this);
-        }
-
-        protected override void OnDetachedFromVisualTree(VisualTreeAttachmentEventArgs e)
-        {
-            base.OnDetachedFromVisualTree(e);
-
-            LocalizationManager.Instance.UnregisterControl(this);
-        }
-
-        #region Generated Properties
-
-        public string WebsiteLinkTooltip => LocalizationManager.Instance["Nav_Website"];
-
-        public string PatchNotesLinkTooltip => LocalizationManager.Instance["Nav_PatchNotes"];
-
-        public string SupportLinkTooltip => LocalizationManager.Instance["Nav_Support"];
-
-        public string ForumsLinkTooltip => LocalizationManager.Instance["Nav_Forums"];
-
-        public string PrivacyPolicyLinkTooltip => LocalizationManager.Instance["Nav_PrivacyPolicy"];
-
-        public string TermsOfServiceLinkTooltip => LocalizationManager.Instance["Nav_TermsOfService"];
-
-        public string ReportBugLinkTooltip => LocalizationManager.Instance["Nav_ReportABug"];
-
-        public string MyAccountLinkTooltip => LocalizationManager.Instance["Nav_MyAccount"];
-
-        public string StoreLinkTooltip => LocalizationManager.Instance["Nav_Store"];
-
-        #endregion
-
-        /// <summary>
-        /// Only Support, Privacy and Terms depend on the fetched config. The custom, account and
-        /// store links are forced hidden on every refresh.
-        /// </summary>
-        public async Task UpdateLinkVisibility()
-        {
-            var (supportResult, termsResult, privacyResult) = await _service.GetAllLinksAsync(_appName);
-            SupportLink.IsVisible = !string.IsNullOrEmpty(supportResult);
-            CustomExternalLinkLink.IsVisible = false;
-            CustomExternalLink2Link.IsVisible = false;
-            CustomExternalLink3Link.IsVisible = false;
-            CustomExternalLink4Link.IsVisible = false;
-            CustomExternalLink5Link.IsVisible = false;
-            PrivacyPolicyLink.IsVisible = !string.IsNullOrEmpty(privacyResult);
-            TermsOfServiceLink.IsVisible = !string.IsNullOrEmpty(termsResult);
-            MyAccountLink.IsVisible = false;
-            StoreLink.IsVisible = false;
-        }
-
         private Border WebsiteLink = null!;
         private Border PatchNotesLink = null!;
         private Border SupportLink = null!;
@@ -357,7 +264,7 @@ namespace GameLauncher.Views.UI
 
         /// <summary>
         /// The key drives the names of the DataContext bindings. For example, key "Support" binds
-        /// IsSupportVisible, SupportText and SupportColor. It also binds SupportIcon when no fixed
+        /// SupportVisible, SupportText and SupportForeground. It also binds SupportIcon when no fixed
         /// icon is given.
         /// </summary>
         private static Border AddLink(Panel parent, NameScope nameScope, string name, string key, string? iconValue, string tooltipPath, EventHandler<PointerPressedEventArgs> onPressed)
@@ -368,15 +275,15 @@ namespace GameLauncher.Views.UI
             // control and completed.
             nameScope.Register(name, link);
             link.Classes.Add("project-link");
-            // The "large" class follows the DataContext's IsLarge. The same binding is repeated on
+            // The "large" class follows the DataContext's UseLargeButtons. The same binding is repeated on
             // the icon and the text, so all three resize together.
-            link.BindClass("large", new Binding("IsLarge"), null);
+            link.BindClass("large", new Binding("UseLargeButtons"), null);
             link.AddHandler(InputElement.PointerPressedEvent, onPressed, RoutingStrategies.Direct | RoutingStrategies.Bubble);
             // The tooltip text comes from DesktopTooltips.Instance, not from the DataContext.
             // tooltipPath is a property path on that object.
             link.Bind(ToolTip.TipProperty, new Binding(tooltipPath) { Source = DesktopTooltips.Instance });
             // Setting IsVisible directly later replaces this binding's value on the element.
-            link.Bind(Visual.IsVisibleProperty, new Binding($"Is{key}Visible"));
+            link.Bind(Visual.IsVisibleProperty, new Binding($"{key}Visible"));
 
             var content = new StackPanel { Orientation = Orientation.Horizontal };
             link.Child = content;
@@ -395,15 +302,15 @@ namespace GameLauncher.Views.UI
             }
             icon.Margin = new Thickness(0, 0, 8, 0);
             icon.Classes.Add("project-link-icon");
-            icon.BindClass("large", new Binding("IsLarge"), null);
-            icon.Bind(Icon.ForegroundProperty, new Binding($"{key}Color"));
+            icon.BindClass("large", new Binding("UseLargeButtons"), null);
+            icon.Bind(Icon.ForegroundProperty, new Binding($"{key}Foreground"));
 
             var text = new TextBlock();
             content.Children.Add(text);
             text.Bind(TextBlock.TextProperty, new Binding($"{key}Text"));
             text.Classes.Add("project-link-text");
-            text.BindClass("large", new Binding("IsLarge"), null);
-            text.Bind(TextBlock.ForegroundProperty, new Binding($"{key}Color"));
+            text.BindClass("large", new Binding("UseLargeButtons"), null);
+            text.Bind(TextBlock.ForegroundProperty, new Binding($"{key}Foreground"));
 
             // A trailing small external-link glyph marks every entry as opening outside the
             // launcher.
