@@ -16,7 +16,6 @@ using Avalonia.Media.Imaging;
 using Avalonia.Media.Immutable;
 using Avalonia.Styling;
 using Avalonia.Threading;
-using GameLauncher.Launching;
 using GameLauncher.Localization;
 using GameLauncher.ViewModels;
 using GameLauncher.Views.UI;
@@ -371,7 +370,7 @@ public partial class NewsSlideshowControl : UserControl
         navigationIndicators.Bind(Visual.IsVisibleProperty, new Binding("ShowSlideshowControls"));
         // Indicator panel, styles and item template are set on the same list box, so each news
         // element renders as one styled indicator border rather than as default list text.
-        navigationIndicators.ItemsPanel = new FuncTemplate<Panel?>(BuildNavigationIndicatorsPanel);
+        navigationIndicators.ItemsPanel = NavigationIndicatorsPanelTemplate;
         AddNavigationIndicatorStyles(navigationIndicators);
         navigationIndicators.ItemTemplate = new FuncDataTemplate<object>((item, scope) => BuildNavigationIndicator());
         slideShowContent.Children.Add(navigationIndicators);
@@ -380,7 +379,31 @@ public partial class NewsSlideshowControl : UserControl
         // registered, so names looked up by the handlers resolve against the finished tree.
         NameScope.SetNameScope(this, nameScope);
         nameScope.Complete();
+
+        News = nameScope.Find<Grid>("News")!;
+        news_Image = nameScope.Find<Image>("news_Image")!;
+        news_ImageHorizontal = nameScope.Find<Image>("news_ImageHorizontal")!;
+        this.stackPanel = nameScope.Find<StackPanel>("stackPanel")!;
+        News_Video_SideBySide = nameScope.Find<Border>("News_Video_SideBySide")!;
+        News_Video_Horizontal = nameScope.Find<Border>("News_Video_Horizontal")!;
+        SlideShow_Content = nameScope.Find<StackPanel>("SlideShow_Content")!;
+        SlideShow_Button = nameScope.Find<Button>("SlideShow_Button")!;
+        SlideShow_NavigationIndicators = nameScope.Find<ListBox>("SlideShow_NavigationIndicators")!;
+        News_Actual_Content = nameScope.Find<MarkdownViewer>("News_Actual_Content")!;
+        NewsHoverOverlay = nameScope.Find<Border>("NewsHoverOverlay")!;
+        NewsImageHoverOverlay_SideBySide = nameScope.Find<Border>("NewsImageHoverOverlay_SideBySide")!;
+        NewsImageHoverOverlay_Horizontal = nameScope.Find<Border>("NewsImageHoverOverlay_Horizontal")!;
     }
+
+    // Named elements the code-behind uses (the tree has no markup, so no generated fields).
+    private Grid News = null!;
+    private Image news_Image = null!, news_ImageHorizontal = null!;
+    private StackPanel stackPanel = null!, SlideShow_Content = null!;
+    private Border News_Video_SideBySide = null!, News_Video_Horizontal = null!;
+    private Border NewsHoverOverlay = null!, NewsImageHoverOverlay_SideBySide = null!, NewsImageHoverOverlay_Horizontal = null!;
+    private Button SlideShow_Button = null!;
+    private ListBox SlideShow_NavigationIndicators = null!;
+    private MarkdownViewer News_Actual_Content = null!;
 
     /// <summary>
     /// Clears the list box's own item padding, margin and selection background so only the

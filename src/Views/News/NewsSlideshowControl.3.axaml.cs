@@ -22,10 +22,10 @@ public partial class NewsSlideshowControl : UserControl
 
     private IDataTemplate CreateNavigationIndicatorTemplate()
     {
-        return new FuncDataTemplate<object>((_, _) => CreateNavigationIndicator());
+        return new FuncDataTemplate<object>((_, _) => BuildNavigationIndicator());
     }
 
-    private Control CreateNavigationIndicator()
+    private Control BuildNavigationIndicator()
     {
         // Looked up once per indicator; the binding holds the scope weakly, so the indicators do
         // not keep this control's name scope alive.

@@ -79,7 +79,7 @@ namespace GameLauncher.Views.News
 
         public NewsSlideshowControl()
         {
-            InitializeComponent();
+            BuildLayout();
             
             // Agregar diagnóstico básico pero útil
             Loaded += (s, e) =>
