@@ -230,6 +230,18 @@ public partial class SignInWindow : Window, ILocalizable
         {
             // Mark that authentication was successful
             _authenticationCompletionSource.TrySetResult(true);
+            (App.ServiceProvider?.GetService(typeof(GameLauncher.Services.Discord.IDiscordPresenceManager)) as GameLauncher.Services.Discord.IDiscordPresenceManager)?.SetLauncherIdlePresence();
+            AuthenticationCompleted?.Invoke(this, EventArgs.Empty);
+
+            // Outside the startup flow (signing in again after a sign-out) a new main window
+            // replaces this one; the startup flow opens its own after AuthenticationTask.
+            if (!IsStartupAuthenticationFlow)
+            {
+                var mainWindow = new MainWindow();
+                if (Avalonia.Application.Current?.ApplicationLifetime is Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime desktop)
+                    desktop.MainWindow = mainWindow;
+                mainWindow.Show();
+            }
 
             // Close the window
             Close();
@@ -308,10 +320,7 @@ public partial class SignInWindow : Window, ILocalizable
             // tab. Otherwise the external URL opens. If the URL is blank, nothing happens.
             if (LauncherManifestFunctions.IsPrivacyPolicyIntegrated)
             {
-                AnalyticsService.TrackUiClick(
-                    elementId: "link-misc",
-                    zoneParent: "signin-privacy",
-                    label: "Privacy Policy (Sign In, Integrated)");
+                AnalyticsService.TrackUiClick("link-misc", "signin-privacy", "Privacy Policy (Sign In, Integrated)");
                 OpenLauncherSettings("privacypolicy");
                 return;
             }
@@ -319,7 +328,7 @@ public partial class SignInWindow : Window, ILocalizable
             if (!string.IsNullOrWhiteSpace(LauncherManifestFunctions.PrivacyPolicyUrl))
             {
                 Utility.OpenURL(LauncherManifestFunctions.PrivacyPolicyUrl!,
-                    elementId: "link-misc", zoneParent: "signin-privacy", label: "Privacy Policy (Sign In)");
+                    "link-misc", "signin-privacy", "Privacy Policy (Sign In)");
             }
         }
         catch (Exception ex)
@@ -338,10 +347,7 @@ public partial class SignInWindow : Window, ILocalizable
 
             if (LauncherManifestFunctions.IsTermsOfServiceIntegrated)
             {
-                AnalyticsService.TrackUiClick(
-                    elementId: "link-misc",
-                    zoneParent: "signin-terms",
-                    label: "Terms of Service (Sign In, Integrated)");
+                AnalyticsService.TrackUiClick("link-misc", "signin-terms", "Terms of Service (Sign In, Integrated)");
                 OpenLauncherSettings("termsofservice");
                 return;
             }
@@ -349,7 +355,7 @@ public partial class SignInWindow : Window, ILocalizable
             if (!string.IsNullOrWhiteSpace(LauncherManifestFunctions.TermsOfServiceUrl))
             {
                 Utility.OpenURL(LauncherManifestFunctions.TermsOfServiceUrl!,
-                    elementId: "link-misc", zoneParent: "signin-terms", label: "Terms of Service (Sign In)");
+                    "link-misc", "signin-terms", "Terms of Service (Sign In)");
             }
         }
         catch (Exception ex)
