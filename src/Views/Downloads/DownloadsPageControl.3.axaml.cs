@@ -18,22 +18,12 @@ using Avalonia.Media.Imaging;
 using Avalonia.Media.Transformation;
 using Avalonia.Platform.Storage;
 using GameLauncher.Controls;
-using GameLauncher.Extensions.Games.Types;
 using GameLauncher.Localization;
-using GameLauncher.ViewModels.Settings;
 using GameLauncher.Views.App;
 using GameLauncher.Views.UI;
-using GameLauncherCore.HttpClients;
-using GameLauncherCore.Services;
-using GameLauncherCore.Services.Manifest;
 using Projektanker.Icons.Avalonia;
 using GameLauncher.ViewModels.Downloads;
-using GameLauncher.ViewModels.Downloads.Services;
-using GameLauncher.Custom;
 using GameLauncher.Services;
-using GameLauncher.ViewModels.Services;
-using GameLauncher.Extensions.Downloads;
-using Newtonsoft.Json;
 
 namespace GameLauncher.Views.Downloads
 {
@@ -126,7 +116,7 @@ namespace GameLauncher.Views.Downloads
                 CornerRadius = new CornerRadius(0)
             });
             BindResource(GameStatusCard, Border.BackgroundProperty, "GlassBackground");
-            BindProperty(GameStatusCard, Visual.IsVisibleProperty, "IsGameSelected");
+            BindProperty(GameStatusCard, Visual.IsVisibleProperty, "ShowNoActiveDownloadsCard");
             mainPanel.Children.Add(GameStatusCard);
 
             var cardGrid = new Grid { RowDefinitions = new RowDefinitions("310,Auto") };
@@ -234,7 +224,7 @@ namespace GameLauncher.Views.Downloads
                 MaxWidth = 600,
                 Effect = CreateShadow(8, 0.8, 2)
             };
-            BindProperty(gameTitle, TextBlock.TextProperty, "SelectedGameName");
+            BindProperty(gameTitle, TextBlock.TextProperty, "CurrentGameTitle");
             titleRow.Children.Add(gameTitle);
 
             var descriptionPanel = new StackPanel
@@ -256,7 +246,7 @@ namespace GameLauncher.Views.Downloads
                 Opacity = 0.9,
                 Effect = CreateShadow(6, 0.6, 1)
             };
-            BindProperty(gameDescription, TextBlock.TextProperty, "SelectedGameDescription");
+            BindProperty(gameDescription, TextBlock.TextProperty, "CurrentGameDescription");
             descriptionPanel.Children.Add(gameDescription);
 
             // Info bar at the bottom of the banner
@@ -288,7 +278,7 @@ namespace GameLauncher.Views.Downloads
                 BorderThickness = new Thickness(1),
                 CornerRadius = new CornerRadius(12)
             });
-            BindProperty(StatusBadgeBorder, Border.BackgroundProperty, "StatusBadgeBackgroundColor", colorToBrush);
+            BindProperty(StatusBadgeBorder, Border.BackgroundProperty, "StatusBadgeBorderBackgroundColor", colorToBrush);
             BindProperty(StatusBadgeBorder, Border.BorderBrushProperty, "StatusBadgeBorderColor", colorToBrush);
             infoLeft.Children.Add(StatusBadgeBorder);
 
@@ -311,7 +301,7 @@ namespace GameLauncher.Views.Downloads
                 FontWeight = FontWeight.SemiBold
             });
             BindProperty(StatusBadgeText, TextBlock.ForegroundProperty, "StatusBadgeTextColor", colorToBrush);
-            BindProperty(StatusBadgeText, TextBlock.TextProperty, "StatusBadgeLabel");
+            BindProperty(StatusBadgeText, TextBlock.TextProperty, "StatusBadgeText");
             badgeContent.Children.Add(StatusBadgeText);
 
             var platformPanel = new StackPanel
@@ -338,7 +328,7 @@ namespace GameLauncher.Views.Downloads
                 FontSize = 11,
                 Foreground = textPrimary
             };
-            BindProperty(platformText, TextBlock.TextProperty, "PlatformText");
+            BindProperty(platformText, TextBlock.TextProperty, "PlatformsText");
             platformPanel.Children.Add(platformText);
 
             platformPanel.Children.Add(new Border
@@ -415,7 +405,7 @@ namespace GameLauncher.Views.Downloads
             {
                 ColumnDefinitions = new ColumnDefinitions("*,Auto")
             });
-            BindProperty(DownloadProgressSection, Visual.IsVisibleProperty, "IsDownloadActive");
+            BindProperty(DownloadProgressSection, Visual.IsVisibleProperty, "HasActiveDownload");
             statusArea.Children.Add(DownloadProgressSection);
 
             var progressCards = new StackPanel { Margin = new Thickness(0, 0, 20, 0) };
@@ -423,10 +413,10 @@ namespace GameLauncher.Views.Downloads
             DownloadProgressSection.Children.Add(progressCards);
 
             DownloadProgressLabel = Register(nameScope, "DownloadProgressLabel", CreateProgressLabel());
-            BindProperty(DownloadProgressLabel, TextBlock.TextProperty, "DownloadProgressLabelText");
+            BindProperty(DownloadProgressLabel, TextBlock.TextProperty, "DownloadProgressLabel");
 
             DownloadProgressText = Register(nameScope, "DownloadProgressText", CreateProgressDetails());
-            BindProperty(DownloadProgressText, TextBlock.TextProperty, "DownloadProgressDetails");
+            BindProperty(DownloadProgressText, TextBlock.TextProperty, "DownloadProgressText");
 
             DownloadProgressPercentText = Register(nameScope, "DownloadProgressPercentText", new TextBlock
             {
@@ -435,21 +425,21 @@ namespace GameLauncher.Views.Downloads
                 FontWeight = FontWeight.Bold,
                 Foreground = Brushes.White
             });
-            BindProperty(DownloadProgressPercentText, TextBlock.TextProperty, "DownloadProgressPercentage");
+            BindProperty(DownloadProgressPercentText, TextBlock.TextProperty, "DownloadProgressPercentText");
 
             DownloadProgressBar = Register(nameScope, "DownloadProgressBar", CreateProgressBar());
             BindResource(DownloadProgressBar, TemplatedControl.ForegroundProperty, "ThemePrimaryColor");
-            BindProperty(DownloadProgressBar, RangeBase.ValueProperty, "DownloadProgressValue");
+            BindProperty(DownloadProgressBar, RangeBase.ValueProperty, "DownloadProgress");
 
             var downloadCard = CreateProgressCard("ThemePrimaryColor", "fa-download", DownloadProgressLabel, DownloadProgressText, DownloadProgressPercentText, DownloadProgressBar);
             downloadCard.Margin = new Thickness(0, 0, 0, 15);
             progressCards.Children.Add(downloadCard);
 
             InstallProgressLabel = Register(nameScope, "InstallProgressLabel", CreateProgressLabel());
-            BindProperty(InstallProgressLabel, TextBlock.TextProperty, "InstallProgressLabelText");
+            BindProperty(InstallProgressLabel, TextBlock.TextProperty, "InstallProgressLabel");
 
             InstallProgressText = Register(nameScope, "InstallProgressText", CreateProgressDetails());
-            BindProperty(InstallProgressText, TextBlock.TextProperty, "InstallProgressDetails");
+            BindProperty(InstallProgressText, TextBlock.TextProperty, "InstallProgressText");
 
             var installCheckIcon = new Icon
             {
@@ -462,7 +452,7 @@ namespace GameLauncher.Views.Downloads
 
             InstallProgressBar = Register(nameScope, "InstallProgressBar", CreateProgressBar());
             BindResource(InstallProgressBar, TemplatedControl.ForegroundProperty, "SuccessGreen");
-            BindProperty(InstallProgressBar, RangeBase.ValueProperty, "InstallProgressValue");
+            BindProperty(InstallProgressBar, RangeBase.ValueProperty, "InstallProgress");
 
             progressCards.Children.Add(CreateProgressCard("SuccessGreen", "fa-cog", InstallProgressLabel, InstallProgressText, installCheckIcon, InstallProgressBar));
 
@@ -510,13 +500,13 @@ namespace GameLauncher.Views.Downloads
                 Margin = new Thickness(0, 0, 10, 0),
                 FontSize = 16
             });
-            BindProperty(StatusMessageIcon, Icon.ValueProperty, "StatusIcon");
+            BindProperty(StatusMessageIcon, Icon.ValueProperty, "StatusIconValue");
             BindProperty(StatusMessageIcon, TemplatedControl.ForegroundProperty, "StatusIconColor", colorToBrush);
             StatusMessage.Inlines.Add(StatusMessageIcon);
             StatusMessage.Inlines.Add(" ");
 
             StatusMessageText = Register(nameScope, "StatusMessageText", new Run());
-            BindProperty(StatusMessageText, Run.TextProperty, "StatusMessageTitle");
+            BindProperty(StatusMessageText, Run.TextProperty, "StatusMessageText");
             StatusMessage.Inlines.Add(StatusMessageText);
 
             StatusDescription = Register(nameScope, "StatusDescription", new TextBlock
@@ -546,7 +536,7 @@ namespace GameLauncher.Views.Downloads
                 CornerRadius = new CornerRadius(8)
             });
             BindResource(NoGameSelectedCard, Border.BackgroundProperty, "GlassBackground");
-            BindProperty(NoGameSelectedCard, Visual.IsVisibleProperty, "IsNoGameSelected");
+            BindProperty(NoGameSelectedCard, Visual.IsVisibleProperty, "ShowNoGameSelectedCard");
             mainPanel.Children.Add(NoGameSelectedCard);
 
             var noGameContent = new StackPanel
@@ -571,7 +561,7 @@ namespace GameLauncher.Views.Downloads
                 FontWeight = FontWeight.SemiBold,
                 Foreground = textPrimary
             };
-            BindProperty(noGameTitle, TextBlock.TextProperty, "NoGameSelectedTitle");
+            BindProperty(noGameTitle, TextBlock.TextProperty, "NoGameSelectedText");
             noGameContent.Children.Add(noGameTitle);
 
             var noGameDescription = new TextBlock
@@ -581,7 +571,7 @@ namespace GameLauncher.Views.Downloads
                 FontSize = 13,
                 Foreground = textSecondary
             };
-            BindProperty(noGameDescription, TextBlock.TextProperty, "NoGameSelectedDescription");
+            BindProperty(noGameDescription, TextBlock.TextProperty, "SelectGameText");
             noGameContent.Children.Add(noGameDescription);
 
             // Download queue
@@ -608,7 +598,7 @@ namespace GameLauncher.Views.Downloads
                 Foreground = textSecondary,
                 Opacity = 0.9
             };
-            BindProperty(queueHeader, TextBlock.TextProperty, "QueueHeaderText");
+            BindProperty(queueHeader, TextBlock.TextProperty, "NextInQueueText");
             QueueSection.Children.Add(queueHeader);
 
             QueueItemsList = Register(nameScope, "QueueItemsList", new ItemsControl
@@ -665,7 +655,7 @@ namespace GameLauncher.Views.Downloads
                 FontWeight = FontWeight.SemiBold,
                 Foreground = textPrimary
             };
-            BindProperty(completedTitle, TextBlock.TextProperty, "CompletedHeaderText");
+            BindProperty(completedTitle, TextBlock.TextProperty, "CompletedText");
             completedTitlePanel.Children.Add(completedTitle);
 
             var clearAllText = new TextBlock
@@ -694,7 +684,7 @@ namespace GameLauncher.Views.Downloads
                 Margin = new Thickness(0),
                 ItemTemplate = new FuncDataTemplate<CompletedDownloadItem>((item, scope) => CreateCompletedItemView())
             });
-            BindProperty(CompletedItemsList, Visual.IsVisibleProperty, "HasCompletedItems");
+            BindProperty(CompletedItemsList, Visual.IsVisibleProperty, "ShowCompletedList");
             CompletedSection.Children.Add(CompletedItemsList);
 
             EmptyCompletedCard = Register(nameScope, "EmptyCompletedCard", new Border
@@ -705,7 +695,7 @@ namespace GameLauncher.Views.Downloads
                 BorderThickness = new Thickness(1, 0, 1, 1),
                 CornerRadius = new CornerRadius(0, 0, 8, 8)
             });
-            BindProperty(EmptyCompletedCard, Visual.IsVisibleProperty, "HasNoCompletedItems");
+            BindProperty(EmptyCompletedCard, Visual.IsVisibleProperty, "ShowEmptyCompletedMessage");
             CompletedSection.Children.Add(EmptyCompletedCard);
 
             var emptyContent = new StackPanel
@@ -733,7 +723,7 @@ namespace GameLauncher.Views.Downloads
                 Foreground = textSecondary,
                 Opacity = 0.8
             };
-            BindProperty(emptyText, TextBlock.TextProperty, "EmptyCompletedText");
+            BindProperty(emptyText, TextBlock.TextProperty, "NoCompletedYetText");
             emptyContent.Children.Add(emptyText);
 
             // Network and disk statistics overlay
@@ -747,16 +737,16 @@ namespace GameLauncher.Views.Downloads
             rootGrid.Children.Add(statsPanel);
 
             NetworkSpeedText = Register(nameScope, "NetworkSpeedText", CreateStatValue(SolidBrush("#FF00D9FF")));
-            BindProperty(NetworkSpeedText, TextBlock.TextProperty, "NetworkSpeed");
-            statsPanel.Children.Add(CreateStatCard(new Thickness(0, 0, 12, 0), "fa-arrow-down", SolidBrush("#FF00D9FF"), "NetworkSpeedLabel", NetworkSpeedText));
+            BindProperty(NetworkSpeedText, TextBlock.TextProperty, "NetworkSpeedText");
+            statsPanel.Children.Add(CreateStatCard(new Thickness(0, 0, 12, 0), "fa-arrow-down", SolidBrush("#FF00D9FF"), "NetworkText", NetworkSpeedText));
 
             PeakSpeedText = Register(nameScope, "PeakSpeedText", CreateStatValue(Brushes.White));
-            BindProperty(PeakSpeedText, TextBlock.TextProperty, "PeakSpeed");
-            statsPanel.Children.Add(CreateStatCard(new Thickness(0, 0, 12, 0), "fa-signal", SolidBrush("#FFB0BEC5"), "PeakSpeedLabel", PeakSpeedText));
+            BindProperty(PeakSpeedText, TextBlock.TextProperty, "PeakSpeedText");
+            statsPanel.Children.Add(CreateStatCard(new Thickness(0, 0, 12, 0), "fa-signal", SolidBrush("#FFB0BEC5"), "PeakSpeedLabelText", PeakSpeedText));
 
             DiskUsageText = Register(nameScope, "DiskUsageText", CreateStatValue(Brushes.White));
-            BindProperty(DiskUsageText, TextBlock.TextProperty, "DiskUsage");
-            statsPanel.Children.Add(CreateStatCard(new Thickness(0), "fa-database", SolidBrush("#FFB0BEC5"), "DiskUsageLabel", DiskUsageText));
+            BindProperty(DiskUsageText, TextBlock.TextProperty, "DiskUsageText");
+            statsPanel.Children.Add(CreateStatCard(new Thickness(0), "fa-database", SolidBrush("#FFB0BEC5"), "DiskUsageLabelText", DiskUsageText));
 
             NameScope.SetNameScope(this, nameScope);
             nameScope.Complete();
@@ -976,149 +966,21 @@ namespace GameLauncher.Views.Downloads
             return card;
         }
 
-        private static string GetQueueItemIdentity(QueueItem item)
-        {
-            // Identity precedence is DownloadKey, then Id, then ContentId. Blank values are
-            // skipped. The result is null for a null item or when all three are blank.
-            if (!string.IsNullOrWhiteSpace(item?.DownloadKey))
-            {
-                return item.DownloadKey;
-            }
+        private static IValueConverter CreateColorToBrushConverter() => new GameLauncher.Converters.ColorToBrushConverter();
 
-            return !string.IsNullOrWhiteSpace(item?.Id) ? item.Id : item?.ContentId;
-        }
+        private static IBrush CreateTextPrimaryBrush() => new ImmutableSolidColorBrush(0xFFFFFFFF);
 
-        private static string GetNormalizedVersion(string version)
-        {
-            return ManifestVersionUtils.NormalizeVersion(version);
-        }
+        private static IBrush CreateTextSecondaryBrush() => new ImmutableSolidColorBrush(0xB3FFFFFF);
 
         /// <summary>
-        /// False when either side is missing. Otherwise true if any game key equals any queue item
-        /// key, ignoring case.
+        /// One queued download (a DownloadQueueItem): the game's title.
         /// </summary>
-        private bool IsQueueItemForCurrentGame(QueueItem item)
+        private Control CreateQueueItemView()
         {
-            if (item == null || selectedGame == null)
-            {
-                return false;
-            }
-
-            HashSet<string> gameKeys = GetGameMatchKeys(selectedGame);
-            HashSet<string> itemKeys = GetQueueItemMatchKeys(item);
-            return gameKeys.Overlaps(itemKeys);
-        }
-
-        /// <summary>
-        /// Collects every identifier a queue entry might use for this game. Blank fields add
-        /// nothing. With no usable field the set is empty and can never overlap.
-        /// </summary>
-        private static HashSet<string> GetGameMatchKeys(GameLauncher.ViewModels.Downloads.GameItem game)
-        {
-            var keys = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-
-            if (!string.IsNullOrWhiteSpace(game?.Guid))
-            {
-                keys.Add(game.Guid);
-            }
-
-            if (!string.IsNullOrWhiteSpace(game?.Name))
-            {
-                // Names are stored with the "oath-rift-" prefix so they line up with queue
-                // identifiers written in that form. For example, Name "Foo" becomes
-                // "oath-rift-Foo".
-                keys.Add($"oath-rift-{game.Name}");
-            }
-
-            if (!string.IsNullOrWhiteSpace(game?.HiddenName))
-            {
-                keys.Add($"oath-rift-{game.HiddenName}");
-            }
-
-            if (!string.IsNullOrWhiteSpace(game?.ManifestContentId))
-            {
-                keys.Add(game.ManifestContentId);
-            }
-
-            if (!string.IsNullOrWhiteSpace(game?.GameIdentifier))
-            {
-                keys.Add(game.GameIdentifier);
-            }
-
-            return keys;
-        }
-
-        /// <summary>
-        /// Gathers the raw, normalized and slug form of each queue identifier, so a match succeeds
-        /// whichever form the game side holds.
-        /// </summary>
-        private static HashSet<string> GetQueueItemMatchKeys(QueueItem item)
-        {
-            var keys = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-
-            AddQueueItemMatchKey(keys, item?.DownloadKey);
-            AddQueueItemMatchKey(keys, item?.ContentId);
-            AddQueueItemMatchKey(keys, item?.Id);
-
-            if (!string.IsNullOrWhiteSpace(item?.Id))
-            {
-                // Only the first two '|' segments are used. "a|b|c" adds "a" and "b" but not "c".
-                // An Id without '|' yields itself again, which the set ignores.
-                string[] parts = item.Id.Split('|');
-                AddQueueItemMatchKey(keys, parts[0]);
-                if (parts.Length > 1)
-                {
-                    AddQueueItemMatchKey(keys, parts[1]);
-                }
-            }
-
-            return keys;
-        }
-
-        /// <summary>
-        /// Adds the value as given plus its two derived forms. A blank input adds nothing, and a
-        /// blank derived form is not added.
-        /// </summary>
-        private static void AddQueueItemMatchKey(HashSet<string> keys, string value)
-        {
-            if (string.IsNullOrWhiteSpace(value))
-            {
-                return;
-            }
-
-            keys.Add(value);
-
-            string normalized = ManifestContentVersionResolver.NormalizeMatchKey(value);
-            if (!string.IsNullOrWhiteSpace(normalized))
-            {
-                keys.Add(normalized);
-            }
-
-            string slug = ManifestContentVersionResolver.NormalizeArchiveIdentifier(value);
-            if (!string.IsNullOrWhiteSpace(slug))
-            {
-                keys.Add(slug);
-            }
-        }
-
-        /// <summary>
-        /// The first attempt uses default settings. On any exception it retries once with explicit
-        /// settings. An exception from the retry is not caught and reaches the caller.
-        /// </summary>
-        private static ManifestGameData DeserializeDownloadedManifest(string json)
-        {
-            try
-            {
-                return JsonConvert.DeserializeObject<ManifestGameData>(json);
-            }
-            catch
-            {
-                var settings = new JsonSerializerSettings
-                {
-                    StringEscapeHandling = StringEscapeHandling.Default
-                };
-                return JsonConvert.DeserializeObject<ManifestGameData>(json, settings);
-            }
+            var title = new TextBlock { FontSize = 13, Margin = new Thickness(0, 4, 0, 4) };
+            title.Bind(TextBlock.TextProperty, new Binding("GameInfo.App.Title"));
+            BindResource(title, TextBlock.ForegroundProperty, "TextSecondary");
+            return title;
         }
     }
 }

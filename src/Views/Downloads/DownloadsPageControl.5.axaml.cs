@@ -17,11 +17,8 @@ using Avalonia.Styling;
 using Avalonia.Threading;
 using GameLauncher.Localization;
 using GameLauncher.Services;
-using GameLauncher.Services.Downloads;
-using GameLauncher.Services.Updates;
 using GameLauncher.ViewModels;
 using GameLauncher.ViewModels.Downloads;
-using GameLauncher.Views.Library;
 using GameLauncher.Views.Windows;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
@@ -31,14 +28,13 @@ namespace GameLauncher.Views.Downloads;
 
 public partial class DownloadsPageControl : UserControl, INotifyPropertyChanged, ILocalizable
 {
-    public event PropertyChangedEventHandler? PropertyChanged;
 
     /// <summary>
     /// Builds one list entry in code; every Tag and text binding resolves against the entry's
     /// DataContext, which is expected to expose GameId, GameName, StatusText, StatusColor and
     /// SizeText.
     /// </summary>
-    private Control BuildGameItemTemplate()
+    private Control CreateCompletedItemView()
     {
         var nameScope = new NameScope();
 
@@ -148,8 +144,8 @@ public partial class DownloadsPageControl : UserControl, INotifyPropertyChanged,
         };
 
         var statusText = new TextBlock { FontSize = 11 };
-        statusText.Bind(TextBlock.ForegroundProperty, new Binding("StatusColor"));
-        statusText.Bind(TextBlock.TextProperty, new Binding("StatusText"));
+        statusText.Bind(TextBlock.ForegroundProperty, new Binding("EnvironmentColor") { Converter = GameLauncher.Converters.ColorToBrushConverter.Instance });
+        statusText.Bind(TextBlock.TextProperty, new Binding("EnvironmentName"));
         detailsPanel.Children.Add(statusText);
 
         detailsPanel.Children.Add(new TextBlock
@@ -161,7 +157,7 @@ public partial class DownloadsPageControl : UserControl, INotifyPropertyChanged,
 
         var sizeText = new TextBlock { FontSize = 11 };
         sizeText.Bind(TextBlock.ForegroundProperty, sizeText.GetResourceObservable("SuccessGreen"));
-        sizeText.Bind(TextBlock.TextProperty, new Binding("SizeText"));
+        sizeText.Bind(TextBlock.TextProperty, new Binding("CompletedTime"));
         detailsPanel.Children.Add(sizeText);
 
         infoPanel.Children.Add(detailsPanel);
@@ -220,7 +216,7 @@ public partial class DownloadsPageControl : UserControl, INotifyPropertyChanged,
         // The label comes from the nearest UserControl's DataContext, not the entry's, so all
         // entries share one PlayButtonText and it only resolves once the entry sits inside that
         // control.
-        playText.Bind(TextBlock.TextProperty, new Binding("DataContext.PlayButtonText")
+        playText.Bind(TextBlock.TextProperty, new Binding("DataContext.PlayText")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) }
         });
