@@ -14,7 +14,6 @@ using ReactiveUI;
 using GameLauncher.Models.App.Interfaces;
 using GameLauncher.Services.App;
 using GameLauncher.Services.Dialog;
-using GameLauncher.Services.Environment;
 
 namespace GameLauncher.Views
 {

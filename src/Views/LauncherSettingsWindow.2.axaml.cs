@@ -8,8 +8,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using GameLauncher.Services.OfflineMode;
-using GameLauncher.Services.Avatar;
 using GameLauncher.Services.Update;
 using GameLauncher.Services.Analytics;
 using GameLauncher.Models.Window;

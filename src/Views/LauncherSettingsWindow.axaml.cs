@@ -14,14 +14,10 @@ using Avalonia.Interactivity;
 using AvaloniaBrireTro.Helpers;
 using GameLauncher.Localization;
 using GameLauncher.Models;
-using GameLauncher.Services.Downloads;
 using GameLauncher.Services.Offline;
 using GameLauncher.Services.Session;
 using GameLauncher.Services.Update;
 using GameLauncher.ViewModels.Windows;
-using GameLauncher.Views.UI.Dialogs;
-using GameLauncherCore.Models;
-using GameLauncherCore.Models.Games;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace GameLauncher.Views;

@@ -4,7 +4,7 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Threading;
 using GameLauncher.Models.Patcher;
-using GameLauncher.Models.SettingsManager;
+using static GameLauncher.Models.SettingsManager;
 using GameLauncher.Models.Window;
 using GameLauncher.ViewModels.Launcher;
 using ReactiveUI;

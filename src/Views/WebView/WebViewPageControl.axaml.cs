@@ -5,7 +5,7 @@ using Avalonia.Threading;
 using GameLauncher.Localization;
 using GameLauncher.Models.App;
 using GameLauncher.Models.Patcher.Manifest;
-using GameLauncher.Models.Utility;
+using static GameLauncher.Models.Utility;
 using GameLauncher.Services.Mods;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
