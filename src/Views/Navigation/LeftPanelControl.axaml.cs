@@ -7,7 +7,6 @@ using Avalonia.Media;
 using Avalonia.Threading;
 using GameLauncher.Services;
 using GameLauncher.Models.App;
-using GameLauncher.Converters;
 using GameLauncher.Localization;
 using GameLauncher.ViewModels.News;
 using Microsoft.Extensions.DependencyInjection;

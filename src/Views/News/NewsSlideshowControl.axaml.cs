@@ -80,7 +80,7 @@ namespace GameLauncher.Views.News
 
         public NewsSlideshowControl()
         {
-            InitializeComponent();
+            BuildLayout();
             
             // Agregar diagnóstico básico pero útil
             Loaded += (s, e) =>
