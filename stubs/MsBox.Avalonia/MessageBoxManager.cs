@@ -55,7 +55,6 @@ namespace MsBox.Avalonia
             {
                 Title = _title,
                 SizeToContent = SizeToContent.WidthAndHeight,
-                MinWidth = 320,
                 MaxWidth = 560,
                 CanResize = false,
                 ShowInTaskbar = owner == null,
@@ -75,7 +74,7 @@ namespace MsBox.Avalonia
                 buttons.Children.Add(button);
             }
 
-            var body = new DockPanel { Margin = new Thickness(20), LastChildFill = true };
+            var body = new DockPanel { Margin = new Thickness(20), MinWidth = 280, LastChildFill = true };
             DockPanel.SetDock(buttons, Dock.Bottom);
             buttons.Margin = new Thickness(0, 16, 0, 0);
             body.Children.Add(buttons);
