@@ -47,7 +47,9 @@ namespace GameLauncher.Services.Dialog
         {
             if (Application.Current?.ApplicationLifetime is not IClassicDesktopStyleApplicationLifetime desktop)
                 return null;
-            return desktop.Windows.FirstOrDefault(w => w.IsActive && w.IsVisible) ?? desktop.MainWindow;
+            // ShowDialog needs a visible owner; a hidden (tray) main window gets an ownerless dialog.
+            return desktop.Windows.FirstOrDefault(w => w.IsActive && w.IsVisible)
+                ?? (desktop.MainWindow is { IsVisible: true } main ? main : desktop.Windows.FirstOrDefault(w => w.IsVisible));
         }
 
         private static Task<T> OnUiThread<T>(Func<Task<T>> show)
