@@ -447,6 +447,7 @@ public partial class App : Application
         // therefore ask for a service registered further down, as the status and launch managers
         // do with IAppExecutionService.
         var serviceCollection = new ServiceCollection();
+        serviceCollection.AddLogging();
         serviceCollection.AddAnalyticsServices();
         serviceCollection.AddSingleton<IDialogService, DialogService>();
         serviceCollection.AddSingleton<IUserSessionService, UserSessionService>();
