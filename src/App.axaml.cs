@@ -517,7 +517,7 @@ public partial class App : Application
         // The service is returned at once and set up in the background. Anything resolving it
         // early gets an instance that is not yet initialized. It stays that way when the login
         // addon is off, the URL or key is empty, or any step throws.
-        serviceCollection.AddSingleton<GameLauncher.Services.Auth.ISupabaseAuthService>(_ =>
+        serviceCollection.AddSingleton<GameLauncher.Services.Auth.ISupabaseAuthService>(sp =>
         {
             var authService = new GameLauncher.Services.Auth.SupabaseAuthService();
             

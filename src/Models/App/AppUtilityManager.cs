@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -96,19 +97,37 @@ public class AppUtilityManager : IAppUtilityManager
     private static AppDto? FindApp(LauncherManifestJSON? manifest, long? appId)
         => appId == null ? null : manifest?.LinkedApps?.FirstOrDefault(l => l.App?.Id == appId)?.App;
 
-    /// <summary>Server data wins; install path, state and dates stay as this machine knows them.</summary>
+    /// <summary>
+    /// Server data wins. Environment objects already known are updated in place (others hold
+    /// them), keeping this machine's install path, state and dates.
+    /// </summary>
     private static void Merge(AppInfo appInfo, AppDto fresh)
     {
         if (ReferenceEquals(appInfo.App, fresh)) return;
+        var merged = new List<AppEnvironmentDto>();
         foreach (var env in fresh.Environments ?? new())
         {
             var local = appInfo.App.Environments?.FirstOrDefault(e => e.Id == env.Id);
-            if (local == null) continue;
-            env.InstallPath = local.InstallPath;
-            env.IsInstalled = local.IsInstalled;
-            env.InstallDate = local.InstallDate;
-            env.LastPlayedDate = local.LastPlayedDate;
+            if (local == null)
+            {
+                merged.Add(env);
+                continue;
+            }
+            local.Name = env.Name;
+            local.Alias = env.Alias;
+            local.IsEnabled = env.IsEnabled;
+            local.IsHidden = env.IsHidden;
+            local.AccessCode = env.AccessCode;
+            local.AppBuildId = env.AppBuildId;
+            local.AppBuild = env.AppBuild;
+            local.NewsId = env.NewsId;
+            local.PlatformsSettingsOverride = env.PlatformsSettingsOverride;
+            local.IsTierLocked = env.IsTierLocked;
+            local.RequiredTierNames = env.RequiredTierNames;
+            local.TierLockReason = env.TierLockReason;
+            merged.Add(local);
         }
+        fresh.Environments = merged;
         appInfo.App = fresh;
     }
 }

@@ -53,16 +53,6 @@ namespace GameLauncher.Services.Auth
         public static SupabaseAuthResult Failure(string? message) => new() { IsSuccess = false, ErrorMessage = message };
     }
 
-    /// <summary>
-    /// Raised by IUserSessionService whenever the session changes.
-    /// </summary>
-    public class UserSessionChangedEventArgs : EventArgs
-    {
-        public bool IsAuthenticated { get; init; }
-        public bool IsGuest { get; init; }
-        public SupabaseUser? User { get; init; }
-    }
-
     /// <summary>Backend envelope used by the profile endpoints.</summary>
     public class ApiResponse<T>
     {

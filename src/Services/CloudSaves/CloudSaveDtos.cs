@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json.Serialization;
+using Microsoft.Extensions.FileSystemGlobbing;
 
 namespace GameLauncher.Services.CloudSaves;
 
@@ -78,13 +79,13 @@ public sealed class SavePathResolution
         var files = new List<(string, string)>();
         if (!Directory.Exists(RootDirectory)) return files;
 
-        var matcher = new Microsoft.Extensions.FileSystemGlobbing.Matcher(StringComparison.OrdinalIgnoreCase);
+        var matcher = new Matcher(StringComparison.OrdinalIgnoreCase);
         matcher.AddIncludePatterns(IncludeGlobs);
         matcher.AddExcludePatterns(ExcludeGlobs);
         foreach (var relative in matcher.GetResultsInFullPath(RootDirectory))
         {
             var rel = Path.GetRelativePath(RootDirectory, relative).Replace('\\', '/');
-            files.Add((relative, rel));
+            files.Add((relative, (string)rel));
         }
         return files;
     }

@@ -57,4 +57,14 @@ namespace GameLauncher.Services.Session
             SessionChanged?.Invoke(this, new UserSessionChangedEventArgs { IsAuthenticated = IsAuthenticated, IsGuest = IsGuest, User = CurrentUser });
         }
     }
+
+    /// <summary>
+    /// Raised by IUserSessionService whenever the session changes.
+    /// </summary>
+    public class UserSessionChangedEventArgs : EventArgs
+    {
+        public bool IsAuthenticated { get; init; }
+        public bool IsGuest { get; init; }
+        public SupabaseUser? User { get; init; }
+    }
 }
