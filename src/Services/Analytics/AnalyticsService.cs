@@ -17,6 +17,7 @@ using GameLauncher.Models.Patcher;
 using GameLauncher.Models.Patcher.Manifest;
 using GameLauncher.Models.Window;
 using GameLauncher.Services.Connectivity;
+using GameLauncher.Services.Gamemode;
 using GameLauncher.Services.Session;
 using GameLauncher.Views;
 

@@ -23,42 +23,6 @@ namespace GameLauncher.Services.Mods
 {
     using App = global::GameLauncher.App;
     /// <summary>
-    /// Lifecycle of a single mod operation, reported through
-    /// <see cref="IModInstallService.StatusChanged"/>.
-    /// </summary>
-    public enum ModInstallPhase
-    {
-        /// <summary>
-        /// Raised by InstallModAsync in place of Downloading for its first two reports when an
-        /// update is applied. Byte progress during that download still arrives as Downloading.
-        /// </summary>
-        Downloading,
-        Installing,
-        Completed,
-        Failed,
-        Removed,
-        UpdateAvailable
-    }
-
-    /// <summary>
-    /// One status report per step. ModName is the mod's display name, a "#{modId}" placeholder
-    /// before the mod has been resolved, the file name for intercepted downloads, or empty when an
-    /// intercepted download failed.
-    /// </summary>
-    public class ModInstallStatusEventArgs : EventArgs
-    {
-        public ModInstallPhase Phase { get; set; }
-        public string ModName { get; set; } = "";
-        /// <summary>Download progress, 0 to 100 (only set while Downloading).</summary>
-        public double? ProgressPercent { get; set; }
-        /// <summary>
-        /// Set only for Failed, and carries the exception message or the reason given by the
-        /// download engine.
-        /// </summary>
-        public string? ErrorMessage { get; set; }
-    }
-
-    /// <summary>
     /// Downloads and installs mods for the current app. Fetches zip files from
     /// mod.io into the app cache, extracts them into
     /// <c>{appInstallPath}/{InstallFolderName}/{mod}</c> and keeps the launcher
@@ -394,7 +358,7 @@ namespace GameLauncher.Services.Mods
 
             try
             {
-                RaiseStatus(isUpdate ? ModInstallPhase.UpdateAvailable : ModInstallPhase.Downloading, modName, null);
+                RaiseStatus(isUpdate ? ModInstallPhase.Updating : ModInstallPhase.Downloading, modName, null);
 
                 var mod = await _apiClient.GetModAsync(settings.GameId, modId, settings.ApiKey);
                 if (mod?.Modfile?.Download == null || string.IsNullOrWhiteSpace(mod.Modfile.Download.BinaryUrl))
@@ -403,7 +367,7 @@ namespace GameLauncher.Services.Mods
                 }
 
                 modName = string.IsNullOrWhiteSpace(mod.Name) ? modName : mod.Name;
-                RaiseStatus(isUpdate ? ModInstallPhase.UpdateAvailable : ModInstallPhase.Downloading, modName, 0);
+                RaiseStatus(isUpdate ? ModInstallPhase.Updating : ModInstallPhase.Downloading, modName, 0);
 
                 // 1. Stream the zip to a temp location (not the visible Downloads folder).
                 tempFile = Path.Combine(GameLauncher.Models.Utility.GetAppDataCacheDirectory(),
