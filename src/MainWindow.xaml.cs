@@ -132,7 +132,7 @@ public partial class MainWindow : Window, ILocalizable
                 await AutoSelectGameAsync();
                 // Preloading reads CurrentApp, so it has to run after auto-selection has set it;
                 // run earlier, it would load art for no app or a previous one.
-                await PreloadCurrentAppImagesAsync();
+                await PreloadStartupImagesHighPriorityAsync();
 
                 // An empty library shows one of two mutually exclusive states: a connection error
                 // when the launcher is in offline mode, otherwise the no-apps message. Each branch
@@ -335,140 +335,6 @@ public partial class MainWindow : Window, ILocalizable
         }
     }
     
-    /// <summary>
-    /// Preloads images for the currently selected app only.
-    /// </summary>
-    private async Task PreloadCurrentAppImagesAsync()
-    {
-        if (GameImageService == null || GameLibraryService == null)
-            return;
-
-        var currentApp = GameLibraryService.CurrentApp;
-        if (currentApp == null || string.IsNullOrWhiteSpace(currentApp.AppName))
-            return;
-
-        var appName = currentApp.AppName;
-        AppInfo gameInfo;
-        try
-        {
-            // If the lookup throws or finds nothing, preloading is skipped entirely, leaving the
-            // current images untouched.
-            if (!GameLibraryService.TryGetGameInfo(appName, out gameInfo))
-                return;
-        }
-        catch
-        {
-            return;
-        }
-
-        Console.WriteLine($"[MainWindow] Preloading images for current app: {appName}");
-
-        try
-        {
-            // Preload background image
-            await GameImageService.ApplyBackgroundWithCacheAsync(appName, gameInfo);
-
-            // Preload box image asynchronously
-            _ = Task.Run(async () =>
-            {
-                try
-                {
-                    var boxImageUrl = gameInfo.Images.BoxImageUrl;
-                    if (!string.IsNullOrEmpty(boxImageUrl))
-                    {
-                        var cachedPath = await GameImageService.GetCachedGameImagePathAsync(appName, boxImageUrl);
-                        
-                        // A cached path is used only when the file is actually on disk; a null,
-                        // empty or missing path falls back to building the bitmap from the remote
-                        // URL.
-                        if (!string.IsNullOrEmpty(cachedPath) && File.Exists(cachedPath))
-                        {
-                            await Dispatcher.UIThread.InvokeAsync(() =>
-                            {
-                                try
-                                {
-                                    var uri = new Uri(cachedPath);
-                                    var preloadedBox = new Avalonia.Media.Imaging.Bitmap(uri.LocalPath);
-                                    
-                                    // Only set BoxImage if the current app is still the app we're preloading for
-                                    var currentViewModelApp = GetCurrentApp();
-                                    var currentAppName = currentViewModelApp?.AppName;
-                                    
-                                    // The posted callback runs later on the UI thread, so the
-                                    // selected app may have changed since the preload began; a
-                                    // stale box image is dropped rather than overwriting the newer
-                                    // one. The name match ignores case.
-                                    if (!string.IsNullOrEmpty(currentAppName) && 
-                                        string.Equals(currentAppName, appName, StringComparison.OrdinalIgnoreCase))
-                                    {
-                                        if (ViewModel != null)
-                                        {
-                                            ViewModel.BoxImage = preloadedBox;
-                                        }
-                                        Console.WriteLine($"[MainWindow] Box image preloaded for {appName}");
-                                    }
-                                    else
-                                    {
-                                        Console.WriteLine($"[MainWindow] Skipping box image preload for {appName} - current app is {currentAppName} (app changed)");
-                                    }
-                                }
-                                catch (Exception ex)
-                                {
-                                    Console.WriteLine($"[MainWindow] Failed to preload box image for {appName}: {ex.Message}");
-                                }
-                            }, DispatcherPriority.Background); // Use Background priority to avoid blocking UI
-                        }
-                        else
-                        {
-                            // Fallback to URL if cache fails
-                            await Dispatcher.UIThread.InvokeAsync(() =>
-                            {
-                                try
-                                {
-                                    var boxImageUri = new Uri(boxImageUrl);
-                                    var preloadedBox = new Avalonia.Media.Imaging.Bitmap(boxImageUri.AbsoluteUri);
-                                    
-                                    // Only set BoxImage if the current app is still the app we're preloading for
-                                    var currentViewModelApp = GetCurrentApp();
-                                    var currentAppName = currentViewModelApp?.AppName;
-                                    
-                                    // Same staleness check as the cached-file branch: the URL
-                                    // fallback only applies its bitmap if the same app is still
-                                    // current when the dispatcher gets to it.
-                                    if (!string.IsNullOrEmpty(currentAppName) && 
-                                        string.Equals(currentAppName, appName, StringComparison.OrdinalIgnoreCase))
-                                    {
-                                        if (ViewModel != null)
-                                        {
-                                            ViewModel.BoxImage = preloadedBox;
-                                        }
-                                        Console.WriteLine($"[MainWindow] Box image preloaded from URL for {appName}");
-                                    }
-                                    else
-                                    {
-                                        Console.WriteLine($"[MainWindow] Skipping box image preload for {appName} - current app is {currentAppName} (app changed)");
-                                    }
-                                }
-                                catch (Exception ex)
-                                {
-                                    Console.WriteLine($"[MainWindow] Failed to preload box image from URL for {appName}: {ex.Message}");
-                                }
-                            }, DispatcherPriority.Background);
-                        }
-                    }
-                }
-                catch (Exception ex)
-                {
-                    Console.WriteLine($"[MainWindow] Error preloading box image for {appName}: {ex.Message}");
-                }
-            });
-        }
-        catch (Exception ex)
-        {
-            Console.WriteLine($"[MainWindow] Error preloading images for {appName}: {ex.Message}");
-        }
-    }
-
     /// <summary>
     /// Tracks when user leaves a game (switches to different game)
     /// </summary>

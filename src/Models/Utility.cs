@@ -925,7 +925,7 @@ public static class Utility
         await LoadImageAsync(primaryImageUrl, imageControl, fallbackImageUrl, onComplete);
     }
 
-    public static string FormatBytes(long bytes)
+    public static string FormatBytes(this long bytes)
     {
         // Each unit is 1024 of the one before, stopping at TB. Example: 1536 gives "1.5 KB".
         // Negative values stay in B.

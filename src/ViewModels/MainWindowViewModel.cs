@@ -2,6 +2,7 @@ using ReactiveUI;
 using System.Threading.Tasks;
 using System.Reactive;
 using System;
+using System.Reactive.Disposables;
 using GameLauncher.ViewModels.Base;
 using GameLauncher.ViewModels.UI;
 using GameLauncher.Models;

@@ -54,7 +54,7 @@ public partial class LauncherSettingsWindow : Window, ILocalizable
     {
         try
         {
-            var sessionService = App.ServiceProvider?.GetService(typeof(GameLauncher.Services.Session.IUserSessionService)) as GameLauncher.Services.Session.IUserSessionService;
+            var sessionService = GameLauncher.App.ServiceProvider?.GetService(typeof(GameLauncher.Services.Session.IUserSessionService)) as GameLauncher.Services.Session.IUserSessionService;
             if (sessionService != null)
             {
                 // Skips silently when no one is signed in, the user has no avatar URL, or the
@@ -62,7 +62,7 @@ public partial class LauncherSettingsWindow : Window, ILocalizable
                 if (sessionService.CurrentUser?.AvatarUrl != null && UserAvatarImage != null)
                 {
                     var url = sessionService.CurrentUser.AvatarUrl;
-                    App.LogErrorToFile($"[LauncherSettingsWindow] Loading avatar from: {url}");
+                    GameLauncher.App.LogErrorToFile($"[LauncherSettingsWindow] Loading avatar from: {url}");
                     // Use unified avatar loader with mirror fallback
                     GameLauncher.Models.Utility.LoadImageWithMirrorFallback(url, UserAvatarImage);
                 }
@@ -70,7 +70,7 @@ public partial class LauncherSettingsWindow : Window, ILocalizable
         }
         catch (Exception ex)
         {
-            App.LogErrorToFile($"[LauncherSettingsWindow] Error loading avatar: {ex.Message}");
+            GameLauncher.App.LogErrorToFile($"[LauncherSettingsWindow] Error loading avatar: {ex.Message}");
         }
     }
 }

@@ -242,7 +242,7 @@ public partial class LauncherSettingsWindow : Window, ILocalizable
             // The main window's service is preferred; the DI container is used only when there is
             // no desktop lifetime or main window.
             var window = Avalonia.Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime lifetime
-                ? lifetime.MainWindow as Views.MainWindow
+                ? lifetime.MainWindow as MainWindow
                 : null;
             
             var launcherConfigService = window?.LauncherConfigService ?? GameLauncher.App.ServiceProvider?.GetService<GameLauncher.Services.Configuration.ILauncherConfigurationService>();

@@ -164,7 +164,7 @@ namespace GameLauncher.Services.Auth
                     // Error text comes from the joined ErrorMessages first (e.g. ["Too
                     // short","Taken"] gives "Too short, Taken"), then Result.ErrorMessage, then a
                     // fixed fallback.
-                    var errorMessage = apiResponse?.ErrorMessages?.Count > 0 
+                    var errorMessage = apiResponse?.ErrorMessages?.Length > 0 
                         ? string.Join(", ", apiResponse.ErrorMessages)
                         : apiResponse?.Result?.ErrorMessage ?? "Failed to update username";
                     

@@ -106,3 +106,14 @@ public static class CloudSaveErrorCodes
     public static bool IsTerminalRejection(string? errorCode)
         => errorCode is QuotaExceeded or TooLarge or Disabled or NotEntitled;
 }
+
+/// <summary>The player-facing text for a cloud-save error code.</summary>
+public static class CloudSaveErrorText
+{
+    public static string Describe(string? errorCode) => GameLauncher.Localization.DesktopLocalization.Get(errorCode switch
+    {
+        CloudSaveErrorCodes.QuotaExceeded or CloudSaveErrorCodes.TooLarge => GameLauncher.Localization.DesktopLocalizationID.Desktop_CloudSaves_Error_QuotaExceeded,
+        CloudSaveErrorCodes.Disabled or CloudSaveErrorCodes.NetworkError => GameLauncher.Localization.DesktopLocalizationID.Desktop_CloudSaves_Error_Unavailable,
+        _ => GameLauncher.Localization.DesktopLocalizationID.Desktop_CloudSaves_Error_Generic
+    });
+}

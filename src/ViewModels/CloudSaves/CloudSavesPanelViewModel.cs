@@ -371,7 +371,7 @@ namespace GameLauncher.ViewModels.CloudSaves
             try
             {
                 result = await this._syncService!.RestoreVersionAsync(this._app, this._installDir, row.VersionId, CancellationToken.None);
-                if (result.Outcome == CloudSaveSyncOutcome.Applied)
+                if (result.Outcome == CloudSaveSyncOutcome.Synced)
                 {
                     AnalyticsService.TrackAppEvent(this._app.Id, 22, this._app.Title, versionId: row.VersionId);
                 }
@@ -399,8 +399,8 @@ namespace GameLauncher.ViewModels.CloudSaves
             {
                 // A cancelled sync is reported as a success; outcomes not listed leave the notice
                 // as it was.
-                case CloudSaveSyncOutcome.Applied:
-                case CloudSaveSyncOutcome.Cancelled:
+                case CloudSaveSyncOutcome.Synced:
+                case CloudSaveSyncOutcome.CancelledByPlayer:
                     this.ClearNotice();
                     this.FlashSuccess();
                     break;

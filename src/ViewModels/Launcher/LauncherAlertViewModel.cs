@@ -1,6 +1,7 @@
 using System;
 using System.Reactive;
 using ReactiveUI;
+using Avalonia;
 using Avalonia.Media;
 using GameLauncher;
 

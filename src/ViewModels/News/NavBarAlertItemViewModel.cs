@@ -3,6 +3,7 @@ using Avalonia.Media;
 using ReactiveUI;
 using System.IO;
 using System.Reactive;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
 using GameLauncher.Models.News;
 

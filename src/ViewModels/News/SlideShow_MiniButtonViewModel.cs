@@ -1,5 +1,6 @@
 using System;
 using System.Reactive;
+using System.Reactive.Disposables;
 using Avalonia.Media;
 using GameLauncher.ViewModels.Base;
 using ReactiveUI;

@@ -178,7 +178,7 @@ AvaloniaProperty.Register<AppIconControl, string>(nameof(ImageURL));
         
         // The callback raises IconLoaded after both success and failure, so listeners are always
         // told once loading ends.
-        _ = Models.Utility.LoadImageWithMirrorFallback(imageUrl, Image_Game, DefaultIconSource, (bool success) =>
+        Models.Utility.LoadImageWithMirrorFallback(imageUrl, Image_Game, DefaultIconSource, (bool success) =>
         {
             GameLauncher.App.LogErrorToFile($"[GameIconControl] Image load callback - Success: {success} for {GameInfo?.App?.Title}");
             

@@ -127,7 +127,7 @@ public partial class EnvironmentSelectorControl : UserControl, ILocalizable
         // Analytics: user opened the App Settings dialog from the toolbar.
         var parentAppId = (Avalonia.Application.Current?.ApplicationLifetime
                 as Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime)
-            ?.MainWindow is GameLauncher.Views.MainWindow mw
+            ?.MainWindow is GameLauncher.MainWindow mw
             ? mw.CurrentApp?.App?.Id
             : null;
 
