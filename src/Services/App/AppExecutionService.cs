@@ -3,6 +3,7 @@ using GameLauncher.API.Models.AppModel;
 using GameLauncher.Models.App;
 using GameLauncher.Models.App.Interfaces;
 using GameLauncher.Models.Discord;
+using GameLauncher.Models.Security;
 using GameLauncher.Services.Discord;
 using GameLauncher.Utilities;
 using System;

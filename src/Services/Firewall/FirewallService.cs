@@ -4,6 +4,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
+using GameLauncher.Services.Platform;
 
 namespace GameLauncher.Services.Firewall
 {

@@ -7,6 +7,7 @@ using GameLauncher.Models;
 using GameLauncher.Models.App;
 using GameLauncher.Models.Downloads;
 using GameLauncher.Models.Patcher;
+using GameLauncher.Models.Security;
 using GameLauncher.Services.Configuration;
 using GameLauncher.Services.Dlc;
 using GameLauncher.Services.Patching;

@@ -10,6 +10,7 @@ using GameLauncher.Localization;
 using GameLauncher.Models.Patcher;
 using GameLauncher.Services.Analytics;
 using GameLauncher.Services.Firewall;
+using GameLauncher.Services.Platform;
 using ReactiveUI;
 using Microsoft.Extensions.DependencyInjection;
 

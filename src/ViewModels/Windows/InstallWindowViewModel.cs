@@ -13,6 +13,7 @@ using GameLauncher.Models.App;
 using GameLauncher.Models;
 using GameLauncher.Models.App.Interfaces;
 using GameLauncher.Models.Dlc;
+using GameLauncher.Models.Security;
 using GameLauncher.Services.App;
 using GameLauncher.Services.Dialog;
 using GameLauncher.Services.Dlc;

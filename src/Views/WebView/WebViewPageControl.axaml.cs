@@ -207,6 +207,6 @@ public partial class WebViewPageControl : UserControl
     {
         // Does nothing before any panel is loaded or when its URL is blank.
         if (!string.IsNullOrWhiteSpace(_currentPanel?.Url))
-            OS.OpenURL(_currentPanel.Url, "link-misc", "webview-open-in-browser", _currentPanel.Title);
+            Models.Utility.OpenURL(_currentPanel.Url, "link-misc", "webview-open-in-browser", _currentPanel.Title);
     }
 }
