@@ -466,7 +466,7 @@ namespace GameLauncher.Views
                 if (hasSelector)
                 {
                     _mainWindow.LeftPanelContainer.EnvironmentSelectorControl
-                        .PopulateEnvironments(_mainWindow.GameEnvironmentService.Environments, _mainWindow, refreshDropdown: true, _gameInfo);
+                        .PopulateEnvironments(_mainWindow.GameEnvironmentService.Environments, _mainWindow, true, _gameInfo);
                     GameLauncher.App.LogErrorToFile($"[GameSettingsWindow] PopulateEnvironments called successfully from unlock handler");
                 }
                 else
@@ -552,7 +552,7 @@ namespace GameLauncher.Views
                             _mainWindow?.GameEnvironmentService != null)
                         {
                             _mainWindow.LeftPanelContainer.EnvironmentSelectorControl
-                                .PopulateEnvironments(_mainWindow.GameEnvironmentService.Environments, _mainWindow, refreshDropdown: true, _gameInfo);
+                                .PopulateEnvironments(_mainWindow.GameEnvironmentService.Environments, _mainWindow, true, _gameInfo);
                             GameLauncher.App.LogErrorToFile("[GameSettingsWindow] Environment dropdown refreshed successfully on window close");
                         }
                         else
@@ -651,8 +651,8 @@ namespace GameLauncher.Views
                 GameLauncher.App.LogErrorToFile($"[GameSettingsWindow] Environment '{environment.Name}' (ID: {environment.Id}) unlocked for app {_gameInfo.App.Id}");
 
                 // Private beta unlocked from a specific in-app entry point
-                AnalyticsService.TrackAppEvent(_gameInfo.App.Id, (int)AppEventTypeEnum.PrivateBeta,
-                    _gameInfo.App.Title ?? string.Empty, environmentId: environment.Id, metadata: environment.Name);
+                AnalyticsService.TrackAppEvent(_gameInfo.App.Id, GameLauncher.Models.Analytics.AppEventType.EnvironmentUnlocked,
+                    _gameInfo.App.Title ?? string.Empty, entityId: environment.Id, detail: environment.Name);
             }
         }
 

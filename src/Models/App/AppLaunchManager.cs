@@ -17,6 +17,7 @@ using System.Globalization;
 using GameLauncher.API.Models.AppModel;
 using GameLauncher.Models.Downloads;
 using GameLauncher.Services.Analytics;
+using GameLauncher.Models.Analytics;
 using GameLauncher.ViewModels;
 using System.Diagnostics;
 using Sentry;
@@ -496,11 +497,11 @@ namespace GameLauncher.Models.App
                     // Fire-and-forget sync-down event (never blocks launch).
                     if (syncDownResult.Outcome == CloudSaveSyncOutcome.Synced)
                     {
-                        AnalyticsService.TrackAppEvent(currentGame.App.Id, AnalyticsAppEventTypes.sync_down, currentGame.App.Title);
+                        AnalyticsService.TrackAppEvent(currentGame.App.Id, AppEventType.CloudSaveDownloadCompleted, currentGame.App.Title);
                     }
                     else if (syncDownResult.Outcome == CloudSaveSyncOutcome.Failed)
                     {
-                        AnalyticsService.TrackAppEvent(currentGame.App.Id, AnalyticsAppEventTypes.sync_down_failed, currentGame.App.Title);
+                        AnalyticsService.TrackAppEvent(currentGame.App.Id, AppEventType.CloudSaveDownloadFailed, currentGame.App.Title);
                     }
 
                     // Only cancel the launch if the player cancelled; every other outcome
@@ -598,9 +599,9 @@ namespace GameLauncher.Models.App
                         if (rawArgs.Length > 300) rawArgs = rawArgs.Substring(0, 300);
                         AnalyticsService.TrackAppEvent(
                             currentGame.App.Id,
-                            AnalyticsAppEventTypes.custom_additional_launch_args,
+                            AppEventType.AppParamsUsed,
                             currentGame.App.Title ?? string.Empty,
-                            args: rawArgs);
+                            detail: rawArgs);
                     }
                 };
 
@@ -683,17 +684,17 @@ namespace GameLauncher.Models.App
                 // through the UI dispatcher.
                 var choice = await Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(async () =>
                 {
-                    AnalyticsService.TrackAppEvent(appId, AnalyticsAppEventTypes.sync_conflict, context.AppName);
+                    AnalyticsService.TrackAppEvent(appId, AppEventType.CloudSaveConflictShown, context.AppName);
                     return await CloudSaveConflictDialog.ShowAsync(_mainWindow, context);
                 });
 
                 if (choice == CloudSaveConflictChoice.UseLocal)
                 {
-                    AnalyticsService.TrackAppEvent(appId, AnalyticsAppEventTypes.sync_conflict_use_local, context.AppName);
+                    AnalyticsService.TrackAppEvent(appId, AppEventType.CloudSaveConflictResolvedLocal, context.AppName);
                 }
                 else if (choice == CloudSaveConflictChoice.UseCloud)
                 {
-                    AnalyticsService.TrackAppEvent(appId, AnalyticsAppEventTypes.sync_conflict_use_cloud, context.AppName);
+                    AnalyticsService.TrackAppEvent(appId, AppEventType.CloudSaveConflictResolvedCloud, context.AppName);
                 }
 
                 return choice;
@@ -818,11 +819,11 @@ namespace GameLauncher.Models.App
                                     // Fire-and-forget sync-up event (never blocks cleanup).
                                     if (result.Outcome == CloudSaveSyncOutcome.Synced)
                                     {
-                                        AnalyticsService.TrackAppEvent(exitedApp.Id, AnalyticsAppEventTypes.sync_up, exitedApp.Title);
+                                        AnalyticsService.TrackAppEvent(exitedApp.Id, AppEventType.CloudSaveUploadCompleted, exitedApp.Title);
                                     }
                                     else if (result.Outcome == CloudSaveSyncOutcome.Failed)
                                     {
-                                        AnalyticsService.TrackAppEvent(exitedApp.Id, AnalyticsAppEventTypes.sync_up_failed, exitedApp.Title);
+                                        AnalyticsService.TrackAppEvent(exitedApp.Id, AppEventType.CloudSaveUploadFailed, exitedApp.Title);
                                     }
                                 }
                                 catch (Exception ex)

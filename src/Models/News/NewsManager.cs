@@ -626,7 +626,8 @@ using App = GameLauncher.App;
                 "",
                 newsContent.PatchNotesUrl,
                 newsContent.ReportBugUrl,
-                ""
+                "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "",
+                false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false
             );
 
             App.LogErrorToFile("NewsManager: URLs updated from news content via LauncherConfigurationService");

@@ -668,7 +668,7 @@ namespace GameLauncher.Services.Download
                 {
                     _presenceManager?.SetDownloadingPresence(
                         currentDownload.GameInfo.App.Title,
-                        isVerifying: false,
+                        false,
                         (int)e.OverallProgress);
                 }
             }
@@ -757,7 +757,7 @@ namespace GameLauncher.Services.Download
             {
                 _presenceManager?.SetDownloadingPresence(
                     currentDownload.GameInfo.App.Title,
-                    isVerifying: true,
+                    true,
                     (int)currentDownload.Progress);
             }
 

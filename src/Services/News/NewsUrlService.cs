@@ -58,17 +58,17 @@ public class NewsUrlService : INewsUrlService
             // this call also overwrites those settings with these fixed values. A missing manifest
             // link becomes an empty string, not null.
             _launcherConfigService.UpdateUrls(
-                myAccountUrl: newsContent.MyAccountUrl ?? "",
-                webpageUrl: newsContent.WebpageUrl ?? "",
-                launcherUrl: "",
-                patchNotesUrl: newsContent.PatchNotesUrl ?? "",
-                reportBugUrl: newsContent.ReportBugUrl ?? "",
+                newsContent.MyAccountUrl ?? "",
+                newsContent.WebpageUrl ?? "",
+                "",
+                newsContent.PatchNotesUrl ?? "",
+                newsContent.ReportBugUrl ?? "",
                 "", "", "", "", "", "", "", "", "", "", "",
                 "", "", "", "", "", "", "", "", "", "", "",
                 false, false, false, false, false, false, false,
                 false, false, false, false, false, false, false,
                 false, false, false, false, false, false, false,
-                false, false, false, false, false, false, false,
+                false, false, false, false, false,
                 "Default", false, false,
                 "Default", false, false,
                 "Default", false, false,

@@ -373,7 +373,7 @@ namespace GameLauncher.ViewModels.CloudSaves
                 result = await this._syncService!.RestoreVersionAsync(this._app, this._installDir, row.VersionId, CancellationToken.None);
                 if (result.Outcome == CloudSaveSyncOutcome.Applied)
                 {
-                    AnalyticsService.TrackAppEvent(this._app.Id, 22, this._app.Title, versionId: row.VersionId);
+                    AnalyticsService.TrackAppEvent(this._app.Id, 22, this._app.Title, entityId: row.VersionId);
                 }
             }
             catch (Exception ex)

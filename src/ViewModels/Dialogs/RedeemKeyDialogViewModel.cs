@@ -180,9 +180,9 @@ public sealed class RedeemKeyDialogViewModel : ReactiveObject
         var storeUrl = _appInfo?.App?.URLSettings?.StoreUrl;
         if (!string.IsNullOrWhiteSpace(storeUrl))
             Utility.OpenURL(storeUrl,
-                elementCategory: "link-misc",
+                "link-misc",
                 elementId: "locked-app-store",
-                elementLabel: _appInfo?.App?.Title,
+                _appInfo?.App?.Title,
                 appId: _appInfo?.App?.Id);
     }
 

@@ -107,9 +107,9 @@ public sealed class DlcPanelSectionViewModel : ReactiveObject
         try
         {
             Utility.OpenURL(dlcInfo.Dlc.InteractionUrl,
-                elementCategory: "link-dlc",
+                "link-dlc",
                 elementId: $"dlc-{dlcInfo.Dlc.Id}",
-                elementLabel: dlcInfo.Dlc.Title,
+                dlcInfo.Dlc.Title,
                 appId: _appId);
         }
         catch (Exception ex)

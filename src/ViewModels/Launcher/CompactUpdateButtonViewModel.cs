@@ -265,9 +265,9 @@ public class CompactUpdateButtonViewModel : ReactiveObject, IDisposable
     {
         // Track analytics for launcher update button click
         AnalyticsService.TrackUiClick(
-            uiActionType: "action-launcher",
-            actionId: "launcher-update",
-            actionLabel: "Launcher Update (Compact Button)"
+            "action-launcher",
+            "launcher-update",
+            "Launcher Update (Compact Button)"
         );
         
         // Ready-to-install is checked first, so an update that has already been downloaded is

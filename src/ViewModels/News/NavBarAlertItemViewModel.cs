@@ -117,7 +117,7 @@ namespace GameLauncher.ViewModels.News
                     AlertIcon = "fa-circle-exclamation";
                     AlertTypeColor = new SolidColorBrush(Color.Parse("#F59E0B"));
                     break;
-                case AlertType.INFO:
+                case AlertType.ANNOUNCEMENT:
                 // Any unrecognised type falls back to the info look.
                 default:
                     AlertIcon = "fa-bullhorn";

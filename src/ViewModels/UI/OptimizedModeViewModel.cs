@@ -451,16 +451,16 @@ namespace GameLauncher.ViewModels.UI
                 // Both running checks match on the arguments after per-instance overrides are
                 // applied, not on the raw launch arguments.
                 bool isPrimaryRunning = sameExecutable
-                    ? _executionService.IsExecutableRunning(currentGame.App.Id, secondaryExecutable: false)
+                    ? _executionService.IsExecutableRunning(currentGame.App.Id, false)
                     : _executionService.IsExecutableRunning(currentGame.App.Id, primaryExecPath, primaryArgsForMatching);
                 bool isSecondaryRunning = sameExecutable
-                    ? _executionService.IsExecutableRunning(currentGame.App.Id, secondaryExecutable: true)
+                    ? _executionService.IsExecutableRunning(currentGame.App.Id, true)
                     : _executionService.IsExecutableRunning(currentGame.App.Id, secondaryExecPath, secondaryArgsForMatching);
 
                 // The counts always come from per-slot tracking, whatever the same-executable
                 // check returned.
-                int primaryCount = _executionService.GetRunningInstanceCount(currentGame.App.Id, secondaryExecutable: false);
-                int secondaryCount = _executionService.GetRunningInstanceCount(currentGame.App.Id, secondaryExecutable: true);
+                int primaryCount = _executionService.GetRunningInstanceCount(currentGame.App.Id, false);
+                int secondaryCount = _executionService.GetRunningInstanceCount(currentGame.App.Id, true);
 
                 bool hasSecondary = platformSettings.EnableSecondaryExecutable;
                 bool allowSimultaneous = platformSettings.AllowSimultaneousExecution;
@@ -830,10 +830,10 @@ namespace GameLauncher.ViewModels.UI
                     && string.Equals(primaryLaunchArgs, secondaryLaunchArgs, StringComparison.OrdinalIgnoreCase);
 
                 bool isPrimaryRunning = sameExecutable
-                    ? _executionService.IsExecutableRunning(currentGame.App.Id, secondaryExecutable: false)
+                    ? _executionService.IsExecutableRunning(currentGame.App.Id, false)
                     : _executionService.IsExecutableRunning(currentGame.App.Id, primaryExecPath, primaryArgsForMatching);
                 bool isSecondaryRunning = sameExecutable
-                    ? _executionService.IsExecutableRunning(currentGame.App.Id, secondaryExecutable: true)
+                    ? _executionService.IsExecutableRunning(currentGame.App.Id, true)
                     : _executionService.IsExecutableRunning(currentGame.App.Id, secondaryExecPath, secondaryArgsForMatching);
 
                 string executablePath = "";
@@ -887,11 +887,11 @@ namespace GameLauncher.ViewModels.UI
                     executablePath,
                     launchArguments,
                     useSecondaryExecutable,
-                    onStarted: (process) =>
+                    (process) =>
                     {
                         App.LogErrorToFile($"[OptimizedModeVM] Executable started - PID: {process.Id}");
                     },
-                    onExited: () =>
+                    () =>
                     {
                         App.LogErrorToFile($"[OptimizedModeVM] Executable exited");
                         // The exit callback repeats the same refresh sequence as a manual close,
@@ -984,11 +984,11 @@ namespace GameLauncher.ViewModels.UI
                     executablePath,
                     launchArguments,
                     isSecondary,
-                    onStarted: (process) =>
+                    (process) =>
                     {
                         App.LogErrorToFile($"[OptimizedModeVM] Another instance started - PID: {process.Id}, isSecondary: {isSecondary}");
                     },
-                    onExited: () =>
+                    () =>
                     {
                         App.LogErrorToFile($"[OptimizedModeVM] Instance exited - isSecondary: {isSecondary}");
                         UpdateIsPlayingFlag();
@@ -1045,7 +1045,7 @@ namespace GameLauncher.ViewModels.UI
                 var currentEnv = _getCurrentEnvironment();
                 var platformSettings = currentGame.GetPlatformSettings(currentEnv);
                 var displayName = isSecondary ? GetDisplayName(platformSettings.SecondaryDisplayName, platformSettings.SecondaryAbbreviatedName, _secondaryFallbackText) : GetDisplayName(platformSettings.DisplayName, platformSettings.AbbreviatedName, _primaryFallbackText);
-                var instanceCount = _executionService.GetRunningInstanceCount(currentGame.App.Id, secondaryExecutable: isSecondary);
+                var instanceCount = _executionService.GetRunningInstanceCount(currentGame.App.Id, isSecondary);
 
                 // The instance count is put in brackets after the name and passed as the single
                 // format argument, for example "Name (3)".
@@ -1062,7 +1062,7 @@ namespace GameLauncher.ViewModels.UI
 
                 // The process list is captured once, before termination. Instances started after
                 // this point are not closed.
-                var processes = _executionService.GetAllMonitoredProcesses(currentGame.App.Id, secondaryExecutable: isSecondary);
+                var processes = _executionService.GetAllMonitoredProcesses(currentGame.App.Id, isSecondary);
 
                 await Task.Run(() =>
                 {
@@ -1139,14 +1139,14 @@ namespace GameLauncher.ViewModels.UI
                 && string.Equals(primaryLaunchArgs, secondaryLaunchArgs, StringComparison.OrdinalIgnoreCase);
 
             bool isPrimaryRunning = sameExecutable
-                ? _executionService.IsExecutableRunning(currentGame.App.Id, secondaryExecutable: false)
+                ? _executionService.IsExecutableRunning(currentGame.App.Id, false)
                 : _executionService.IsExecutableRunning(currentGame.App.Id, primaryExecPath, primaryArgsForMatching);
             // The secondary slot can count as running only when a secondary executable name is
             // configured. With an empty name, only the primary decides whether IsPlaying is
             // cleared.
             bool isSecondaryRunning = !string.IsNullOrEmpty(platformSettings.SecondaryExecutableName) &&
                 (sameExecutable
-                    ? _executionService.IsExecutableRunning(currentGame.App.Id, secondaryExecutable: true)
+                    ? _executionService.IsExecutableRunning(currentGame.App.Id, true)
                     : _executionService.IsExecutableRunning(currentGame.App.Id, secondaryExecPath, secondaryArgsForMatching));
 
             // IsPlaying is only ever set to false here, never to true. Launching is left to set

@@ -138,7 +138,7 @@ public class OtherGameItem : ReactiveObject
     public void UpdateRunningState()
     {
         var gameId = GameInfo.App.Id;
-        var instanceCount = _executionService.GetRunningInstanceCount(gameId, isUpdateRun: false);
+        var instanceCount = _executionService.GetRunningInstanceCount(gameId, false);
 
         RunningInstanceCount = instanceCount;
         IsRunning = instanceCount > 0;
@@ -193,8 +193,8 @@ public class OtherGameItem : ReactiveObject
             "action-app",
             "optimized-launch-other",
             "Launch Other Game (Optimized Mode)",
-            route: null,
-            gameId: GameInfo?.App?.Id);
+            null,
+            GameInfo?.App?.Id);
         await LaunchGameInstanceAsync(ct);
     }
 
@@ -206,8 +206,8 @@ public class OtherGameItem : ReactiveObject
             "action-app",
             "optimized-launch-another",
             "Launch Another (Optimized Mode)",
-            route: null,
-            gameId: GameInfo?.App?.Id);
+            null,
+            GameInfo?.App?.Id);
         await LaunchGameInstanceAsync(ct);
     }
 
@@ -229,7 +229,7 @@ public class OtherGameItem : ReactiveObject
                 platformSettings.ExecutableName + ext);
 
             string args = LaunchArgumentsHelper.BuildBaseLaunchArguments(
-                GameInfo, platformSettings, isUpdate: false);
+                GameInfo, platformSettings, false);
 
             App.LogErrorToFile($"[OtherGameItem] Launching '{GameTitle}' env='{SelectedEnvironment.Name}' exe='{exePath}'");
 
@@ -238,8 +238,8 @@ public class OtherGameItem : ReactiveObject
                 SelectedEnvironment,
                 exePath,
                 args,
-                isUpdateRun: false,
-                onProcessStarted: process =>
+                false,
+                process =>
                 {
                     App.LogErrorToFile($"[OtherGameItem] '{GameTitle}' started - PID: {process.Id}");
                     // The process callbacks may arrive off the UI thread, so the state refresh is
@@ -247,7 +247,7 @@ public class OtherGameItem : ReactiveObject
                     // view.
                     Dispatcher.UIThread.Post(UpdateRunningState);
                 },
-                onProcessExited: () =>
+                () =>
                 {
                     App.LogErrorToFile($"[OtherGameItem] '{GameTitle}' exited");
                     Dispatcher.UIThread.Post(UpdateRunningState);
@@ -293,8 +293,8 @@ public class OtherGameItem : ReactiveObject
             "action-app",
             "optimized-close-all",
             "Close All (Optimized Mode)",
-            route: null,
-            gameId: GameInfo?.App?.Id);
+            null,
+            GameInfo?.App?.Id);
 
         try
         {
@@ -302,7 +302,7 @@ public class OtherGameItem : ReactiveObject
             CloseAllText = DesktopLocalization.Get(DesktopLocalizationID.Desktop_OptimizedMode_OtherGames_Closing);
 
             long gameId = GameInfo.App.Id;
-            List<Process> processes = _executionService.GetAllMonitoredProcesses(gameId, isUpdateRun: false);
+            List<Process> processes = _executionService.GetAllMonitoredProcesses(gameId, false);
             App.LogErrorToFile($"[OtherGameItem] Closing all {processes.Count} instances of '{GameTitle}'");
 
             // The kill-and-wait loop can block for about 3 seconds per process, so it runs off the

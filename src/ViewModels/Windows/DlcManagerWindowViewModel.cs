@@ -620,8 +620,8 @@ public sealed class DlcManagerWindowViewModel : ReactiveObject
         AnalyticsService.TrackAppEvent(
             _appInfo.App.Id,
             eventType,
-            eventNote: dlcInfo.Dlc.Title,
-            dlcId: dlcInfo.Dlc.Id);
+            dlcInfo.Dlc.Title,
+            entityId: dlcInfo.Dlc.Id);
     }
 
     private static void LogMessage(string message)

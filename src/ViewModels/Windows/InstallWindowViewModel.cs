@@ -544,7 +544,7 @@ public class InstallWindowViewModel : ReactiveObject
                 App.LogErrorToFile($"[InstallWindowViewModel] Fetching version info from: {url}");
                 try
                 {
-                    versionInfoXML = await Models.Utility.DownloadTextFileAsync(url, retryCount: 3, default);
+                    versionInfoXML = await Models.Utility.DownloadTextFileAsync(url, 3, default);
                     if (!string.IsNullOrWhiteSpace(versionInfoXML))
                     {
                         usedUrl = url;

@@ -1061,9 +1061,9 @@ public class LauncherSettingsWindowViewModel : ReactiveObject
         if (!CanSaveUsername) return;
 
         AnalyticsService.TrackUiClick(
-            elementId: "action-launcher",
-            feature: "save-username",
-            elementType: "Save Username");
+            "action-launcher",
+            "save-username",
+            "Save Username");
 
         // This is set before the first await so CanSaveUsername turns false and a second click
         // cannot start a parallel request. The finally block clears it on every path, including

@@ -351,7 +351,7 @@ namespace GameLauncher.Views.App
                     "action-app",
                     GameInfo.IsFavorite ? "favorite-add" : "favorite-remove",
                     GameInfo.IsFavorite ? "Add to Favorites" : "Remove from Favorites",
-                    contentId: GameInfo.App?.Id);
+                    appId: GameInfo.App?.Id);
 
                 // Update just the icon
                 UpdateFavoriteIconState();
@@ -395,7 +395,7 @@ namespace GameLauncher.Views.App
             }
 
             var tab = "nav-tab";
-            GameLauncher.Services.Analytics.AnalyticsService.TrackUiClick(tab, $"select-app-{GameInfo.App?.Id}-cover", $"{GameInfo.App?.Title} (Library Cover)", contentId: GameInfo.App?.Id);
+            GameLauncher.Services.Analytics.AnalyticsService.TrackUiClick(tab, $"select-app-{GameInfo.App?.Id}-cover", $"{GameInfo.App?.Title} (Library Cover)", appId: GameInfo.App?.Id);
             // Selection is not awaited, so navigation to the news page starts before the selection
             // finishes.
             mainWindow.GameSelectionManager?.SelectGameAsync(GameInfo);

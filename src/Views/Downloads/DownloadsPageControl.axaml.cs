@@ -311,7 +311,7 @@ namespace GameLauncher.Views.Downloads
             // The Tag must hold a boxed long. Tags of any other type are ignored.
             if (sender is Button button && button.Tag is long gameId)
             {
-                GameLauncher.Services.Analytics.AnalyticsService.TrackUiClick("action-app", "downloads-play", "Play (Downloads)", gameAppId: gameId);
+                GameLauncher.Services.Analytics.AnalyticsService.TrackUiClick("action-app", "downloads-play", "Play (Downloads)", appId: gameId);
                 OnPlayCompletedGame(gameId);
             }
         }
@@ -320,7 +320,7 @@ namespace GameLauncher.Views.Downloads
         {
             if (sender is Button button && button.Tag is long gameId)
             {
-                GameLauncher.Services.Analytics.AnalyticsService.TrackUiClick("action-app", "downloads-play", "Play (Downloads)", gameAppId: gameId);
+                GameLauncher.Services.Analytics.AnalyticsService.TrackUiClick("action-app", "downloads-play", "Play (Downloads)", appId: gameId);
                 OnPlayCompletedGame(gameId);
             }
         }
@@ -344,7 +344,7 @@ namespace GameLauncher.Views.Downloads
                 var appName = mainWindow?.GameLibraryService?.AvailableGames?
                     .FirstOrDefault(g => g.App.Id == gameId)?.App?.Title;
                 // Falls back to "Select App" as the label when the game is not in the library.
-                GameLauncher.Services.Analytics.AnalyticsService.TrackUiClick("nav-tab", $"select-app-{gameId}-downloads", (appName ?? "Select App") + " (Downloads Page)", gameAppId: gameId);
+                GameLauncher.Services.Analytics.AnalyticsService.TrackUiClick("nav-tab", $"select-app-{gameId}-downloads", (appName ?? "Select App") + " (Downloads Page)", appId: gameId);
                 OnPlayCompletedGame(gameId);
             }
         }
@@ -353,7 +353,7 @@ namespace GameLauncher.Views.Downloads
         {
             if (sender is Button button && button.Tag is long gameId)
             {
-                GameLauncher.Services.Analytics.AnalyticsService.TrackUiClick("action-app", "downloads-remove", "Remove from Downloads", gameAppId: gameId);
+                GameLauncher.Services.Analytics.AnalyticsService.TrackUiClick("action-app", "downloads-remove", "Remove from Downloads", appId: gameId);
                 OnRemoveCompletedGame(gameId);
             }
         }

@@ -241,18 +241,18 @@ public partial class LeftPanelControl : UserControl, ILocalizable
                 var installedBuild = InstalledVersionReader.GetInstalledBuild(savedPath);
                 // Build and context read from the selected folder take precedence; the
                 // environment's values are only a fallback, and both may end up null.
-                var installOrigin = installedBuild.Build ?? environment?.AppBuildId;
-                var installContext = installedBuild.Context ?? environment?.CustomVersion;
+                var installOrigin = installedBuild.BuildId ?? environment?.AppBuildId;
+                var installContext = installedBuild.BranchVersion ?? environment?.CustomVersion;
 
                 // Locating a folder sends both an install-finish and a play-start event for the
                 // same app and origin.
                 AnalyticsService.TrackAppEvent(
                     installedAppId,
-                    (int)GameLauncher.API.Models.AnalyticsModel.AppAnalyticsEventType.InstallFinish,
+                    (int)GameLauncher.Models.Analytics.AppEventType.InstallCompleted,
                     gameTitle, installOrigin, installContext);
                 AnalyticsService.TrackAppEvent(
                     installedAppId,
-                    (int)GameLauncher.API.Models.AnalyticsModel.AppAnalyticsEventType.PlayStart,
+                    (int)GameLauncher.Models.Analytics.AppEventType.FirstLaunch,
                     gameTitle, installOrigin, installContext);
             }
         }

@@ -91,10 +91,10 @@ public partial class EnvironmentSelectorControl : UserControl, ILocalizable
 
                     // Analytics: user-initiated environment switch via dropdown
                     GameLauncher.Services.Analytics.AnalyticsService.TrackUiClick(
-                        toolbarActionId: "action-app",
-                        actionId: "change-environment",
-                        label: selectedEnvironment.DisplayName,
-                        parentEnvironmentId: mainWindow.CurrentApp?.App?.Id);
+                        "action-app",
+                        "change-environment",
+                        selectedEnvironment.DisplayName,
+                        appId: mainWindow.CurrentApp?.App?.Id);
 
                     await mainWindow.GameEnvironmentService.ChangeEnvironmentAsync(envIndex);
                     // This runs only after ChangeEnvironmentAsync completes, so the status
@@ -132,10 +132,10 @@ public partial class EnvironmentSelectorControl : UserControl, ILocalizable
             : null;
 
         GameLauncher.Services.Analytics.AnalyticsService.TrackUiClick(
-            toolbarActionId: "action-app",
-            actionId: "app-settings",
-            label: "App Settings (Environment Selector)",
-            parentEnvironmentId: parentAppId);
+            "action-app",
+            "app-settings",
+            "App Settings (Environment Selector)",
+            appId: parentAppId);
 
         // Subscribers are notified after the click is recorded.
         GameSettingsClicked?.Invoke(sender, e);

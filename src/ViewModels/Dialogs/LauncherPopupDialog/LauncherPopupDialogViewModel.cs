@@ -636,25 +636,25 @@ public sealed class LauncherPopupDialogViewModel : ReactiveObject
         try
         {
             var content = _popup.Content;
-            var action = content?.ButtonAction ?? PopupButtonAction.NONE;
+            var action = content?.ButtonAction;
 
-            if (action == PopupButtonAction.LINK)
+            if (action == PopupButtonAction.EXTERNAL_URL)
             {
                 // Using the null-forgiving operator is only valid here because a LINK action can
                 // only come from a non-null Content.
                 AnalyticsService.TrackUiClick(
-                    page: "link-popup",
-                    elementName: $"popup-{_popup.Id}",
-                    elementText: content!.Title,
-                    elementUrl: content.ButtonUrl);
+                    "link-popup",
+                    $"popup-{_popup.Id}",
+                    content!.Title,
+                    content.ButtonUrl);
                 OpenExternalUrl(content.ButtonUrl);
             }
-            else if (action is PopupButtonAction.NAVIGATE_SERVER or PopupButtonAction.NAVIGATE_BULLETIN or PopupButtonAction.NAVIGATE_HOME)
+            else if (action is PopupButtonAction.NAVIGATE_NEWS or PopupButtonAction.NAVIGATE_SETTINGS or PopupButtonAction.NAVIGATE_TAB)
             {
                 AnalyticsService.TrackUiClick(
-                    page: "action-popup",
-                    elementName: $"popup-{_popup.Id}-{content!.ButtonAction}",
-                    elementText: content.Title);
+                    "action-popup",
+                    $"popup-{_popup.Id}-{content!.ButtonAction}",
+                    content.Title);
                 // With no navigation service injected, the navigate actions do nothing, but the
                 // popup is still marked and closed.
                 _navigationService?.Navigate(new LauncherPopupNavigationRequest
