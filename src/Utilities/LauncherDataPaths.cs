@@ -15,7 +15,7 @@ namespace GameLauncher.Utilities
         /// The folder all launchers used to share before each moved into its own root.
         /// </summary>
         public static string SharedRoot =>
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GameLauncher");
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "GameLauncher");
 
         /// <summary>
         /// Folder name of this launcher, from its LauncherId setting ("Launcher_0" when unset).

@@ -26,8 +26,12 @@ public sealed class DownloadManagerTests : IDisposable
 
     private static async Task WaitUntil(Func<bool> condition)
     {
-        for (int i = 0; i < 500 && !condition(); i++) await Task.Delay(10);
-        Assert.True(condition());
+        for (int i = 0; i < 500; i++)
+        {
+            if (condition()) return;
+            await Task.Delay(10);
+        }
+        Assert.Fail("condition not reached");
     }
 
     [Fact]

@@ -1,5 +1,8 @@
 using GameLauncher.Models.Patcher;
 
+// The fixture changes process-wide environment (data and temp folders), so no test may run beside it.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace GameLauncher.Tests.Foundation;
 
 /// <summary>
