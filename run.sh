@@ -22,7 +22,7 @@ curl -fs "http://127.0.0.1:$PORT/api/health" >/dev/null || { echo "backend stand
 
 sed "s#127.0.0.1:5080#127.0.0.1:$PORT#g" launcher.config.json > "$OUT/launcher.config.json"
 if [ -z "${DISPLAY:-}" ] && [ -z "${WAYLAND_DISPLAY:-}" ]; then
-  xvfb-run -a dotnet "$OUT/GameLauncher.dll" "$@"
+  xvfb-run -a "$OUT/GameLauncher" "$@"
 else
-  dotnet "$OUT/GameLauncher.dll" "$@"
+  "$OUT/GameLauncher" "$@"
 fi
