@@ -41,23 +41,7 @@ public static class Program
         // ---- CDN: launcher status, game builds ----
         app.MapGet("/launchers/{lid:long}/status.json", (long lid) => store.File($"launchers/{lid}/status.json"));
         app.MapGet("/users/{user}/Apps/{appId:long}/Builds/{buildId:long}/VersionInfo.info", (HttpContext c, string user, long appId, long buildId) =>
-        {
-            string rel = $"users/{user}/Apps/{appId}/Builds/{buildId}";
-            string? dir = store.Path(rel + "/files");
-            if (dir == null || !Directory.Exists(dir)) return Results.NotFound();
-            string primary = $"{Root(c, false)}/{rel}/files/", mirror = $"{Root(c, true)}/{rel}/files/";
-            bool viaMirror = c.Request.PathBase.HasValue;
-            var xml = new XElement("VersionInfo",
-                new XElement("Version", store.BuildVersion(rel)),
-                new XElement("BaseDownloadURL", viaMirror ? mirror : primary),
-                new XElement("MirrorBaseDownloadURLs", new XElement("string", viaMirror ? primary : mirror)),
-                new XElement("Files", Directory.EnumerateFiles(dir, "*", SearchOption.AllDirectories)
-                    .Select(f => (Rel: System.IO.Path.GetRelativePath(dir, f).Replace('\\', '/'), Full: f))
-                    .OrderBy(f => f.Rel, StringComparer.Ordinal)
-                    .Select(f => new XElement("VersionItem", new XElement("Path", f.Rel),
-                        new XElement("Size", new FileInfo(f.Full).Length), new XElement("Hash", Store.XxHash(f.Full))))));
-            return Results.Text(xml.ToString(), "application/xml");
-        });
+            VersionInfo(c, store, $"users/{user}/Apps/{appId}/Builds/{buildId}"));
         app.MapGet("/users/{**path}", (string path) => store.File("users/" + path));
 
         // ---- Backend API under /api ----
@@ -189,7 +173,8 @@ public static class Program
             Account? user;
             if (grant_type == "password")
             {
-                user = store.FindUser((string?)body["email"] ?? (string?)body["identifier"] ?? (string?)body["username"] ?? "");
+                // SupabaseAuthService sends "phone" for an identifier without '@': it is looked up as a username.
+                user = store.FindUser((string?)body["email"] ?? (string?)body["phone"] ?? (string?)body["identifier"] ?? (string?)body["username"] ?? "");
                 if (user == null || user.Password != (string?)body["password"]) return AuthError(400, "invalid_credentials", "Invalid login credentials");
             }
             else if (grant_type == "refresh_token")
@@ -264,6 +249,9 @@ public static class Program
             "<html><body><h1>Mods</h1><ul>" + string.Concat(store.ModIds(gameId).Select(id => store.Mod(c, gameId, id)).Where(m => m != null)
                 .Select(m => $"<li>{System.Net.WebUtility.HtmlEncode((string?)m!["name"])} ({m["modfile"]?["version"]})</li>")) + "</ul></body></html>", "text/html"));
 
+        // ---- DLC, tiers, cloud saves, launch token, session analytics: Addons.cs ----
+        Addons.Map(app, api, store);
+
         // ---- test-only calls (only with --test-endpoints) ----
         if (testEndpoints)
         {
@@ -287,15 +275,34 @@ public static class Program
         return app;
     }
 
-    static string Root(HttpContext c, bool mirror) => $"{c.Request.Scheme}://{c.Request.Host}{(mirror ? "/mirror" : "")}";
+    /// <summary>VersionInfo XML made now from {rel}/files/ (size, XxHash64, download base), version from {rel}/version.txt.</summary>
+    internal static IResult VersionInfo(HttpContext c, Store store, string rel)
+    {
+        string? dir = store.Path(rel + "/files");
+        if (dir == null || !Directory.Exists(dir)) return Results.NotFound();
+        string primary = $"{Root(c, false)}/{rel}/files/", mirror = $"{Root(c, true)}/{rel}/files/";
+        bool viaMirror = c.Request.PathBase.HasValue;
+        var xml = new XElement("VersionInfo",
+            new XElement("Version", store.BuildVersion(rel)),
+            new XElement("BaseDownloadURL", viaMirror ? mirror : primary),
+            new XElement("MirrorBaseDownloadURLs", new XElement("string", viaMirror ? primary : mirror)),
+            new XElement("Files", Directory.EnumerateFiles(dir, "*", SearchOption.AllDirectories)
+                .Select(f => (Rel: System.IO.Path.GetRelativePath(dir, f).Replace('\\', '/'), Full: f))
+                .OrderBy(f => f.Rel, StringComparer.Ordinal)
+                .Select(f => new XElement("VersionItem", new XElement("Path", f.Rel),
+                    new XElement("Size", new FileInfo(f.Full).Length), new XElement("Hash", Store.XxHash(f.Full))))));
+        return Results.Text(xml.ToString(), "application/xml");
+    }
 
-    static object Wrap(object? result, int status = 200, params string[] errors) =>
+    internal static string Root(HttpContext c, bool mirror) => $"{c.Request.Scheme}://{c.Request.Host}{(mirror ? "/mirror" : "")}";
+
+    internal static object Wrap(object? result, int status = 200, params string[] errors) =>
         new { statusCode = status, isSuccess = status < 400, result, errorMessages = errors };
 
     static IResult AuthError(int status, string code, string msg) =>
         Results.Json(new { code = status, error_code = code, msg, error = code, error_description = msg }, statusCode: status);
 
-    static async Task<JsonNode?> Body(HttpContext c)
+    internal static async Task<JsonNode?> Body(HttpContext c)
     {
         try { return await JsonNode.ParseAsync(c.Request.Body); } catch (JsonException) { return null; }
     }

@@ -1,4 +1,6 @@
 #!/bin/sh
 # Castle Siege 2.0.0: stand-in game started by the launcher.
 echo "Castle Siege 2.0.0 running with: $*"
+# Cloud saves: each run appends a line to saves/progress.txt beside bin/.
+mkdir -p "$(dirname "$0")/../saves" && date -u +"played %FT%TZ" >> "$(dirname "$0")/../saves/progress.txt"
 sleep "${GAME_SECONDS:-5}"
