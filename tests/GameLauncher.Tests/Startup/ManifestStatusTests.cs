@@ -1,0 +1,49 @@
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using GameLauncher.Models.Patcher;
+using GameLauncher.Models.Patcher.Manifest;
+using GameLauncher.Services.Configuration;
+using GameLauncher.Views.Dialogs;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace GameLauncher.Tests.Startup;
+
+/// <summary>Issue 7: status check and manifest load, through LauncherManifestFunctions.LoadAndApply with the App's configuration service.</summary>
+public class ManifestStatusTests
+{
+    private const string Manifest = "launchers/1001/manifest.json", Status = "launchers/1001/status.json";
+
+    [AvaloniaFact]
+    public async Task StatusAndManifest_GiveGamesAndSettings()
+    {
+        await using var backend = await StandIn.StartAsync(edit: d =>
+            StandIn.EditJson(d, Manifest, m => m["advancedSettings"]!["slideShowInterval"] = 7));
+        var config = StandIn.ConfigureServices().GetRequiredService<ILauncherConfigurationService>();
+
+        Assert.True(await LauncherManifestFunctions.LoadAndApply(config));
+
+        Assert.Equal(new[] { "Star Hopper", "Block Puzzle", "Castle Siege" },
+            LauncherManifestFunctions.CurrentManifest!.LinkedApps.Select(a => a.App.Title));
+        Assert.Equal(7, LauncherConfig.SlideShowInterval);
+        Assert.Empty(backend.Opened<LauncherAlertDialog>());
+    }
+
+    [AvaloniaFact]
+    public async Task MaintenanceStatus_ShowsMaintenanceAlert_AndStillLoadsManifest()
+    {
+        await using var backend = await StandIn.StartAsync(edit: d =>
+        {
+            StandIn.EditJson(d, Status, s => { s["maintenanceMode"] = true; s["alertMessage"] = "Back at noon"; });
+            StandIn.EditJson(d, Manifest, m => m["title"] = "Launcher in maintenance");
+        });
+        var config = StandIn.ConfigureServices().GetRequiredService<ILauncherConfigurationService>();
+
+        Assert.True(await LauncherManifestFunctions.LoadAndApply(config));
+
+        var alert = Assert.Single(backend.Opened<LauncherAlertDialog>());
+        Assert.Equal("Maintenance", alert.FindControl<TextBlock>("TitleTextBlock")!.Text);
+        Assert.Equal("Back at noon", alert.FindControl<TextBlock>("MessageTextBlock")!.Text);
+        Assert.Equal("Launcher in maintenance", LauncherManifestFunctions.CurrentManifest!.Title);
+        alert.Close();
+    }
+}

@@ -1,0 +1,136 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Headless;
+using Avalonia.ReactiveUI;
+using Avalonia.Threading;
+using GameLauncher.Models.Patcher;
+using GameLauncher.Tests.Startup;
+using GameLauncher.Views;
+using Microsoft.AspNetCore.Builder;
+
+[assembly: AvaloniaTestApplication(typeof(HeadlessApp))]
+
+namespace GameLauncher.Tests.Startup;
+
+/// <summary>The program's App (as Program.BuildAvaloniaApp sets it up) on the headless platform.</summary>
+public static class HeadlessApp
+{
+    public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<App>().UseSkia().UseReactiveUI()
+        .UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
+}
+
+/// <summary>
+/// The backend stand-in (stubs/Backend) in-process on a free 127.0.0.1 port, serving a copy of its data folder
+/// (edited by the test first); the checked-in launcher.config.json is applied as overrides pointing at it.
+/// Also the App's own private start steps, called by reflection.
+/// </summary>
+public sealed class StandIn : IAsyncDisposable
+{
+    private static readonly string Root = FindRoot(AppContext.BaseDirectory);
+    // Under the test output, emptied once per run.
+    private static readonly string Scratch = Path.Combine(AppContext.BaseDirectory, "startup-scratch");
+    private static readonly List<Window> OpenedWindows = new();
+    private readonly WebApplication _backend;
+    private readonly List<string> _keys = new();
+    private readonly int _firstWindow = OpenedWindows.Count;
+
+    static StandIn()
+    {
+        Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => OpenedWindows.Add(w));
+        try { Directory.Delete(Scratch, true); } catch (DirectoryNotFoundException) { }
+    }
+
+    private StandIn(WebApplication backend) => _backend = backend;
+
+    public static App App => (App)Application.Current!;
+
+    /// <summary>Starts the stand-in; <paramref name="edit"/> changes the data copy (its folder) before.</summary>
+    public static async Task<StandIn> StartAsync(bool login = false, Action<string>? edit = null)
+    {
+        string data = Path.Combine(Scratch, "backend-" + Guid.NewGuid().ToString("N"));
+        foreach (var f in Directory.EnumerateFiles(Path.Combine(Root, "stubs/Backend/data"), "*", SearchOption.AllDirectories))
+        {
+            var to = Path.Combine(data, Path.GetRelativePath(Path.Combine(Root, "stubs/Backend/data"), f));
+            Directory.CreateDirectory(Path.GetDirectoryName(to)!);
+            File.Copy(f, to);
+        }
+        edit?.Invoke(data);
+
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        string host = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        var args = new List<string> { "--urls", "http://" + host, "--data", data };
+        if (login) args.Add("--login");
+        var standIn = new StandIn(Backend.Program.Create(args.ToArray()));
+        await standIn._backend.StartAsync();
+
+        // The program's data folder goes to the scratch folder; its settings to the stand-in.
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Scratch, "data"));
+        foreach (var (key, value) in JsonNode.Parse(File.ReadAllText(Path.Combine(Root, "launcher.config.json")))!.AsObject())
+        {
+            LauncherSettings.SetOverride(key, ((string)value!).Replace("127.0.0.1:5080", host));
+            standIn._keys.Add(key);
+        }
+        return standIn;
+    }
+
+    /// <summary>Rewrites one JSON file of the data copy.</summary>
+    public static void EditJson(string data, string file, Action<JsonNode> edit)
+    {
+        var node = JsonNode.Parse(File.ReadAllText(Path.Combine(data, file)))!;
+        edit(node);
+        File.WriteAllText(Path.Combine(data, file), node.ToJsonString());
+    }
+
+    /// <summary>Windows of type T opened since this stand-in started.</summary>
+    public List<T> Opened<T>() where T : Window => OpenedWindows.Skip(_firstWindow).OfType<T>().ToList();
+
+    /// <summary>App.ConfigureServices, as OnFrameworkInitializationCompleted calls it.</summary>
+    public static IServiceProvider ConfigureServices()
+    {
+        Call("ConfigureServices");
+        return App.ServiceProvider!;
+    }
+
+    /// <summary>The rest of OnFrameworkInitializationCompleted: splash, services, then StartupAsync in the background.</summary>
+    public static void Start(IClassicDesktopStyleApplicationLifetime desktop)
+    {
+        var splash = new SplashScreenWindow { Opacity = 1 };
+        splash.Show();
+        desktop.MainWindow = splash;
+        typeof(App).GetField("_splashScreen", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(App, splash);
+        ConfigureServices();
+        _ = Task.Run(() => (Task)Call("StartupAsync", desktop)!);
+    }
+
+    private static object? Call(string method, params object[] args) =>
+        typeof(App).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(App, args);
+
+    /// <summary>Polls <paramref name="done"/> on the UI thread, running its jobs and the render clock, for up to 60 s.</summary>
+    public static async Task<bool> Until(Func<bool> done, int seconds = 60)
+    {
+        for (var end = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < end; await Task.Delay(50))
+        {
+            Dispatcher.UIThread.RunJobs();
+            AvaloniaHeadlessPlatform.ForceRenderTimerTick();
+            if (done()) return true;
+        }
+        return done();
+    }
+
+    private static string FindRoot(string dir) =>
+        File.Exists(Path.Combine(dir, "GameLauncher.sln")) ? dir : FindRoot(Path.GetDirectoryName(dir)!);
+
+    public async ValueTask DisposeAsync()
+    {
+        foreach (var key in _keys) LauncherSettings.SetOverride(key, null);
+        await _backend.StopAsync();
+        await _backend.DisposeAsync();
+    }
+}
