@@ -336,6 +336,7 @@ public class AppLibraryManager : IAppLibraryManager
                 int activeCount = AvailableGames.Count;
                 int installedCount = AvailableGames.Count(x => x.IsInstalledGlobally);
                 int favoritesCount = AvailableGames.Count(x => x.IsFavorite);
+                _mainWindow.GameLibraryContent.UpdateCategoryCounts(AvailableGames);
             }
             catch (Exception ex)
             {

@@ -371,6 +371,7 @@ namespace GameLauncher.Views.App
 
                 // Update the Favorite Games section to reflect new favorite state
                 mainWindow.GameLibraryService?.PopulateFavoriteGamesSection();
+                mainWindow.GameLibraryService?.UpdateCategoryListsCount();
 
                 // Save games info to disk to persist favorite state
                 mainWindow.GameLibraryService?.SaveGamesInfo();

@@ -375,6 +375,7 @@ namespace GameLauncher.Views.App
                     desktop.MainWindow is MainWindow mainWindow && mainWindow.GameLibraryService != null)
                 {
                     mainWindow.GameLibraryService.SaveGamesInfo();
+                    mainWindow.GameLibraryService.UpdateCategoryListsCount();
                     GameLauncher.App.LogErrorToFile($"[AppFavoritesControl] Favorite removed and saved");
 
                     UpdateAppCoverFavoriteIcon(iconControl.GameInfo.App.Id);
