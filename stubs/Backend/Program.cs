@@ -271,26 +271,6 @@ public static class Program
             app.MapGet("/test/received", (string? kind) => Results.Json(store.Received.Where(r => kind == null || r.Kind == kind)));
             app.MapGet("/test/otp", (string email) => store.Otps.TryGetValue(email.ToLowerInvariant(), out var o) ? Results.Text(o.Code) : Results.NotFound());
         }
-        // ---- test-only: launcher status overrides (issue 9: maintenance, disabled, minimum build) ----
-        // POST /test/launchers/{lid}/status {fields} lays these fields over status.json until the next POST ({} clears).
-        if (testEndpoints)
-        {
-            var statusOverrides = new ConcurrentDictionary<long, JsonObject>();
-            app.MapPost("/test/launchers/{lid:long}/status", async (HttpContext c, long lid) =>
-            {
-                statusOverrides[lid] = (await Body(c)) as JsonObject ?? new JsonObject();
-                return Results.Ok();
-            });
-            app.Use(async (c, next) =>
-            {
-                var m = System.Text.RegularExpressions.Regex.Match(c.Request.Path.Value ?? "", @"^/launchers/(\d+)/status\.json$");
-                if (!HttpMethods.IsGet(c.Request.Method) || !m.Success || !statusOverrides.TryGetValue(long.Parse(m.Groups[1].Value), out var over)
-                    || store.Path($"launchers/{m.Groups[1].Value}/status.json") is not { } file || !System.IO.File.Exists(file)) { await next(); return; }
-                var status = JsonNode.Parse(await System.IO.File.ReadAllTextAsync(file))!.AsObject();
-                foreach (var (k, v) in over) status[k] = v?.DeepClone();
-                await Results.Json(status).ExecuteAsync(c);
-            });
-        }
         log.LogInformation("Serving {Data}", data);
         return app;
     }

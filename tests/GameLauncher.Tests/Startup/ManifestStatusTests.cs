@@ -46,4 +46,21 @@ public class ManifestStatusTests
         Assert.Equal("Launcher in maintenance", LauncherManifestFunctions.CurrentManifest!.Title);
         alert.Close();
     }
+
+    [AvaloniaFact]
+    public async Task DisabledOrTooOldLauncher_StopsTheLoad_AndTheCacheServesWhenTheBackendIsDown()
+    {
+        foreach (var (key, value) in new (string, System.Text.Json.Nodes.JsonNode)[] { ("isEnabled", false), ("minimumRequiredBuildId", 999_999) })
+        {
+            await using var stopped = await StandIn.StartAsync(edit: d => StandIn.EditJson(d, Status, s => s[key] = value));
+            Assert.False(await LauncherManifestFunctions.LoadAndApply(StandIn.ConfigureServices().GetRequiredService<ILauncherConfigurationService>()));
+        }
+
+        await using var backend = await StandIn.StartAsync();
+        var config = StandIn.ConfigureServices().GetRequiredService<ILauncherConfigurationService>();
+        Assert.True(await LauncherManifestFunctions.LoadAndApply(config));
+        await backend.StopServerAsync();
+        Assert.True(await LauncherManifestFunctions.LoadAndApply(config));
+        Assert.Equal(3, LauncherManifestFunctions.CurrentManifest!.LinkedApps.Count);
+    }
 }

@@ -127,6 +127,9 @@ public sealed class StandIn : IAsyncDisposable
     private static string FindRoot(string dir) =>
         File.Exists(Path.Combine(dir, "GameLauncher.sln")) ? dir : FindRoot(Path.GetDirectoryName(dir)!);
 
+    /// <summary>Stops the server, keeping the program pointed at it (as when the backend goes down).</summary>
+    public Task StopServerAsync() => _backend.StopAsync();
+
     public async ValueTask DisposeAsync()
     {
         foreach (var key in _keys) LauncherSettings.SetOverride(key, null);
