@@ -639,10 +639,34 @@ public partial class MainWindow : Window, ILocalizable
 
             _newsService.NewsFetched += handler;
             Console.WriteLine("[LauncherPopup] TryHook – subscribed to NewsFetched event");
+
+            // Popup call-to-action buttons raise NavigationRequested; the main window carries them out.
+            var navigation = serviceProvider.GetService<ILauncherNavigationService>();
+            if (navigation != null) navigation.NavigationRequested += (_, r) => Dispatcher.UIThread.Post(() => OnPopupNavigationRequested(r));
         }
         catch (Exception ex)
         {
             App.LogErrorToFile($"[MainWindow] Failed to hook launcher popup orchestrator: {ex.Message}");
         }
+    }
+
+    /// <summary>
+    /// NAVIGATE_SETTINGS opens the settings window on the target tab; NAVIGATE_TAB goes to the page
+    /// named by the target (PatchAndNews, GameLibrary, Downloads); NAVIGATE_NEWS and unknown pages go to the news.
+    /// </summary>
+    private void OnPopupNavigationRequested(LauncherPopupNavigationRequest request)
+    {
+        if (request.Action == GameLauncher.Models.LauncherPopup.PopupButtonAction.NAVIGATE_SETTINGS)
+        {
+            var window = new GameLauncher.Views.LauncherSettingsWindow(request.TargetValue)
+            { WindowStartupLocation = WindowStartupLocation.CenterOwner, Height = Bounds.Height, Width = Bounds.Width };
+            if (window.ViewBox != null && ViewBox != null) { window.ViewBox.Width = ViewBox.Width; window.ViewBox.Height = ViewBox.Height; }
+            window.ShowDialog(this);
+            return;
+        }
+        var page = GameLauncher.Services.Navigation.NavigationPage.PatchAndNews;
+        if (request.Action == GameLauncher.Models.LauncherPopup.PopupButtonAction.NAVIGATE_TAB
+            && Enum.TryParse(request.TargetValue, true, out GameLauncher.Services.Navigation.NavigationPage tab)) page = tab;
+        GameLauncher.Services.Navigation.NavigationService.Instance.NavigateTo(page);
     }
 }

@@ -60,6 +60,10 @@ public static class Program
         });
         app.MapGet("/users/{**path}", (string path) => store.File("users/" + path));
 
+        // ---- News images (data/news/images), referenced from the news files as {host}/news/images/x.png ----
+        app.MapGet("/news/images/{name}", (string name) =>
+            store.Path("news/images/" + name) is { } p && System.IO.File.Exists(p) ? Results.File(p, "image/png") : Results.NotFound());
+
         // ---- Backend API under /api ----
         var api = app.MapGroup("/api");
         api.MapGet("/health", () => Results.Json(new { status = "ok", time = DateTimeOffset.UtcNow }));

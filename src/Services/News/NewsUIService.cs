@@ -162,9 +162,9 @@ namespace GameLauncher.Services.News
             }
 
             // This must be set before any image or video call below, because those read
-            // News_UseHorizontalLayout to choose which control to fill. This line also reads news
-            // before the null check that follows.
-            _mainWindow.NewsSlideshow.ViewModel.News_UseHorizontalLayout = news.UseHorizontalImageLayout;
+            // News_UseHorizontalLayout to choose which control to fill. A null story keeps the
+            // side-by-side layout.
+            _mainWindow.NewsSlideshow.ViewModel.News_UseHorizontalLayout = news?.UseHorizontalImageLayout ?? false;
 
             if (news != null && news.ShowContent)
             {
@@ -836,7 +836,7 @@ namespace GameLauncher.Services.News
 
         /// <summary>
         /// Gives the story a generated NewsId when it has none, so later tracking tags have a
-        /// value. The URL is opened only from the catch block.
+        /// value, and opens its article page. The URL is opened only from the catch block.
         /// </summary>
         private void OpenNewsDetailPage(Models.News.MainNews news)
         {
@@ -846,6 +846,7 @@ namespace GameLauncher.Services.News
                 {
                     news.NewsId = Guid.NewGuid().ToString();
                 }
+                Navigation.NavigationService.Instance.NavigateToNewsDetail(news);
             }
             catch (Exception)
             {

@@ -59,13 +59,18 @@ namespace GameLauncher.Views.Dialogs
             }
             
             var closeDisposable =
-                viewModel.CloseInteraction.RegisterHandler(async _ =>
+                viewModel.CloseInteraction.RegisterHandler(async ctx =>
                 {
-                    await FadeOutAsync();
-                    // Set only after the fade has finished, so the Close call below gets past the
-                    // Closing veto.
-                    _allowClose = true;
-                    Close();
+                    // The view model hands this over after ConfigureAwait(false), so off the UI thread.
+                    await Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(async () =>
+                    {
+                        await FadeOutAsync();
+                        // Set only after the fade has finished, so the Close call below gets past the
+                        // Closing veto.
+                        _allowClose = true;
+                        Close();
+                    });
+                    ctx.SetOutput(System.Reactive.Unit.Default);
                 });
             
             _disposables.Add(closeDisposable);
