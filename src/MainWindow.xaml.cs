@@ -64,6 +64,9 @@ public partial class MainWindow : Window, ILocalizable
                 TopNavigation?.RefreshLogoDropdownVisibility(LauncherConfigService);
                 TopNavigation?.RefreshMyAccountVisibility();
                 TopNavigation?.RefreshNavigationLinks(LauncherConfigService);
+                // The nav-bar alert bell shows when the manifest puts alerts in the NavBar (or Both).
+                TopNavigation?.ApplyAlertDisplaySettings(LauncherConfigService.AlertDisplayLocation, LauncherConfigService.AlertNavBarPosition,
+                    LauncherConfigService.AlertNavBarBackground, LauncherConfigService.AlertNavBarAnimation);
                 
                 // Update library controls visibility for the current manifest
                 var manifest = GameLauncher.Models.Patcher.Manifest.LauncherManifestFunctions.CurrentManifest;

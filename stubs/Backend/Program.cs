@@ -82,12 +82,8 @@ public static class Program
             if (store.LauncherByKey(c).Manifest == null) return Results.Unauthorized();
             var news = store.Json($"news/{envId}.{language}.json", c) ?? store.Json($"news/{envId}.json", c);
             if (news == null) return Results.NotFound();
-            foreach (var item in news["newsContent"]?["news"]?.AsArray() ?? [])
-                if (long.TryParse((string?)item?["newsId"], out long id))
-                {
-                    var a = store.NewsStats(id, null);
-                    item!["likesCount"] = a.TotalLikes; item["viewsCount"] = a.TotalViews;
-                }
+            // The launcher gives every story the manifest's id and posts views and likes under it.
+            news["analytics"] = JsonSerializer.SerializeToNode(store.NewsStats((long?)news["id"] ?? envId, null), JsonSerializerOptions.Web);
             return Results.Json(news);
         });
         api.MapPost("/news/analytics/track-view", async (HttpContext c) =>
