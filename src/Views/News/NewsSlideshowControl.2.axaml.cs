@@ -100,6 +100,8 @@ public partial class NewsSlideshowControl : UserControl
             ClipToBounds = true
         }, "News_Video_SideBySide", nameScope);
         videoSideBySide.PointerEntered += NewsImage_SideBySide_MouseEnter;
+        // The click is taken on the picture's frame, so a story without an image (placeholder shown) opens too.
+        videoSideBySide.PointerPressed += NewsImage_Click;
         videoSideBySide.PointerExited += NewsImage_SideBySide_MouseLeave;
         sideBySideLayout.Children.Add(videoSideBySide);
 
@@ -244,6 +246,7 @@ public partial class NewsSlideshowControl : UserControl
             ClipToBounds = true
         }, "News_Video_Horizontal", nameScope);
         videoHorizontal.PointerEntered += NewsImage_Horizontal_MouseEnter;
+        videoHorizontal.PointerPressed += NewsImage_Click;
         videoHorizontal.PointerExited += NewsImage_Horizontal_MouseLeave;
         horizontalLayout.Children.Add(videoHorizontal);
 
@@ -502,7 +505,6 @@ public partial class NewsSlideshowControl : UserControl
             Stretch = Stretch.UniformToFill
         }, name, nameScope);
         image.Bind(Visual.OpacityProperty, new Binding("News_ImageOpacity"));
-        image.PointerPressed += NewsImage_Click;
         // Opacity changes fade over 400 ms with an ease-out curve, so the image softens in and out
         // between slides instead of switching at once.
         image.Transitions = new Transitions
@@ -543,7 +545,7 @@ public partial class NewsSlideshowControl : UserControl
             }
         };
         // The placeholder shows only while News_HasImage is false; it ignores hit testing so
-        // clicks still reach the image's click handler underneath.
+        // clicks still reach the frame's click handler underneath.
         placeholder.Bind(Visual.IsVisibleProperty, new Binding("!News_HasImage"));
         return placeholder;
     }
