@@ -44,6 +44,10 @@ public static class Program
             VersionInfo(c, store, $"users/{user}/Apps/{appId}/Builds/{buildId}"));
         app.MapGet("/users/{**path}", (string path) => store.File("users/" + path));
 
+        // ---- News images (data/news/images), referenced from the news files as {host}/news/images/x.png ----
+        app.MapGet("/news/images/{name}", (string name) =>
+            store.Path("news/images/" + name) is { } p && System.IO.File.Exists(p) ? Results.File(p, "image/png") : Results.NotFound());
+
         // ---- Backend API under /api ----
         var api = app.MapGroup("/api");
         api.MapGet("/health", () => Results.Json(new { status = "ok", time = DateTimeOffset.UtcNow }));
@@ -62,12 +66,8 @@ public static class Program
             if (store.LauncherByKey(c).Manifest == null) return Results.Unauthorized();
             var news = store.Json($"news/{envId}.{language}.json", c) ?? store.Json($"news/{envId}.json", c);
             if (news == null) return Results.NotFound();
-            foreach (var item in news["newsContent"]?["news"]?.AsArray() ?? [])
-                if (long.TryParse((string?)item?["newsId"], out long id))
-                {
-                    var a = store.NewsStats(id, null);
-                    item!["likesCount"] = a.TotalLikes; item["viewsCount"] = a.TotalViews;
-                }
+            // The launcher gives every story the manifest's id and posts views and likes under it.
+            news["analytics"] = JsonSerializer.SerializeToNode(store.NewsStats((long?)news["id"] ?? envId, null), JsonSerializerOptions.Web);
             return Results.Json(news);
         });
         api.MapPost("/news/analytics/track-view", async (HttpContext c) =>
