@@ -38,9 +38,9 @@ public static class PatchUtils
     private static readonly XmlSerializer VersionInfoSerializer = new(typeof(VersionInfo));
     private static FileStream? _instanceLock;
 
-    /// <summary>Path of the stamp file holding the installed version of <paramref name="project"/>.</summary>
+    /// <summary>Path of the stamp file holding the installed version of <paramref name="project"/> (AppInfo.IsValidGameInstallation looks for App_version.data).</summary>
     internal static string GetVersionFilePath(string directory, string project) =>
-        Path.Combine(directory, project + ".version");
+        Path.Combine(directory, project + "_version.data");
 
     /// <summary>Reads the version stamp a completed download wrote into <paramref name="directory"/>.</summary>
     public static VersionCode GetVersion(string directory, string project)

@@ -48,7 +48,7 @@ public static class Program
             string primary = $"{Root(c, false)}/{rel}/files/", mirror = $"{Root(c, true)}/{rel}/files/";
             bool viaMirror = c.Request.PathBase.HasValue;
             var xml = new XElement("VersionInfo",
-                new XElement("Version", store.BuildVersion(rel)),
+                new XElement("Version", $"{store.BuildVersion(rel)}.{buildId}"), // "{customVersion}.{buildId}": the launcher reads the build id from the last segment
                 new XElement("BaseDownloadURL", viaMirror ? mirror : primary),
                 new XElement("MirrorBaseDownloadURLs", new XElement("string", viaMirror ? primary : mirror)),
                 new XElement("Files", Directory.EnumerateFiles(dir, "*", SearchOption.AllDirectories)

@@ -95,7 +95,7 @@ namespace GameLauncher.Models.App
             // environment subfolder.
             get => global::System.IO.Path.Combine(
                 global::System.IO.Path.Combine(
-                    Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), 
+                    Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify), 
                     "Launcher",
                     GameLauncher.Models.Patcher.LauncherConfig.MAINAPP_SUBDIRECTORY_NAME),
                 App.Id.ToString());

@@ -239,7 +239,7 @@ public class DownloadStateManager
             _queueService.RemoveFromQueue(itemId);
             // Blocks the caller until the save completes, as ClearHistory does. RemoveFromHistory
             // does not wait.
-            SaveStateAsync().Wait();
+            Task.Run(SaveStateAsync).Wait(); // off the UI thread: waiting there on its own continuation would hang
         }
     }
 
@@ -251,7 +251,7 @@ public class DownloadStateManager
         if (_historyService != null)
         {
             _historyService.ClearHistory();
-            SaveStateAsync().Wait();
+            Task.Run(SaveStateAsync).Wait(); // off the UI thread: waiting there on its own continuation would hang
         }
     }
 

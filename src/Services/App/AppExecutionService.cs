@@ -116,6 +116,9 @@ namespace GameLauncher.Services.App
 
             try
             {
+                // Downloaded files carry no unix mode, so the game's executable gets its execute bits here.
+                if (!OperatingSystem.IsWindows())
+                    File.SetUnixFileMode(executable, File.GetUnixFileMode(executable) | UnixFileMode.UserExecute | UnixFileMode.GroupExecute | UnixFileMode.OtherExecute);
                 var startInfo = new ProcessStartInfo(executable)
                 {
                     WorkingDirectory = Path.GetDirectoryName(executable),

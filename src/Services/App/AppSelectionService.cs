@@ -159,6 +159,11 @@ namespace GameLauncher.Services.App
                 // load never becomes the remembered game.
                 SaveGameSelection(appInfo);
                 _hasAutoVerifiedCurrentGame = false;
+                // A newer build named by the manifest starts the update; otherwise, with verify-at-launcher-start
+                // on, the installed game is verified once for this selection.
+                if (!_statusService.TryStartUpdateForNewerBuild(appInfo) && Models.Patcher.LauncherConfig.VerifyFilesAtLauncherStart
+                    && _mainWindow.GameEnvironmentService?.CurrentSelectedEnvironment?.IsInstalled == true)
+                    _hasAutoVerifiedCurrentGame = _mainWindow.PatchingService?.StartMainAppPatch(false, Models.Downloads.DownloadOperationKind.Verify) == true;
 
                 // Wait for preloading to complete
                 await preloadTask;

@@ -84,6 +84,7 @@ namespace GameLauncher.ViewModels.Downloads
         /// </summary>
         private const int UI_UPDATE_INTERVAL_MS = 100;
         private DateTime _lastUpdateTime = DateTime.MinValue;
+        private long _lastProcessedBytes;
 
         /// <summary>
         /// This holds the game from the most recent download, used to pick the badge once that
@@ -437,6 +438,10 @@ namespace GameLauncher.ViewModels.Downloads
                     _logger?.LogError(ex, "Error cancelling download");
                 }
             });
+            PauseCommand = ReactiveCommand.CreateFromTask(() => DownloadStateManager.Instance.PauseCurrentDownloadAsync());
+            ResumeCommand = ReactiveCommand.CreateFromTask(() => DownloadStateManager.Instance.ResumeCurrentDownloadAsync());
+            RemoveQueueItemCommand = ReactiveCommand.Create<DownloadQueueItem>(item => DownloadStateManager.Instance.RemoveFromQueue(item.Id));
+            ClearHistoryCommand = ReactiveCommand.Create(() => DownloadStateManager.Instance.ClearHistory());
         }
 
         private void SubscribeToModelChanges()
@@ -525,6 +530,7 @@ namespace GameLauncher.ViewModels.Downloads
                         InstallProgressText = $"{(int)progress.DownloadProgress}%";
                         UpdateDownloadProgressText(progress.DownloadedBytes, progress.TotalDownloadBytes);
                         UpdateNetworkSpeed(progress.DownloadSpeed);
+                        UpdateDiskUsage(progress.ProcessedBytes);
                     },
                     ex => _logger?.LogError(ex, "Error in ProgressUpdates subscription"));
 
@@ -745,15 +751,24 @@ namespace GameLauncher.ViewModels.Downloads
                 _peakSpeed = mbPerSecond;
                 PeakSpeedText = $"{_peakSpeed:F2} MB/s";
             }
-
-            // Disk usage is not measured; it is derived as 80% of the network rate. For example,
-            // 10 MB/s on the network shows as "8.00 MB/s" on disk.
-            double diskUsage = mbPerSecond * 0.8;
-            DiskUsageText = $"{diskUsage:F2} MB/s";
         }
 
+        // Disk usage: bytes written to the install folder (processed) per second since the last sample.
+        private void UpdateDiskUsage(long processedBytes)
+        {
+            var now = DateTime.UtcNow;
+            double seconds = (now - _lastUpdateTime).TotalSeconds;
+            if (_lastUpdateTime != DateTime.MinValue && seconds > 0 && processedBytes >= _lastProcessedBytes)
+                DiskUsageText = $"{(processedBytes - _lastProcessedBytes) / seconds / (1024.0 * 1024.0):F2} MB/s";
+            _lastUpdateTime = now;
+            _lastProcessedBytes = processedBytes;
+        }
+
+        // The items still waiting (the running one has left the queue), in queue order.
         private void UpdateQueueDisplay()
         {
+            QueueItems = new ObservableCollection<DownloadQueueItem>(DownloadStateManager.Instance.GetQueueItems());
+            HasQueuedItems = QueueItems.Count > 0;
         }
 
         private void UpdateCompletedDisplay()
@@ -774,6 +789,7 @@ namespace GameLauncher.ViewModels.Downloads
             InstallProgressText = "0%";
             _peakSpeed = 0.0;
             _currentNetworkSpeed = 0.0;
+            _lastUpdateTime = DateTime.MinValue;
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ public class InstallWindowViewModel : ReactiveObject
 
     // Internal state
     private InstallState _currentState = InstallState.Loading;
-    private long _downloadSize = 0;
+    private long _downloadSize = -1; // -1 until a build's VersionInfo has been read
 
     // Title driven by the app's title.
     private string _displayTitle = "Title";
@@ -608,14 +608,13 @@ public class InstallWindowViewModel : ReactiveObject
     {
         // An empty path leaves CurrentState unchanged, so with the path empty the state stays
         // Loading after the fetch and install remains disabled.
-        if (_installationService == null || string.IsNullOrEmpty(LocationPath)) return;
+        // With no build read yet (loading, no build, fetch failed) a path change must not make it Ready.
+        if (_installationService == null || string.IsNullOrEmpty(LocationPath) || _downloadSize < 0) return;
 
         if (_installationService.HasRequiredDiskSpace(LocationPath, _downloadSize))
         {
             SetStatusSuccess(DesktopLocalization.Get(DesktopLocalizationID.Desktop_Common_Available));
             // Ready is reached only through this call, after a successful fetch or a path change.
-            // A path change can therefore flip NoBuild or Error back to Ready with a _downloadSize
-            // of 0.
             CurrentState = InstallState.Ready;
         }
         else

@@ -580,6 +580,7 @@ namespace GameLauncher.Views.Downloads
                 Margin = new Thickness(0, 30, 0, 0),
                 IsVisible = false
             });
+            BindProperty(QueueSection, Visual.IsVisibleProperty, "HasQueuedItems");
             mainPanel.Children.Add(QueueSection);
 
             var queueDivider = new Border
@@ -606,6 +607,7 @@ namespace GameLauncher.Views.Downloads
                 Margin = new Thickness(20, 0, 20, 0),
                 ItemTemplate = new FuncDataTemplate<object>((item, scope) => CreateQueueItemView())
             });
+            BindProperty(QueueItemsList, ItemsControl.ItemsSourceProperty, "QueueItems");
             QueueSection.Children.Add(QueueItemsList);
 
             // Completed downloads
@@ -677,6 +679,8 @@ namespace GameLauncher.Views.Downloads
                 Cursor = new Cursor(StandardCursorType.Hand),
                 Content = clearAllText
             });
+            BindProperty(ClearAllButton, Button.CommandProperty, "ClearHistoryCommand");
+            BindProperty(ClearAllButton, Visual.IsVisibleProperty, "ShowCompletedList");
             completedHeaderGrid.Children.Add(ClearAllButton);
 
             CompletedItemsList = Register(nameScope, "CompletedItemsList", new ItemsControl
@@ -973,14 +977,17 @@ namespace GameLauncher.Views.Downloads
         private static IBrush CreateTextSecondaryBrush() => new ImmutableSolidColorBrush(0xB3FFFFFF);
 
         /// <summary>
-        /// One queued download (a DownloadQueueItem): the game's title.
+        /// One queued download (a DownloadQueueItem): the game's title and a button that takes it out of the queue.
         /// </summary>
         private Control CreateQueueItemView()
         {
-            var title = new TextBlock { FontSize = 13, Margin = new Thickness(0, 4, 0, 4) };
+            var title = new TextBlock { FontSize = 13, Margin = new Thickness(0, 4, 0, 4), VerticalAlignment = VerticalAlignment.Center };
             title.Bind(TextBlock.TextProperty, new Binding("GameInfo.App.Title"));
             BindResource(title, TextBlock.ForegroundProperty, "TextSecondary");
-            return title;
+            var remove = new Button { Content = new Icon { Value = "fa-times" }, HorizontalAlignment = HorizontalAlignment.Right, Cursor = new Cursor(StandardCursorType.Hand) };
+            remove.Bind(Button.CommandProperty, new Binding("DataContext.RemoveQueueItemCommand") { Source = this });
+            remove.Bind(Button.CommandParameterProperty, new Binding("."));
+            return new Grid { Children = { title, remove } };
         }
     }
 }

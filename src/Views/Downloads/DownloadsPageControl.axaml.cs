@@ -53,11 +53,6 @@ namespace GameLauncher.Views.Downloads
             AttachedToVisualTree += OnControlAttached;
             DetachedFromVisualTree += OnControlDetached;
 
-            if (ClearAllButton != null)
-            {
-                ClearAllButton.IsVisible = false;
-            }
-
             RefreshLocalization();
 
             Console.WriteLine("[DOWNLOADSPAGECONTROL] Constructor completed");
