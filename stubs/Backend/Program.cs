@@ -41,7 +41,7 @@ public static class Program
         // ---- CDN: launcher status, game builds ----
         app.MapGet("/launchers/{lid:long}/status.json", (long lid) => store.File($"launchers/{lid}/status.json"));
         app.MapGet("/users/{user}/Apps/{appId:long}/Builds/{buildId:long}/VersionInfo.info", (HttpContext c, string user, long appId, long buildId) =>
-            VersionInfo(c, store, $"users/{user}/Apps/{appId}/Builds/{buildId}"));
+            VersionInfo(c, store, $"users/{user}/Apps/{appId}/Builds/{buildId}", buildId));
         app.MapGet("/users/{**path}", (string path) => store.File("users/" + path));
 
         // ---- News images (data/news/images), referenced from the news files as {host}/news/images/x.png ----
@@ -276,14 +276,15 @@ public static class Program
     }
 
     /// <summary>VersionInfo XML made now from {rel}/files/ (size, XxHash64, download base), version from {rel}/version.txt.</summary>
-    internal static IResult VersionInfo(HttpContext c, Store store, string rel)
+    /// A game build's version is "{customVersion}.{buildId}": the launcher reads the build id from the last segment.
+    internal static IResult VersionInfo(HttpContext c, Store store, string rel, long? buildId = null)
     {
         string? dir = store.Path(rel + "/files");
         if (dir == null || !Directory.Exists(dir)) return Results.NotFound();
         string primary = $"{Root(c, false)}/{rel}/files/", mirror = $"{Root(c, true)}/{rel}/files/";
         bool viaMirror = c.Request.PathBase.HasValue;
         var xml = new XElement("VersionInfo",
-            new XElement("Version", store.BuildVersion(rel)),
+            new XElement("Version", buildId is { } id ? $"{store.BuildVersion(rel)}.{id}" : store.BuildVersion(rel)),
             new XElement("BaseDownloadURL", viaMirror ? mirror : primary),
             new XElement("MirrorBaseDownloadURLs", new XElement("string", viaMirror ? primary : mirror)),
             new XElement("Files", Directory.EnumerateFiles(dir, "*", SearchOption.AllDirectories)
