@@ -1359,7 +1359,7 @@ public partial class App : Application
     
     /// <summary>
     /// Unlike the dispatcher handler, this one always ends the process, critical or not. The error
-    /// dialog is queued on the UI thread without waiting, and ForceShutdown follows right away.
+    /// dialog is shown on the UI thread, and ForceShutdown follows once the user closes it.
     /// </summary>
     private void OnUnhandledException(Exception ex)
     {
@@ -1526,6 +1526,8 @@ public partial class App : Application
     
     private void ShowErrorDialog(Exception? ex, string fullErrorDetails)
     {
+        // Cancelled when the window closes (or cannot open); the callers shut down right after this returns.
+        using var closed = new CancellationTokenSource();
         // Use Dispatcher.UIThread.InvokeAsync (fire and forget) instead of BeginInvoke
         // because this is called from fatal exception handlers where we're about to shutdown
         // and SynchronizationContext.Post (which BeginInvoke uses) may be in an inconsistent state
@@ -1550,13 +1552,19 @@ public partial class App : Application
                 errorMessage.AppendLine("The application will now close. Please report this error to support.");
 
                 var errorWindow = new GameLauncher.Views.CriticalErrorWindow(errorMessage.ToString(), logPath);
-                errorWindow.ShowDialog(null!);
+                // No owner: the main window may be gone or not yet shown.
+                errorWindow.Closed += (_, _) => closed.Cancel();
+                errorWindow.Show();
                 }
             catch
             {
                 // Ignore any errors during dialog display
+                closed.Cancel();
                 }
             });
+        // Waits until the user closes the window: a nested loop on the UI thread, a plain wait elsewhere.
+        if (Avalonia.Threading.Dispatcher.UIThread.CheckAccess()) Avalonia.Threading.Dispatcher.UIThread.MainLoop(closed.Token);
+        else closed.Token.WaitHandle.WaitOne();
     }
 
     public bool IsValidLocation()
