@@ -252,7 +252,7 @@ namespace GameLauncher.Helpers
             var animation = new Animation
             {
                 Duration = PulseDuration,
-                IterationCount = IterationCount.Infinite,
+                IterationCount = new IterationCount(2),
                 PlaybackDirection = PlaybackDirection.Alternate,
                 Easing = new CubicEaseInOut(),
             };
@@ -280,7 +280,9 @@ namespace GameLauncher.Helpers
         {
             try
             {
-                await animation.RunAsync(target, cts.Token);
+                // RunAsync refuses looping animations, so one pulse (out and back) is repeated until cancelled.
+                while (!cts.IsCancellationRequested)
+                    await animation.RunAsync(target, cts.Token);
             }
             catch (OperationCanceledException)
             {
