@@ -199,7 +199,7 @@ AvaloniaProperty.Register<AppIconControl, string>(nameof(ImageURL));
             GameLauncher.App.LogErrorToFile($"[GameIconControl] Setting default icon for {GameInfo?.App?.Title}");
             // A failure is swallowed so that construction never throws because of a bad default
             // path.
-            var bitmapImage = new Avalonia.Media.Imaging.Bitmap(DefaultIconSource);
+            var bitmapImage = AvaloniaBrireTro.Helpers.ImageHelper.LoadFromResource(DefaultIconSource);
             Image_Game.Source = bitmapImage;
         }
         catch
