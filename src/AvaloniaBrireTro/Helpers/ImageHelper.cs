@@ -14,6 +14,10 @@ namespace AvaloniaBrireTro.Helpers
         {
             Uri uri;
 
+            // WPF-style pack URIs and /Resources/ paths name files this app keeps under Assets/.
+            resourcePath = resourcePath.Replace("pack://application:,,,/", "/");
+            if (resourcePath.StartsWith("/Resources/")) resourcePath = "/Assets/" + resourcePath.Substring("/Resources/".Length);
+
             if (!resourcePath.StartsWith("avares://"))
             {
                 var assemblyName = Assembly.GetEntryAssembly()?.GetName().Name;

@@ -359,7 +359,7 @@ namespace GameLauncher.ViewModels.News
                         // Fallback la imaginea implicită
                         try
                         {
-                            ImageSource = new Bitmap(AssetLoader.Open(new Uri("/Assets/Images/Game Launcher Logos/Game Launcher - 2K Full Logo with Background.png")));
+                            ImageSource = AvaloniaBrireTro.Helpers.ImageHelper.LoadFromResource("/Assets/Images/Game Launcher Logos/Game Launcher - 2K Full Logo with Background.png");
                             ImageIsVisible = true;
                             App.LogErrorToFile($"NewsPageViewModel: Fallback image loaded");
                         }
