@@ -1254,6 +1254,8 @@ public partial class App : Application
                 try
                 {
                     Console.WriteLine($"[STARTUP-ERROR] Closing splash screen");
+                    // The splash may be the last window; the finally below ends the process itself.
+                    if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime lifetime) lifetime.ShutdownMode = ShutdownMode.OnExplicitShutdown;
                     _splashScreen?.Close();
                 }
                 catch (Exception closeEx)

@@ -168,9 +168,12 @@ public partial class LauncherAlertDialog : Window
             }
             else
             {
-                // Show returns at once, so with no owner this method does not wait for the dialog
-                // to close.
+                // Show returns at once, so with no owner the close is awaited here; callers (e.g.
+                // the startup error path, which shuts down next) rely on the dialog being seen.
+                var closed = new TaskCompletionSource();
+                dialog.Closed += (_, _) => closed.TrySetResult();
                 dialog.Show();
+                await closed.Task;
             }        }
         finally
         {
