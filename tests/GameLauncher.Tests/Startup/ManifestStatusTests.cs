@@ -38,13 +38,11 @@ public class ManifestStatusTests
         });
         var config = StandIn.ConfigureServices().GetRequiredService<ILauncherConfigurationService>();
 
-        Assert.True(await LauncherManifestFunctions.LoadAndApply(config));
+        var (loaded, alerts) = await backend.LoadAndApplyAsync(config);
 
-        var alert = Assert.Single(backend.Opened<LauncherAlertDialog>());
-        Assert.Equal("Maintenance", alert.FindControl<TextBlock>("TitleTextBlock")!.Text);
-        Assert.Equal("Back at noon", alert.FindControl<TextBlock>("MessageTextBlock")!.Text);
+        Assert.True(loaded);
+        Assert.Equal(("Maintenance", "Back at noon"), Assert.Single(alerts));
         Assert.Equal("Launcher in maintenance", LauncherManifestFunctions.CurrentManifest!.Title);
-        alert.Close();
     }
 
     [AvaloniaFact]
@@ -53,7 +51,7 @@ public class ManifestStatusTests
         foreach (var (key, value) in new (string, System.Text.Json.Nodes.JsonNode)[] { ("isEnabled", false), ("minimumRequiredBuildId", 999_999) })
         {
             await using var stopped = await StandIn.StartAsync(edit: d => StandIn.EditJson(d, Status, s => s[key] = value));
-            Assert.False(await LauncherManifestFunctions.LoadAndApply(StandIn.ConfigureServices().GetRequiredService<ILauncherConfigurationService>()));
+            Assert.False((await stopped.LoadAndApplyAsync(StandIn.ConfigureServices().GetRequiredService<ILauncherConfigurationService>())).Loaded);
         }
 
         await using var backend = await StandIn.StartAsync();

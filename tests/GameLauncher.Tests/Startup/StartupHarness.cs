@@ -127,6 +127,23 @@ public sealed class StandIn : IAsyncDisposable
     private static string FindRoot(string dir) =>
         File.Exists(Path.Combine(dir, "GameLauncher.sln")) ? dir : FindRoot(Path.GetDirectoryName(dir)!);
 
+    /// <summary>LoadAndApply as the user sees it: each alert it opens is read (title, message), then accepted.</summary>
+    public async Task<(bool Loaded, List<(string? Title, string? Message)> Alerts)> LoadAndApplyAsync(GameLauncher.Services.Configuration.ILauncherConfigurationService config)
+    {
+        var alerts = new List<(string?, string?)>();
+        var load = GameLauncher.Models.Patcher.Manifest.LauncherManifestFunctions.LoadAndApply(config);
+        await Until(() =>
+        {
+            foreach (var alert in Opened<GameLauncher.Views.Dialogs.LauncherAlertDialog>().Where(a => a.IsVisible))
+            {
+                alerts.Add((alert.FindControl<TextBlock>("TitleTextBlock")?.Text, alert.FindControl<TextBlock>("MessageTextBlock")?.Text));
+                alert.Close();
+            }
+            return load.IsCompleted;
+        });
+        return (await load, alerts);
+    }
+
     /// <summary>Stops the server, keeping the program pointed at it (as when the backend goes down).</summary>
     public Task StopServerAsync() => _backend.StopAsync();
 
