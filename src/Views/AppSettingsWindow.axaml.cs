@@ -378,7 +378,7 @@ namespace GameLauncher.Views
 
             // Update ViewModel with game properties
             ViewModel.DisplayTitle = _gameInfo.App.Title;
-            ViewModel.EnableAutomaticUpdates = true;
+            ViewModel.EnableAutomaticUpdates = _gameInfo.AutomaticUpdates;
             ViewModel.UseAdditionalLaunchParameters = _gameInfo.UseAdditionalLaunchArgs;
             ViewModel.AdditionalLaunchParameters = _gameInfo.AdditionalLaunchArgs ?? string.Empty;
             

@@ -149,6 +149,9 @@ public static class Program
             return Results.Json(Wrap(new { email, isWhitelisted = !on || listed, note = on ? (listed ? "Listed" : "Not on the access list") : "Managed access is off" }));
         });
 
+        // ---- OAuth sign-in (authorize URL, redirect with a code): OAuth.cs ----
+        var oauth = OAuth.Map(app, api, store);
+
         // ---- Supabase (GoTrue-like) auth: every call needs the manifest's anon key as "apikey". ----
         var auth = app.MapGroup("/auth/v1").AddEndpointFilter(async (ctx, next) =>
             ctx.HttpContext.Request.Headers["apikey"] == store.AnonKey() ? await next(ctx)
@@ -181,6 +184,11 @@ public static class Program
             {
                 user = store.TakeRefresh((string?)body["refresh_token"]);
                 if (user == null) return AuthError(400, "refresh_token_not_found", "Invalid Refresh Token: Refresh Token Not Found");
+            }
+            else if (grant_type == "pkce")
+            {
+                user = oauth.TakeCode((string?)body["auth_code"]);
+                if (user == null) return AuthError(404, "flow_state_not_found", "invalid flow state, no valid flow state found");
             }
             else return AuthError(400, "unsupported_grant_type", "unsupported_grant_type");
             return user.Banned ? AuthError(400, "user_banned", "User is banned") : Results.Json(store.NewSession(user));
@@ -217,7 +225,6 @@ public static class Program
             return Results.Json(Store.UserJson(u));
         });
         auth.MapPost("/logout", (HttpContext c) => { store.Logout(c); return Results.NoContent(); });
-        auth.MapGet("/authorize", (string? provider) => AuthError(400, "validation_failed", $"Unsupported provider: {provider} is not enabled"));
 
         // ---- mod.io: /modio/g-{gameId}/v1/... (the client's https://g-{gameId}.modapi.io/v1/...) ----
         var modio = app.MapGroup("/modio/g-{gid:long}/v1/games/{gameId:long}");
@@ -299,7 +306,7 @@ public static class Program
     internal static object Wrap(object? result, int status = 200, params string[] errors) =>
         new { statusCode = status, isSuccess = status < 400, result, errorMessages = errors };
 
-    static IResult AuthError(int status, string code, string msg) =>
+    internal static IResult AuthError(int status, string code, string msg) =>
         Results.Json(new { code = status, error_code = code, msg, error = code, error_description = msg }, statusCode: status);
 
     internal static async Task<JsonNode?> Body(HttpContext c)

@@ -133,6 +133,14 @@ namespace GameLauncher.Services.Auth
             if (!string.IsNullOrEmpty(error))
                 return new SupabaseAuthResult { ErrorMessage = error, IsBanned = error.Contains("banned", StringComparison.OrdinalIgnoreCase) };
 
+            // PKCE flow: a code in the query is exchanged at the token endpoint for the session values.
+            if (string.IsNullOrEmpty(values["access_token"]) && !string.IsNullOrEmpty(values["code"]))
+            {
+                var (status, json, err) = await SendAsync(HttpMethod.Post, "/auth/v1/token?grant_type=pkce", new JsonObject { ["auth_code"] = values["code"] });
+                if (json?["access_token"] == null || status is < 200 or >= 300) return MapError(status, json, err);
+                foreach (var key in new[] { "access_token", "refresh_token", "expires_in" }) values[key] = json[key]?.ToString();
+            }
+
             var accessToken = values["access_token"];
             if (string.IsNullOrEmpty(accessToken))
                 return SupabaseAuthResult.Failure("No access token in the sign-in callback");

@@ -63,7 +63,10 @@ public partial class SignInWindow : Window, ILocalizable
     {
         InitializeComponent();
 
-        _viewModel = new SignInWindowViewModel();
+        // The view model gets the auth, session, Discord and offline services the program registers.
+        _viewModel = App.ServiceProvider is { } services
+            ? Microsoft.Extensions.DependencyInjection.ActivatorUtilities.CreateInstance<SignInWindowViewModel>(services)
+            : new SignInWindowViewModel();
         DataContext = _viewModel;
 
         LoadImages();
@@ -244,8 +247,10 @@ public partial class SignInWindow : Window, ILocalizable
                 mainWindow.Show();
             }
 
-            // Close the window
-            Close();
+            // Close the window; in the startup flow App shows the main window first, then closes this one
+            // (closing the last open window here would end the program).
+            if (!IsStartupAuthenticationFlow)
+                Close();
         }
         catch (Exception ex)
         {
