@@ -1108,6 +1108,14 @@ public class LauncherSettingsWindowViewModel : ReactiveObject
                 return;
             }
 
+            // The availability check refuses a taken or invalid name before the change is sent.
+            if (await userProfileService.CheckUsernameAvailabilityAsync(newUsername) is { IsAvailable: false } availability)
+            {
+                UsernameErrorText = GetFriendlyErrorMessage(availability.Message);
+                ShowUsernameError = true;
+                return;
+            }
+
             // Call API to update username
             var result = await userProfileService.UpdateUsernameAsync(newUsername);
 
