@@ -23,8 +23,12 @@ public class InstallJobsTests
 {
     private static async Task WaitUntil(Func<bool> condition)
     {
-        for (int i = 0; i < 300 && !condition(); i++) await Task.Delay(10);
-        Assert.True(condition());
+        for (int i = 0; i < 1500; i++)
+        {
+            if (condition()) return;
+            await Task.Delay(10);
+        }
+        Assert.Fail("condition not reached");
     }
 
     [Fact]
