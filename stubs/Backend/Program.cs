@@ -127,7 +127,9 @@ public static class Program
         api.MapPut("/launchers/{lid:long}/profile/username", async (HttpContext c) =>
         {
             if (store.UserOf(c) is not { } u || u.Anonymous) return Results.Json(Wrap(null, 401, "Not signed in"), statusCode: 401);
-            string name = ((string?)(await Body(c))?["username"] ?? "").Trim();
+            var body = await Body(c);
+            store.Record("profile/username", null, body);
+            string name = ((string?)body?["username"] ?? "").Trim();
             string? error = store.UsernameProblem(name, u)
                 ?? (u.UsernameChangedAt is { } t && t.AddDays(30) > DateTimeOffset.UtcNow ? "You can change your username once every 30 days" : null);
             if (error != null) return Results.Json(Wrap(new { customUsername = u.CustomUsername, nextChangeAllowedAt = u.UsernameChangedAt?.AddDays(30), errorMessage = error }, 400, error), statusCode: 400);

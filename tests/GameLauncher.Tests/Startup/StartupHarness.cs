@@ -50,7 +50,7 @@ public sealed class StandIn : IAsyncDisposable
     public static App App => (App)Application.Current!;
 
     /// <summary>Starts the stand-in; <paramref name="edit"/> changes the data copy (its folder) before.</summary>
-    public static async Task<StandIn> StartAsync(bool login = false, Action<string>? edit = null)
+    public static async Task<StandIn> StartAsync(bool login = false, Action<string>? edit = null, bool testEndpoints = false)
     {
         string data = Path.Combine(Scratch, "backend-" + Guid.NewGuid().ToString("N"));
         foreach (var f in Directory.EnumerateFiles(Path.Combine(Root, "stubs/Backend/data"), "*", SearchOption.AllDirectories))
@@ -67,6 +67,7 @@ public sealed class StandIn : IAsyncDisposable
         probe.Stop();
         var args = new List<string> { "--urls", "http://" + host, "--data", data };
         if (login) args.Add("--login");
+        if (testEndpoints) args.Add("--test-endpoints");
         var standIn = new StandIn(Backend.Program.Create(args.ToArray()));
         await standIn._backend.StartAsync();
 
