@@ -74,6 +74,8 @@ public class InstallJobsTests
         });
         typeof(GameLauncher.App).GetProperty(nameof(GameLauncher.App.ServiceProvider))!.SetValue(null, Microsoft.Extensions.DependencyInjection.ServiceCollectionContainerBuilderExtensions.BuildServiceProvider(new Microsoft.Extensions.DependencyInjection.ServiceCollection()));
         var states = DownloadStateManager.Instance;
+        // A start test may have made the singleton's state file service for another launcher; this one reads 9410's.
+        typeof(DownloadStateManager).GetField("_persistenceService", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(states, null);
         states.Initialize(new DownloadMonitorService(), null!);
         await WaitUntil(() => states.GetHistory().Count == 1 && states.GetQueueItems().Count == 1);
 
