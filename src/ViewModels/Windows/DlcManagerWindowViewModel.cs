@@ -203,7 +203,8 @@ public sealed class DlcManagerWindowViewModel : ReactiveObject
         // stays off afterwards, so the user has to enable it again once it is owned.
         if (dlcInfo.IsEnabled && dlcInfo.IsLocked)
         {
-            RevertToggle(dlcInfo, false);
+            // Posted: a change made while the switch is still writing IsEnabled does not reach the switch.
+            Dispatcher.UIThread.Post(() => RevertToggle(dlcInfo, false));
             await OnRedeemDlcAsync(dlcInfo);
             return;
         }
