@@ -89,6 +89,7 @@ public class DlcRedeemModTests
     public async Task RedeemDialog_AsksAGuestToSignIn_RefusesAnEmptyKey_AndShowsTheStandInsRefusal()
     {
         await using var backend = await StandIn.StartAsync(login: true);
+        GameLauncher.Models.SettingsManager.Settings.AutoLogin = false; // an earlier test's "keep me logged in" would skip the sign-in window
         using var desktop = new ClassicDesktopStyleApplicationLifetime();
         StandIn.Start(desktop);
         Assert.True(await StandIn.Until(() => desktop.MainWindow is SignInWindow { IsVisible: true }, 120));
