@@ -99,7 +99,7 @@ public static class Program
             var since = DateTimeOffset.UtcNow.AddMinutes(-15);
             int players = store.Received.Where(r => r.AppId == appId && r.Time > since)
                 .Select(r => (string?)r.Body?["sessionId"] ?? (string?)r.Body?["userId"] ?? (string?)r.Body?["guestId"]).Where(s => s != null).Distinct().Count();
-            return Results.Json(new { players, online = true });
+            return Results.Json(Wrap(new { value = players, online = true }));
         });
         // Analytics and telemetry sinks: every post is kept (see /test/received).
         api.MapPost("/Launchers/Analytics/send/{kind}", (HttpContext c, string kind) => store.Sink(c, "launcher/" + kind, null));

@@ -143,6 +143,8 @@ namespace GameLauncher.Models.App
                     App.LogErrorToFile($"GameEnvironmentManager: Updated environment '{CurrentSelectedEnvironment.Name}' IsInstalled = {isEnvironmentInstalled}");
                 }
                 App.LogErrorToFile($"GameEnvironmentManager: App overall installation status (any environment): {appInfo.IsInstalledGlobally}");
+                // The library's Installed count follows what was just found on disk.
+                _gameLibraryManager.UpdateCategoryListsCount();
             }
             else
             {

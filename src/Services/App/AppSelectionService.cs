@@ -153,6 +153,8 @@ namespace GameLauncher.Services.App
                 await _utilityService.AutoRefreshInstallationPathAsync(appInfo);
                 await _visualsService.LoadGameLogoAsync(appInfo);
                 await _environmentService.LoadEnvironmentAsync(appInfo);
+                // The live status badge follows the selected game and environment.
+                Avalonia.Threading.Dispatcher.UIThread.Post(() => _mainWindow.RefreshLiveStatus());
                 _statusService.RestoreGameStatus(appInfo);
                 
                 // The choice is persisted only after every load step has completed, so a failed
