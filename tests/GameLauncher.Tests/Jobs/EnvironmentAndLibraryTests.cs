@@ -1,0 +1,96 @@
+using System.Reactive.Linq;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using GameLauncher.Models.App;
+using GameLauncher.Tests.Startup;
+using GameLauncher.Views;
+using GameLauncher.Views.App;
+using GameLauncher.Views.UI;
+
+namespace GameLauncher.Tests.Jobs;
+
+/// <summary>Issue 9: environments, live server status and the game library, from the program's start against the stand-in.</summary>
+public class EnvironmentAndLibraryTests : IDisposable
+{
+    private static readonly System.Reflection.FieldInfo Lifetime = typeof(Avalonia.Application).GetField("_applicationLifetime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
+    private readonly object? _lifetime = Lifetime.GetValue(StandIn.App);
+
+    public void Dispose() => Lifetime.SetValue(StandIn.App, _lifetime);
+
+    /// <summary>The program's start, with the desktop as the App's lifetime (the settings window and covers look up the main window through it).</summary>
+    internal static async Task<MainWindow> StartAsync(ClassicDesktopStyleApplicationLifetime desktop)
+    {
+        Lifetime.SetValue(StandIn.App, desktop); // as Program's StartWithClassicDesktopLifetime sets it
+        StandIn.Start(desktop);
+        Assert.True(await StandIn.Until(() => desktop.MainWindow is MainWindow { IsVisible: true } m
+            && m.GameEnvironmentService?.CurrentSelectedEnvironment?.Id == 11 && m.NewsSlideshow?.ViewModel?.MainNewsElements?.Count > 0));
+        return (MainWindow)desktop.MainWindow!;
+    }
+
+    private static List<string?> EnvironmentNames(MainWindow main) =>
+        main.LeftPanelContainer.EnvironmentSelectorControl.FindControl<ComboBox>("Dropdown_Environment")!
+            .Items.OfType<ComboBoxItem>().Select(i => (i.Tag as AppEnvironmentDto)?.Name).ToList();
+
+    [AvaloniaFact]
+    public async Task PrivateBetaCode_ShowsTheHiddenEnvironment_AndSwitchingToItLoadsItsBuildAndNews()
+    {
+        await using var backend = await StandIn.StartAsync();
+        using var desktop = new ClassicDesktopStyleApplicationLifetime();
+        var main = await StartAsync(desktop);
+        Assert.Equal(new[] { "Production" }, EnvironmentNames(main));
+
+        AppSettingsWindow.ShowFor(main);
+        var settings = Assert.Single(backend.Opened<AppSettingsWindow>());
+        settings.ViewModel.BetaAccessCode = "WRONG-1";
+        await settings.ViewModel.VerifyBetaCodeCommand.Execute();
+        Assert.Equal(new[] { "Production" }, EnvironmentNames(main));
+        settings.ViewModel.BetaAccessCode = "BETA-2024";
+        await settings.ViewModel.VerifyBetaCodeCommand.Execute();
+        Assert.True(await StandIn.Until(() => EnvironmentNames(main).SequenceEqual(new[] { "Production", "Beta" })));
+        settings.Close();
+
+        var combo = main.LeftPanelContainer.EnvironmentSelectorControl.FindControl<ComboBox>("Dropdown_Environment")!;
+        combo.SelectedIndex = 1;
+        Assert.True(await StandIn.Until(() => main.GameEnvironmentService.CurrentSelectedEnvironment?.Id == 12
+            && main.CurrentApp?.App.Environments.Single(e => e.Id == 12).AppBuild?.Id == 102 && main.NewsSlideshow!.ViewModel!.MainNewsElements.Count == 0));
+        combo.SelectedIndex = 0; // back to Production, which the next start restores
+        Assert.True(await StandIn.Until(() => main.GameEnvironmentService.CurrentSelectedEnvironment?.Id == 11 && main.NewsSlideshow!.ViewModel!.MainNewsElements.Count > 0));
+    }
+
+    [AvaloniaFact]
+    public async Task LiveStatusBadge_ShowsThePlayersTheStandInCounts()
+    {
+        await using var backend = await StandIn.StartAsync();
+        using var desktop = new ClassicDesktopStyleApplicationLifetime();
+        var main = await StartAsync(desktop);
+
+        Assert.True(await StandIn.Until(() => main.LiveStatusVM.HasContent));
+        Assert.Matches(@"^\d+ online$", main.LiveStatusVM.Text);
+        Assert.True(main.LeftPanelContainer.EnvironmentSelectorControl.LiveStatusIndicator!.IsVisible);
+    }
+
+    [AvaloniaFact]
+    public async Task Library_CountsCategories_FiltersBySearch_AndSavesAFavouriteToggle()
+    {
+        await using var backend = await StandIn.StartAsync();
+        using var desktop = new ClassicDesktopStyleApplicationLifetime();
+        var main = await StartAsync(desktop);
+        var library = main.GameLibraryContent;
+        string Count(string name) => library.FindControl<ListElementControl>(name)!.Count;
+        Assert.True(await StandIn.Until(() => Count("ListElement_AllGames") == "3" && library.GamesCoversPanel.Children.Count == 3));
+        Assert.Equal("2", Count("ListElement_FreeToPlay"));
+
+        library.SearchBarControl.FindControl<TextBox>("SearchTextBox")!.Text = "block";
+        var covers = library.GamesCoversPanel.Children.OfType<AppCoverControl>().ToList();
+        Assert.True(await StandIn.Until(() => covers.Where(c => c.IsVisible).Select(c => c.GameInfo!.App.Title).SequenceEqual(new[] { "Block Puzzle" })));
+
+        int favourites = int.Parse(Count("ListElement_Favorites"));
+        var block = covers.Single(c => c.IsVisible);
+        bool was = block.GameInfo!.IsFavorite;
+        block.FindControl<Button>("FavoriteButton")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Assert.True(await StandIn.Until(() => Count("ListElement_Favorites") == (favourites + (was ? -1 : 1)).ToString()));
+        Assert.Equal(!was, GameLauncher.Models.SettingsManager.LoadGamesInfo()!.Single(g => g.App.Id == 2).IsFavorite);
+    }
+}
