@@ -14,7 +14,7 @@ namespace GameLauncher.Tests.Jobs;
 /// <summary>Issue 9: environments, live server status and the game library, from the program's start against the stand-in.</summary>
 public class EnvironmentAndLibraryTests : IDisposable
 {
-    private static readonly System.Reflection.FieldInfo Lifetime = typeof(Avalonia.Application).GetField("_applicationLifetime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
+    internal static readonly System.Reflection.FieldInfo Lifetime = typeof(Avalonia.Application).GetField("_applicationLifetime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
     private readonly object? _lifetime = Lifetime.GetValue(StandIn.App);
 
     public void Dispose() => Lifetime.SetValue(StandIn.App, _lifetime);

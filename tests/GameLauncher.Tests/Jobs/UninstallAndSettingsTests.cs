@@ -1,0 +1,135 @@
+using System.Reactive;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using System.Reflection;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Headless.XUnit;
+using GameLauncher.Models;
+using GameLauncher.Models.App;
+using GameLauncher.Models.Downloads;
+using GameLauncher.Services.Dialog;
+using GameLauncher.Tests.Startup;
+using GameLauncher.ViewModels.Windows;
+using GameLauncher.Views;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace GameLauncher.Tests.Jobs;
+
+/// <summary>Issue 10: uninstall and the per-game settings window, from the program's start against the stand-in.</summary>
+public class UninstallAndSettingsTests : IDisposable
+{
+    private readonly object? _lifetime = EnvironmentAndLibraryTests.Lifetime.GetValue(StandIn.App);
+
+    public void Dispose()
+    {
+        EnvironmentAndLibraryTests.Lifetime.SetValue(StandIn.App, _lifetime);
+        DownloadStateManager.Instance.ClearHistory(); // the process-wide download history holds these installs
+    }
+
+    /// <summary>Star Hopper's Production installed by the program into a folder of the test's own.</summary>
+    private static async Task<(MainWindow Main, AppInfo App, AppEnvironmentDto Env, string Dir)> InstallAsync(ClassicDesktopStyleApplicationLifetime desktop)
+    {
+        var main = await EnvironmentAndLibraryTests.StartAsync(desktop);
+        var (app, env) = (main.CurrentApp!, main.GameEnvironmentService.CurrentSelectedEnvironment!);
+        string dir = Path.Combine(Directory.CreateTempSubdirectory("job-uninst").FullName, "1", "Production");
+        app.SetInstallPathForEnvironment(env, dir);
+        main.GameEnvironmentService.UpdateMainAppDirectory(app);
+        Assert.True(main.PatchingService.StartMainAppPatch(false, DownloadOperationKind.Install));
+        Assert.True(await StandIn.Until(() => env.IsInstalled && File.Exists(Path.Combine(dir, "data/readme.txt")) && !DownloadStateManager.Instance.HasActiveDownload()));
+        return (main, app, env, dir);
+    }
+
+    [AvaloniaFact]
+    public async Task Uninstall_DeletesTheFilesWithProgress_AndTheGameIsNotInstalled()
+    {
+        await using var backend = await StandIn.StartAsync();
+        using var desktop = new ClassicDesktopStyleApplicationLifetime();
+        var (main, app, env, dir) = await InstallAsync(desktop);
+
+        var vm = new UninstallWindowViewModel(app, main.GameInstallationService, GameLauncher.App.ServiceProvider!.GetRequiredService<IDialogService>(), env);
+        vm.RequestClose.RegisterHandler(c => c.SetOutput(Unit.Default));
+        await vm.ConfirmCommand.Execute();
+
+        Assert.Equal(UninstallState.Success, vm.CurrentState);
+        Assert.False(Directory.Exists(dir));
+        Assert.True(await StandIn.Until(() => vm.ProgressPercentage == 100));
+        Assert.False(env.IsInstalled);
+        Assert.False(app.IsInstalledGlobally);
+    }
+
+    [AvaloniaFact]
+    public async Task GameSettings_MoveTheFiles_SaveLaunchArguments_AndLocateFindsTheMovedInstall()
+    {
+        await using var backend = await StandIn.StartAsync();
+        using var desktop = new ClassicDesktopStyleApplicationLifetime();
+        var (main, app, env, dir) = await InstallAsync(desktop);
+        string root = Directory.CreateTempSubdirectory("job-moved").FullName, moved = Path.Combine(root, "1", "Production");
+
+        AppSettingsWindow.ShowFor(main);
+        var settings = Assert.Single(backend.Opened<AppSettingsWindow>());
+        settings.ViewModel.ShowFolderPicker.RegisterHandler(c => c.SetOutput(moved)); // what the picker hands back
+        var change = settings.ViewModel.ChangeLocationCommand.Execute().ToTask();
+        Assert.True(await StandIn.Until(() => backend.Opened<MoveFilesWindow>().Any(w => w.IsVisible)));
+        await backend.Opened<MoveFilesWindow>().Single().ViewModel.MoveCommand.Execute();
+        await change;
+        settings.ViewModel.UseAdditionalLaunchParameters = true;
+        settings.ViewModel.AdditionalLaunchParameters = "-windowed";
+        await settings.ViewModel.DoneCommand.Execute();
+        Assert.True(await StandIn.Until(() => !settings.IsVisible));
+
+        Assert.True(File.Exists(Path.Combine(moved, "data/readme.txt")));
+        Assert.False(File.Exists(Path.Combine(dir, "data/readme.txt")));
+        var saved = SettingsManager.LoadGamesInfo()!.Single(g => g.App.Id == 1);
+        Assert.Equal(moved, saved.GetFullInstallPathForEnvironment(saved.App.Environments.Single(e => e.Id == 11)));
+        Assert.Equal(("-windowed", true), (saved.AdditionalLaunchArgs, saved.UseAdditionalLaunchArgs));
+
+        // Locate the game: the folder the picker returns is searched for the install.
+        var locate = main.LeftPanelContainer.GetType().GetMethod("FindValidInstallationPath", BindingFlags.NonPublic | BindingFlags.Instance)!;
+        Assert.Equal(moved, locate.Invoke(main.LeftPanelContainer, [root, app, env]));
+        Assert.Null(locate.Invoke(main.LeftPanelContainer, [Directory.CreateTempSubdirectory("job-empty").FullName, app, env]));
+    }
+
+    [AvaloniaFact]
+    public async Task PlayButton_PausesAndResumesTheDownload_AndABuyToPlayGameOpensRedeemInsteadOfInstalling()
+    {
+        // A bigger file in the data copy and the launcher's speed limit keep the download running.
+        await using var backend = await StandIn.StartAsync(edit: d => File.WriteAllBytes(Path.Combine(d, "users/local-dev/Apps/1/Builds/101/files/data/big.bin"), new byte[3_000_000]));
+        using var desktop = new ClassicDesktopStyleApplicationLifetime();
+        var main = await EnvironmentAndLibraryTests.StartAsync(desktop);
+        var (app, env) = (main.CurrentApp!, main.GameEnvironmentService.CurrentSelectedEnvironment!);
+        string dir = Path.Combine(Directory.CreateTempSubdirectory("job-pause").FullName, "Production"), part = Path.Combine(dir, "data/big.bin.part");
+        app.SetInstallPathForEnvironment(env, dir);
+        main.GameEnvironmentService.UpdateMainAppDirectory(app);
+        GameLauncherCore.PatchParameters.MaxBandwidthBytesPerSecond = 500_000;
+        try
+        {
+            Assert.True(main.PatchingService.StartMainAppPatch(false, DownloadOperationKind.Install));
+            Assert.True(await StandIn.Until(() => File.Exists(part) && new FileInfo(part).Length > 0));
+            await main.GameLaunchOrchestrator.HandlePlayButtonClickAsync();
+            Assert.Equal(GameLauncher.Models.Patcher.AppStatus.downloadingPaused, app.CurrentStatus);
+            long paused = new FileInfo(part).Length;
+            await StandIn.Until(() => false, 2);
+            Assert.Equal(paused, new FileInfo(part).Length);
+            await main.GameLaunchOrchestrator.HandlePlayButtonClickAsync();
+            Assert.True(await StandIn.Until(() => !File.Exists(part) || new FileInfo(part).Length > paused));
+        }
+        finally { GameLauncherCore.PatchParameters.MaxBandwidthBytesPerSecond = 0; }
+        Assert.True(await StandIn.Until(() => env.IsInstalled && File.Exists(Path.Combine(dir, "data/big.bin"))));
+
+        // Castle Siege is buy-to-play and the stand-in grants nothing: Install opens the redeem dialog and installs nothing.
+        var castle = main.GameLibraryService.AvailableGames.Single(g => g.App.Id == 3);
+        await main.GameSelectionManager.SelectGameAsync(castle);
+        var click = main.GameLaunchOrchestrator.HandlePlayButtonClickAsync(); // ends when the install window closes
+        Assert.True(await StandIn.Until(() => backend.Opened<InstallWindow>().Any(w => w.IsVisible && w.ViewModel.InstallButtonEnabled)));
+        var install = backend.Opened<InstallWindow>().Single(w => w.IsVisible);
+        _ = install.ViewModel.InstallCommand.Execute().ToTask();
+        Assert.True(await StandIn.Until(() => backend.Opened<GameLauncher.Views.Dialogs.RedeemKeyDialog>().Any(w => w.IsVisible)));
+        backend.Opened<GameLauncher.Views.Dialogs.RedeemKeyDialog>().Single().Close();
+        await StandIn.Until(() => false, 1);
+        Assert.False(Directory.Exists(castle.GetFullInstallPathForEnvironment(castle.App.Environments[0])));
+        Assert.False(DownloadStateManager.Instance.HasActiveDownload());
+        install.Close();
+        await click;
+        await main.GameSelectionManager.SelectGameAsync(app); // the next start restores Star Hopper
+    }
+}
