@@ -29,9 +29,8 @@ public sealed class StandInFixture : IAsyncLifetime
     private readonly string? _oldData = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
     private readonly string _scratch = Path.Combine(Path.GetTempPath(), "gl-jobs-" + Guid.NewGuid().ToString("N"));
     public string Url { get; private set; } = "";
-    public static readonly HeadlessUnitTestSession Ui = HeadlessUnitTestSession.StartNew(typeof(StandInFixture));
-
-    public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<App>().UseSkia().UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
+    // The assembly's one headless session (HeadlessApp): a second session would run a second UI thread beside it.
+    public static readonly HeadlessUnitTestSession Ui = HeadlessUnitTestSession.GetOrStartForAssembly(typeof(StandInFixture).Assembly);
 
     public async Task InitializeAsync()
     {

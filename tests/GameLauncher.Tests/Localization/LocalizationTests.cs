@@ -34,7 +34,8 @@ public class LocalizationTests
         Assert.Empty(missing);
     }
 
-    [Fact]
+    // On the UI thread, as the settings window calls it: the refresh reaches any window still open.
+    [Avalonia.Headless.XUnit.AvaloniaFact]
     public void SetLanguage_RaisesLanguageChanged_RefreshesWindows_AndTurnsHebrewRightToLeft()
     {
         DesktopLocalization.Initialize("en_US");
