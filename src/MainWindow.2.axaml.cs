@@ -681,6 +681,8 @@ namespace GameLauncher
             }
         }
 
+        private bool _closeAfterCloudSaveWait;
+
         /// <summary>
         /// This is an async void handler. The first await is reached only after the optimized-mode
         /// check and any e.Cancel assignment. Any cancel set after an await is written once the
@@ -688,6 +690,8 @@ namespace GameLauncher
         /// </summary>
         private async void OnWindowClosing(object? sender, WindowClosingEventArgs e)
         {
+            // The second pass, after the wait and cleanup below: let the close through.
+            if (_closeAfterCloudSaveWait) return;
             try
             {
                 // In optimized mode, hide to tray instead of closing
@@ -701,6 +705,8 @@ namespace GameLauncher
                     return;
                 }
 
+                // The close is held (cancelled now, reissued below) until the upload wait and cleanup end.
+                e.Cancel = true;
                 if (ViewModel != null)
                 {
                     // A false result from the view model vetoes the close. In that case the cloud
@@ -747,6 +753,8 @@ namespace GameLauncher
             {
                 App.LogErrorToFile($"MainWindow.OnWindowClosing(): Error - {ex.Message}");
             }
+            _closeAfterCloudSaveWait = true;
+            Close();
         }
 
         private void OnWindowClosed(object? sender, EventArgs e)

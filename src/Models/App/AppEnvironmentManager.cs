@@ -499,7 +499,9 @@ namespace GameLauncher.Models.App
                     // Set the display mode based on app settings only once to avoid resetting it
                     if (isInitialSetup)
                     {
-                        playButton.DisplayMode = PlayButtonDisplayMode.SinglePlayButton;
+                        playButton.DisplayMode = platformSettings.EnableSecondaryExecutable
+                            ? (PlayButtonDisplayMode)platformSettings.SecondaryExecutableDisplayMode
+                            : PlayButtonDisplayMode.SinglePlayButton;
                     }
 
                     // Update executable abbreviations in PlayButton and TopNavigation

@@ -580,6 +580,8 @@ namespace GameLauncher.Services.App
                         }
                         
                         App.LogErrorToFile($"[GAME_EXEC] Stopped monitoring process PID: {processId}");
+                        // A process closed from the launcher has exited too: its exit steps (cloud-save upload, session end) still run.
+                        if (processInfo.Process.HasExited) Dispatcher.UIThread.Post(() => processInfo.OnExitCallback?.Invoke());
                     }
                 }
             }
