@@ -173,5 +173,6 @@ public class PlayAndCloudSaveTests
         Assert.True(await StandIn.Until(() => down.IsCompleted));
         Assert.Equal(CloudSaveSyncOutcome.Synced, (await down).Outcome);
         Assert.Equal("level 1", File.ReadAllText(Path.Combine(other, "saves/progress.txt")));
+        owner.Close();
     }
 }
