@@ -684,9 +684,8 @@ namespace GameLauncher
         private bool _closeAfterCloudSaveWait;
 
         /// <summary>
-        /// This is an async void handler. The first await is reached only after the optimized-mode
-        /// check and any e.Cancel assignment. Any cancel set after an await is written once the
-        /// closing event has already returned.
+        /// This is an async void handler: the close is cancelled before the first await and issued
+        /// again once the view model, the cloud-save wait and the cleanup have finished.
         /// </summary>
         private async void OnWindowClosing(object? sender, WindowClosingEventArgs e)
         {
