@@ -86,6 +86,34 @@ public class DlcRedeemModTests
     }
 
     [AvaloniaFact]
+    public async Task RedeemDialog_AsksAGuestToSignIn_RefusesAnEmptyKey_AndShowsTheStandInsRefusal()
+    {
+        await using var backend = await StandIn.StartAsync(login: true);
+        GameLauncher.Models.SettingsManager.Settings.AutoLogin = false; // an earlier test's "keep me logged in" would skip the sign-in window
+        using var desktop = new ClassicDesktopStyleApplicationLifetime();
+        StandIn.Start(desktop);
+        Assert.True(await StandIn.Until(() => desktop.MainWindow is SignInWindow { IsVisible: true }, 120));
+
+        var guest = new RedeemKeyDialogViewModel() { KeyInput = "ABCDE-12345" };
+        Assert.True(guest.IsSignInRequired);
+        Assert.False(guest.ShowKeyEntry);
+
+        var signIn = (SignInWindowViewModel)desktop.MainWindow!.DataContext!;
+        signIn.LoginEmail = "player@example.test";
+        signIn.LoginPassword = "player-pass";
+        signIn.LoginCommand.Execute().Subscribe();
+        Assert.True(await StandIn.Until(() => backend.Opened<MainWindow>().Any(w => w.IsVisible)));
+
+        var vm = new RedeemKeyDialogViewModel(backend.Opened<MainWindow>().First().CurrentApp);
+        Assert.True(vm.ShowKeyEntry);
+        Assert.False(await vm.RedeemCommand.CanExecute.FirstAsync());
+        vm.KeyInput = "abcde-12345-fghij";
+        await vm.RedeemCommand.Execute();
+        Assert.Equal(GameLauncher.Localization.DesktopLocalization.Get(GameLauncher.Localization.DesktopLocalizationID.Desktop_RedeemDialog_Error_Invalid), vm.ErrorMessage);
+        Assert.False(vm.IsSuccess);
+    }
+
+    [AvaloniaFact]
     public async Task ModsTab_StartsASession_TheBridgeInstallsTheMod_AndTheNextSessionUpdatesIt()
     {
         string data = "";
