@@ -23,10 +23,69 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace GameLauncher.Tests.Jobs;
 
-/// <summary>Jobs 12, 23: cloud saves against the stand-in and Discord presence.</summary>
+/// <summary>Jobs 7, 12, 23: play, cloud saves and Discord presence from the program's start against the stand-in.</summary>
 public class PlayAndCloudSaveTests
 {
     private static readonly string Scratch = Path.Combine(AppContext.BaseDirectory, "play-scratch", Guid.NewGuid().ToString("N"));
+
+    /// <summary>Installs a stand-in build where the launcher looks for it (the Documents folder is moved to the scratch folder).</summary>
+    private static async Task<string> InstallAsync(long appId, long buildId)
+    {
+        string dir = Path.Combine(Scratch, "docs/Launcher/Games", appId.ToString(), "Production");
+        using var http = new HttpClient();
+        var info = PatchUtils.DeserializeXMLToVersionInfo(await http.GetStringAsync($"{LauncherSettings.Get("UsersHostUrl")}local-dev/Apps/{appId}/Builds/{buildId}/VersionInfo.info"))!;
+        await new DownloadManager(_ => { }).StartDownloadFromVersionInfoAsync(appId.ToString(), "game", dir, info, dir + ".c.json");
+        return dir;
+    }
+
+    private static string CommandLine(int pid) => File.ReadAllText($"/proc/{pid}/cmdline").Replace('\0', ' ');
+
+    [AvaloniaFact]
+    public async Task Play_RunsTheGameWithItsArguments_InOptimizedModeUntilItExits_AnUnownedGameStaysLocked_AndCloseWaitsForTheUpload()
+    {
+        await using var backend = await StandIn.StartAsync();
+        Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Path.Combine(Scratch, "docs"));
+        Environment.SetEnvironmentVariable("GAME_SECONDS", "2");
+        string star = await InstallAsync(1, 101), castle = await InstallAsync(3, 301);
+        using var desktop = new ClassicDesktopStyleApplicationLifetime();
+        StandIn.Start(desktop);
+        Assert.True(await StandIn.Until(() => desktop.MainWindow is MainWindow { IsVisible: true } m
+            && m.GameLibraryService?.CurrentApp?.CurrentStatus == AppStatus.play));
+        var main = (MainWindow)desktop.MainWindow!;
+        var execution = App.ServiceProvider!.GetRequiredService<IAppExecutionService>();
+        Assert.True(main.PlayButtonVM!.ShowDoublePlayButton); // the manifest's secondary executable is offered
+
+        await main.GameLaunchOrchestrator.HandlePlayButtonClickAsync();
+
+        Assert.Contains("bin/run.sh --from-launcher", CommandLine(execution.GetMonitoredProcess(1)!.Id));
+        Assert.True(main.OptimizedModeControl.IsVisible);
+        Assert.True(await StandIn.Until(() => !main.OptimizedModeControl.IsVisible && main.GameLibraryService.CurrentApp!.CurrentStatus == AppStatus.play));
+        Assert.True(File.Exists(Path.Combine(star, "saves/progress.txt")));
+
+        // Castle Siege is buy-to-play and not owned: installed, it shows locked and Play opens the redeem dialog instead.
+        await main.GameSelectionManager.SelectGameAsync(main.GameLibraryService.AvailableGames.Single(g => g.App.Id == 3));
+        Assert.True(await StandIn.Until(() => main.GameLibraryService.CurrentApp!.CurrentStatus == AppStatus.locked));
+        Assert.False(main.GameLibraryService.CurrentApp!.IsEntitled);
+        _ = main.GameLaunchOrchestrator.HandlePlayButtonClickAsync();
+        Assert.True(await StandIn.Until(() => backend.Opened<RedeemKeyDialog>().Any(d => d.IsVisible)));
+        backend.Opened<RedeemKeyDialog>().ForEach(d => d.Close());
+        Assert.Null(execution.GetMonitoredProcess(3));
+        Assert.False(Directory.Exists(Path.Combine(castle, "saves")));
+        // Star Hopper again, the selection the next start restores.
+        await main.GameSelectionManager.SelectGameAsync(main.GameLibraryService.AvailableGames.Single(g => g.App.Id == 1));
+        Assert.True(await StandIn.Until(() => main.GameLibraryService.CurrentApp!.CurrentStatus == AppStatus.play));
+
+        // Closing the launcher waits for an upload still in flight.
+        var upload = new TaskCompletionSource();
+        App.ServiceProvider!.GetRequiredService<ICloudSaveSyncService>().RegisterInFlight(upload.Task);
+        main.Close();
+        await StandIn.Until(() => !main.IsVisible, 2);
+        Assert.True(main.IsVisible);
+        upload.SetResult();
+        Assert.True(await StandIn.Until(() => !main.IsVisible));
+        Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", null);
+        Environment.SetEnvironmentVariable("GAME_SECONDS", null);
+    }
 
     private sealed class HostService : IDiscordRpcService
     {
