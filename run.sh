@@ -9,6 +9,7 @@ OUT=src/bin/Debug/net10.0
 
 dotnet build stubs/Backend/Backend.csproj -nologo -v q
 dotnet build src/GameLauncher.csproj -nologo -v q
+dotnet build stubs/SelfPatcher/SelfPatcher.csproj -nologo -v q   # the SelfPatcher stand-in, into the launcher's output
 
 dotnet stubs/Backend/bin/Debug/net10.0/Backend.dll --urls "http://127.0.0.1:$PORT" --data stubs/Backend/data ${BACKEND_ARGS:-} &
 BACKEND_PID=$!

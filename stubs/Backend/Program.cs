@@ -39,7 +39,7 @@ public static class Program
         app.UseRouting();
 
         // ---- CDN: launcher status, game builds ----
-        app.MapGet("/launchers/{lid:long}/status.json", (long lid) => store.File($"launchers/{lid}/status.json"));
+        LauncherBuilds.Map(app, store); // status.json with its newer launcher build's zip (LauncherBuilds.cs)
         app.MapGet("/users/{user}/Apps/{appId:long}/Builds/{buildId:long}/VersionInfo.info", (HttpContext c, string user, long appId, long buildId) =>
             VersionInfo(c, store, $"users/{user}/Apps/{appId}/Builds/{buildId}", buildId));
         app.MapGet("/users/{**path}", (string path) => store.File("users/" + path));

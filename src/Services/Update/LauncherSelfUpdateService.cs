@@ -705,10 +705,9 @@ namespace GameLauncher.Services.Update
             }
 
             var instructionsPath = Path.Combine(_cacheFolderPath, "update_instructions.txt");
-            // The new executable is placed in the working directory, not the assembly base
-            // directory. The destination is therefore only right when the launcher runs with its
-            // install folder as the working directory.
-            var updateFolder = Directory.GetCurrentDirectory();
+            // The new executable goes where the running launcher lives (its base directory),
+            // whatever the working directory.
+            var updateFolder = AppContext.BaseDirectory;
             // MainModule can be null. Assembly.Location is empty for single-file apps and names
             // the .dll when launched through the dotnet host. In those cases the first .exe in the
             // folder is used, and if there is none, a default name.
@@ -781,13 +780,12 @@ namespace GameLauncher.Services.Update
         }
 
         /// <summary>
-        /// The working directory is checked before the application base directory, so a patcher
-        /// next to the working directory wins when both exist.
+        /// Looks where PatchUtils places the self-patcher: the SelfPatcher folder beside the launcher.
         /// </summary>
         private string? FindSelfPatcherExecutable()
         {
-            // Try in the SelfPatcher folder in current directory
-            var selfPatcherPath = Path.Combine(Directory.GetCurrentDirectory(), "SelfPatcher", SELFPATCHER_EXE);
+            // Try in the SelfPatcher folder beside the launcher
+            var selfPatcherPath = GameLauncherCore.PatchUtils.GetDefaultSelfPatcherExecutablePath(SELFPATCHER_EXE);
             if (File.Exists(selfPatcherPath))
             {
                 return selfPatcherPath;
@@ -827,7 +825,7 @@ namespace GameLauncher.Services.Update
                     return;
                 }
 
-                var targetSelfPatcherPath = Path.Combine(Directory.GetCurrentDirectory(), "SelfPatcher");
+                var targetSelfPatcherPath = Path.GetDirectoryName(GameLauncherCore.PatchUtils.GetDefaultSelfPatcherExecutablePath(SELFPATCHER_EXE))!;
                 
                 // Check permissions for writing to SelfPatcher directory
                 var permissionCheck = AdminPermissionManager.CheckUpdatePermissions(targetSelfPatcherPath, "update SelfPatcher files");

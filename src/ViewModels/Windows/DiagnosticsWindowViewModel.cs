@@ -342,7 +342,9 @@ namespace GameLauncher.ViewModels.Windows
                     string lastError = string.Empty;
 
                     // Use multiple independent endpoints — no single point of failure
-                    var connectivityTargets = new[]
+                    // ConnectivityCheckUrls (';'-separated) in the sidecar replaces the public hosts.
+                    var connectivityTargets = LauncherSettings.Get("ConnectivityCheckUrls") is { Length: > 0 } checkUrls
+                        ? checkUrls.Split(';').Select(u => (u, new Uri(u).Host)).ToArray() : new[]
                     {
                         ("http://www.msftconnecttest.com/connecttest.txt", "Microsoft"),
                         ("http://captive.apple.com", "Apple"),
