@@ -150,6 +150,8 @@ public partial class App : Application
             // _serviceProvider and step 5d passes DownloadMonitorService, created here, to
             // DownloadStateManager. It runs on the UI thread, so its cost also delays the splash.
             ConfigureServices();
+            // A normal exit (last window closed, tray or menu Exit) cleans the services up.
+            desktop.Exit += (_, _) => CleanupServices();
             
             // Defer heavy initialization asynchronously to prevent blocking main thread
             // This ensures splash screen updates and UI responsiveness on all systems

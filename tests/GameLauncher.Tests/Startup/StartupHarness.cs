@@ -65,7 +65,7 @@ public sealed class StandIn : IAsyncDisposable
         probe.Start();
         string host = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
-        var args = new List<string> { "--urls", "http://" + host, "--data", data };
+        var args = new List<string> { "--urls", "http://" + host, "--data", data, "--test-endpoints" };
         if (login) args.Add("--login");
         var standIn = new StandIn(Backend.Program.Create(args.ToArray()));
         await standIn._backend.StartAsync();
