@@ -65,6 +65,11 @@ public class InstallJobsTests
     public async Task DownloadsPageShowsTheRestoredQueueAndHistoryAndItsCommandsClearThem()
     {
         FoundationFixture.UseLauncherId(9410);
+        // The manager is one per process: whatever ran before, start from an empty queue and history, and
+        // let Initialize make its state file for this launcher (its path is fixed when it is made).
+        DownloadStateManager.Instance.GetQueueItems().ToList().ForEach(i => DownloadStateManager.Instance.RemoveFromQueue(i.Id));
+        DownloadStateManager.Instance.ClearHistory();
+        typeof(DownloadStateManager).GetField("_persistenceService", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.SetValue(DownloadStateManager.Instance, null);
         AppInfo Game(long id) => new() { App = new AppDto { Id = id, Title = "Game " + id } };
         var persistence = new DownloadPersistenceService(NullLogger<DownloadPersistenceService>.Instance);
         await persistence.SaveStateAsync(new DownloadStateData

@@ -31,21 +31,30 @@ public class LauncherJobsTests
     {
         await using var backend = await StandIn.StartAsync();
         await Assert.ThrowsAsync<InvalidOperationException>(() => Args("--test-startup-failure"));
-        await Args("--install-game", "2");
+        await Args("--install-game", "1");
         string? started = null;
-        DownloadStateManager.Instance.DownloadStarted += (_, item) => started ??= item.GameInfo.App.Title;
+        bool ended = false;
+        var states = DownloadStateManager.Instance;
+        states.DownloadStarted += (_, item) => started ??= item.GameInfo.App.Title;
+        states.DownloadCompleted += (_, _) => ended = true;
+        states.DownloadFailed += (_, _) => ended = true;
         using var desktop = new ClassicDesktopStyleApplicationLifetime();
 
         StandIn.Start(desktop);
 
         Assert.True(await StandIn.Until(() => started != null && App.PendingAutoInstallAppId == null));
-        Assert.Equal("Block Puzzle", started);
+        Assert.Equal("Star Hopper", started);
+        Assert.True(await StandIn.Until(() => ended && states.GetCurrentDownload() == null));
+        states.ClearHistory();
     }
 
     [AvaloniaFact]
     public async Task SelfUpdate_NewerBuildInStatus_IsDownloadedChecked_AndPreparedBesideTheLauncher()
     {
         await using var backend = await StandIn.StartAsync();
+        // The update cache lives under the temp folder: this run's own one.
+        string? tmp = Environment.GetEnvironmentVariable("TMPDIR");
+        Environment.SetEnvironmentVariable("TMPDIR", Directory.CreateTempSubdirectory("self-update").FullName);
         using var service = new LauncherSelfUpdateService(1);
 
         await service.CheckForUpdatesAsync((await LauncherManifestFunctions.FetchLauncherStatusJSON())!);
@@ -58,6 +67,7 @@ public class LauncherJobsTests
         Assert.StartsWith("2><", instructions);
         Assert.EndsWith($"GameLauncher.exe><{Path.Combine(AppContext.BaseDirectory, "GameLauncher.exe")}><", instructions);
         await service.ClearCacheAsync();
+        Environment.SetEnvironmentVariable("TMPDIR", tmp);
     }
 
     [AvaloniaFact]
