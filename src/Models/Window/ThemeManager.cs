@@ -111,7 +111,8 @@ public static class ThemeManager
 
     /// <summary>
     /// Shows the bottom panel's progress host of the app's variant when its progress sits in the
-    /// bottom panel (the bars' own view models still decide whether they show).
+    /// bottom panel (the bars' own view models still decide whether they show), and the play
+    /// button's own settings menu when the app puts it there ("Integrated"/"Floating").
     /// </summary>
     public static void ApplyAppComponentVariants(AppAppearanceSettings settings)
     {
@@ -120,6 +121,11 @@ public static class ThemeManager
         bool circular = string.Equals(settings.ProgressBarVariant, "Circular", StringComparison.OrdinalIgnoreCase);
         _mainWindow.BottomPanelProgressBar.IsVisible = bottom && !circular;
         _mainWindow.BottomPanelCircularProgress.IsVisible = bottom && circular;
+        if (_mainWindow.PlayButtonVM is { } playButton)
+        {
+            playButton.AppSettingsIntegrated = string.Equals(settings.AppSettingsButtonMode, "Integrated", StringComparison.OrdinalIgnoreCase);
+            playButton.AppSettingsFloating = string.Equals(settings.AppSettingsButtonMode, "Floating", StringComparison.OrdinalIgnoreCase);
+        }
     }
 
     /// <summary>

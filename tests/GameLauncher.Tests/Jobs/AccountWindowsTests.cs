@@ -1,7 +1,13 @@
 using System.Reactive.Linq;
 using System.Text.Json.Nodes;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.Interactivity;
 using GameLauncher.Localization;
+using GameLauncher.Models;
+using GameLauncher.Models.Window;
 using GameLauncher.Models.Patcher;
 using GameLauncher.Models.Patcher.Manifest;
 using GameLauncher.Services.Auth;
@@ -17,8 +23,16 @@ using Microsoft.Extensions.DependencyInjection;
 namespace GameLauncher.Tests.Jobs;
 
 /// <summary>Issue 14: the sign-in window's view model and the launcher settings, with the App's services, against the stand-in.</summary>
-public class AccountWindowsTests
+public class AccountWindowsTests : IDisposable
 {
+    private readonly object? _lifetime = EnvironmentAndLibraryTests.Lifetime.GetValue(StandIn.App);
+
+    public void Dispose() => EnvironmentAndLibraryTests.Lifetime.SetValue(StandIn.App, _lifetime);
+
+    /// <summary>A left click on a menu item, as the pointer sends it (the menus act on PointerPressed).</summary>
+    private static void Press(Control item) => item.RaiseEvent(new PointerPressedEventArgs(item, new Pointer(Pointer.GetNextFreeId(), PointerType.Mouse, true),
+        item, default, 0, new PointerPointProperties(RawInputModifiers.LeftMouseButton, PointerUpdateKind.LeftButtonPressed), KeyModifiers.None));
+
     private static async Task<IServiceProvider> LoadAsync(StandIn backend)
     {
         var services = StandIn.ConfigureServices();
@@ -86,6 +100,85 @@ public class AccountWindowsTests
             GameLauncher.Models.SettingsManager.Settings.MaxDownloadSpeedMBps = 0;
             GameLauncher.Models.SettingsManager.SaveSettings();
             await auth.ClearSessionAsync();
+            window.Close();
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task LauncherSettings_OpensFromThePlayButtonMenuAndFromTheAppSettingsDropdown()
+    {
+        // The app puts its settings menu on the play button.
+        await using var backend = await StandIn.StartAsync(edit: d => StandIn.EditJson(d, "launchers/1001/manifest.json", m =>
+        {
+            foreach (var link in m["linkedApps"]!.AsArray()) link!["app"]!["appearanceSettings"]!["appSettingsButtonMode"] = "Integrated";
+        }));
+        using var desktop = new ClassicDesktopStyleApplicationLifetime();
+        var main = await EnvironmentAndLibraryTests.StartAsync(desktop);
+        var play = main.LeftPanelContainer.PlayButtonControl;
+        Assert.True(await StandIn.Until(() => play.IntegratedSettingsButton.IsEffectivelyVisible));
+
+        play.IntegratedSettingsButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Assert.True(play.IntegratedSettingsPopup.IsOpen);
+        Press(play.Integrated_Option_LauncherSettings);
+        Assert.True(await StandIn.Until(() => backend.Opened<LauncherSettingsWindow>().Count(w => w.IsVisible) == 1));
+        Assert.False(play.IntegratedSettingsPopup.IsOpen);
+        backend.Opened<LauncherSettingsWindow>()[0].Close();
+
+        var dropdown = main.LeftPanelContainer.AppSettingsDropdownControl;
+        dropdown.OpenDropdown();
+        Press(dropdown.Option_LauncherSettings);
+        Assert.True(await StandIn.Until(() => backend.Opened<LauncherSettingsWindow>().Count(w => w.IsVisible) == 1));
+        Assert.Equal(2, backend.Opened<LauncherSettingsWindow>().Count);
+        backend.Opened<LauncherSettingsWindow>()[1].Close();
+    }
+
+    [AvaloniaFact]
+    public async Task LauncherSettings_WindowSizeChosenResizesTheMainWindowAndIsSaved()
+    {
+        await using var backend = await StandIn.StartAsync();
+        using var desktop = new ClassicDesktopStyleApplicationLifetime();
+        var main = await EnvironmentAndLibraryTests.StartAsync(desktop);
+        int before = SettingsManager.Settings.CurrentResolution;
+        var window = new LauncherSettingsWindow();
+        window.Show(main);
+        try
+        {
+            Assert.Contains(window.ComboBox_WindowSize1280x720, window.ComboBox_WindowSize.Items.OfType<object>());
+            Press(window.ComboBox_WindowSize1280x720);
+            Assert.Equal((1280, 720), (main.Width, main.Height));
+            Assert.Equal((1280, 720), (main.ViewModel.Width, main.ViewModel.Height));
+            var saved = JsonNode.Parse(File.ReadAllText(Path.Combine(GameLauncher.Models.Utility.GetSettingsDirectory(), "settings.json")))!;
+            Assert.Equal(4, (int)saved["CurrentResolution"]!);
+        }
+        finally
+        {
+            window.Close();
+            WindowResolution.SetResolutionByIndex(before);
+            SettingsManager.Settings.CurrentResolution = before;
+            SettingsManager.SaveSettings();
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task LauncherSettings_ShowsTheManifestsTermsAndPrivacy_AndItsLinksOpenTheirTabs()
+    {
+        await using var backend = await StandIn.StartAsync();
+        await LoadAsync(backend);
+        var window = new LauncherSettingsWindow();
+        window.Show();
+        var vm = (LauncherSettingsWindowViewModel)window.DataContext!;
+        try
+        {
+            Assert.True(window.tabTermsOfService.IsVisible && window.tabPrivacyPolicy.IsVisible);
+            await vm.OpenPrivacyPolicyCommand.Execute();
+            Assert.True(await StandIn.Until(() => window.tabPrivacyPolicy.IsSelected));
+            Assert.Contains("keeps what you send in memory", window.PrivacyPolicyMarkdownViewer.MarkdownContent);
+            await vm.OpenTermsOfServiceCommand.Execute();
+            Assert.True(await StandIn.Until(() => window.tabTermsOfService.IsSelected));
+            Assert.Contains("For local testing.", window.TermsOfServiceMarkdownViewer.MarkdownContent);
+        }
+        finally
+        {
             window.Close();
         }
     }
