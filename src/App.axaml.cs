@@ -150,8 +150,9 @@ public partial class App : Application
             // _serviceProvider and step 5d passes DownloadMonitorService, created here, to
             // DownloadStateManager. It runs on the UI thread, so its cost also delays the splash.
             ConfigureServices();
-            // A normal exit (last window closed, tray or menu Exit) cleans the services up.
-            desktop.Exit += (_, _) => CleanupServices();
+            // A normal exit (last window closed, tray or menu Exit) cleans the services up; Shutdown
+            // has done it already and ForceShutdown skips it.
+            desktop.Exit += (_, _) => { if (!_skipExitCleanup) CleanupServices(); };
             
             // Defer heavy initialization asynchronously to prevent blocking main thread
             // This ensures splash screen updates and UI responsiveness on all systems
@@ -1713,6 +1714,7 @@ public partial class App : Application
         {
             // Cleanup services
             CleanupServices();
+            _skipExitCleanup = true;
             
             if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
             {
@@ -1730,6 +1732,8 @@ public partial class App : Application
     /// before the provider is disposed, since IAppExecutionService belongs to the provider. The
     /// update and monitor services were created with new and are not owned by the provider.
     /// </summary>
+    private static bool _skipExitCleanup;
+
     private void CleanupServices()
     {
         LogErrorToFile("[App] CleanupServices - Starting global cleanup");
@@ -1823,6 +1827,7 @@ public partial class App : Application
     /// </summary>
     public static void ForceShutdown(int exitCode = 0)
     {
+        _skipExitCleanup = true;
         Console.WriteLine($"[SHUTDOWN] ========== ForceShutdown initiated (exit code: {exitCode}) ==========");
         
         // Close ALL open windows first to ensure clean shutdown
