@@ -18,8 +18,12 @@ using Microsoft.Extensions.DependencyInjection;
 namespace GameLauncher.Tests.Jobs;
 
 /// <summary>Issue 15: flags, self-update, diagnostics, web pages, analytics, crash handling, window chrome, from the App against the stand-in.</summary>
-public class LauncherJobsTests
+public class LauncherJobsTests : IDisposable
 {
+    private readonly object? _lifetime = EnvironmentAndLibraryTests.Lifetime.GetValue(StandIn.App);
+
+    public void Dispose() => EnvironmentAndLibraryTests.Lifetime.SetValue(StandIn.App, _lifetime);
+
     private static Task Args(params string[] flags) => (Task)typeof(App).GetMethod("ProcessCommandLineArgs", BindingFlags.NonPublic | BindingFlags.Instance)!
         .Invoke(StandIn.App, [new[] { "GameLauncher" }.Concat(flags).ToArray()])!;
 
@@ -46,6 +50,77 @@ public class LauncherJobsTests
         Assert.Equal("Star Hopper", started);
         Assert.True(await StandIn.Until(() => ended && states.GetCurrentDownload() == null));
         states.ClearHistory();
+    }
+
+    [AvaloniaFact]
+    public async Task Flags_ElevatedRelaunchToApplyThePendingUpdate_StartsTheSelfPatcherOnTheDownloadedBuild()
+    {
+        await using var backend = await StandIn.StartAsync();
+        string? tmp = Environment.GetEnvironmentVariable("TMPDIR");
+        string ownTmp = Directory.CreateTempSubdirectory("pending-update").FullName;
+        Environment.SetEnvironmentVariable("TMPDIR", ownTmp);
+        using (var earlier = new LauncherSelfUpdateService(1)) // the instance that downloaded it before asking for elevation
+        {
+            await earlier.CheckForUpdatesAsync((await LauncherManifestFunctions.FetchLauncherStatusJSON())!);
+            await earlier.DownloadUpdateAsync();
+        }
+        // The self-patcher shipped beside the launcher: here one that only notes how it was started.
+        string patcher = GameLauncherCore.PatchUtils.GetDefaultSelfPatcherExecutablePath("SelfPatcher.exe");
+        Directory.CreateDirectory(Path.GetDirectoryName(patcher)!);
+        File.Delete(patcher + ".args");
+        File.WriteAllText(patcher, "#!/bin/sh\nprintf '%s\\n' \"$@\" > \"$0.args\"\n");
+        File.SetUnixFileMode(patcher, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        EnvironmentAndLibraryTests.Lifetime.SetValue(StandIn.App, null); // a desktop's Shutdown would end the test session
+        var before = StandIn.App.LauncherSelfUpdateService;
+
+        // The arguments RequestElevationDirectly gives the elevated instance.
+        await Args("--elevated-instance", "--apply-pending-update");
+
+        var service = StandIn.App.LauncherSelfUpdateService!;
+        string[] started = [];
+        Assert.True(await StandIn.Until(() => (started = File.Exists(patcher + ".args") ? File.ReadAllLines(patcher + ".args") : []).Length == 3, 10));
+        Assert.StartsWith("2><", File.ReadAllText(started[0])); // the instructions for the downloaded build
+        Assert.Equal(System.Diagnostics.Process.GetCurrentProcess().MainModule!.FileName, started[2]);
+        Assert.True(service.IsApplyingUpdate && !service.HasUpdateError);
+        Directory.Delete(Path.GetDirectoryName(patcher)!, true);
+        await service.ClearCacheAsync();
+        service.Dispose();
+        typeof(App).GetProperty(nameof(App.LauncherSelfUpdateService))!.SetValue(StandIn.App, before);
+        Environment.SetEnvironmentVariable("TMPDIR", tmp);
+        Directory.Delete(ownTmp, true);
+    }
+
+    [AvaloniaFact]
+    public async Task Flags_WebViewTestShowsTheGivenAddressInsteadOfTheLauncher_OpenWebViewTabOpensTheFirstPanelAsATab()
+    {
+        await using var backend = await StandIn.StartAsync();
+        using var desktop = new ClassicDesktopStyleApplicationLifetime();
+        string url = LauncherSettings.Get("BackendUrl") + "health";
+        // --webview-test <url>: StartupAsync hands it the arguments while the splash shows.
+        var splash = new SplashScreenWindow { Opacity = 1 };
+        splash.Show();
+        desktop.MainWindow = splash;
+        typeof(App).GetField("_splashScreen", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(StandIn.App, splash);
+        await (Task)typeof(App).GetMethod("ShowWebViewTestWindowAsync", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .Invoke(StandIn.App, [desktop, new[] { "GameLauncher", "--webview-test", url }])!;
+
+        var test = Assert.IsType<GameLauncher.Views.Windows.WebViewWindow>(desktop.MainWindow);
+        Assert.True(test.IsVisible && !splash.IsVisible);
+        Assert.True(await StandIn.Until(() => test.ViewModel.IsRuntimeMissing));
+        Assert.Equal(url, test.ViewModel.CurrentUrl);
+        test.Close();
+
+        // --open-webview-tab: once the main window shows, its timer loads the manifest's first panel into the web page and goes there.
+        var main = await EnvironmentAndLibraryTests.StartAsync(desktop);
+        var panel = LauncherManifestFunctions.WebViewPanels.First();
+        main.WebViewPageContent.LoadPanel(panel);
+        GameLauncher.Services.Navigation.NavigationService.Instance.NavigateTo(GameLauncher.Services.Navigation.NavigationPage.WebView);
+
+        var page = main.WebViewPageContent;
+        Assert.True(page.IsVisible);
+        Assert.Equal(panel.Url, page.PageWebHost.Source);
+        Assert.True(await StandIn.Until(() => page.RuntimeMissingPanel.IsVisible));
+        GameLauncher.Services.Navigation.NavigationService.Instance.NavigateTo(GameLauncher.Services.Navigation.NavigationPage.PatchAndNews);
     }
 
     [AvaloniaFact]
