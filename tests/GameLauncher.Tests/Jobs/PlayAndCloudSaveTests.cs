@@ -26,10 +26,10 @@ namespace GameLauncher.Tests.Jobs;
 /// <summary>Jobs 7, 12, 23: play, cloud saves and Discord presence from the program's start against the stand-in.</summary>
 public class PlayAndCloudSaveTests
 {
-    private static readonly string Scratch = Path.Combine(AppContext.BaseDirectory, "play-scratch", Guid.NewGuid().ToString("N"));
+    internal static readonly string Scratch = Path.Combine(AppContext.BaseDirectory, "play-scratch", Guid.NewGuid().ToString("N"));
 
     /// <summary>Installs a stand-in build where the launcher looks for it (the Documents folder is moved to the scratch folder).</summary>
-    private static async Task<string> InstallAsync(long appId, long buildId)
+    internal static async Task<string> InstallAsync(long appId, long buildId)
     {
         string dir = Path.Combine(Scratch, "docs/Launcher/Games", appId.ToString(), "Production");
         using var http = new HttpClient();
