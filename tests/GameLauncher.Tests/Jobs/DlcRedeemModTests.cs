@@ -146,5 +146,6 @@ public class DlcRedeemModTests
         ClickTab("Mods");
         Assert.True(await StandIn.Until(() => Saw(ModInstallPhase.Updating) && File.Exists(Path.Combine(folder, "trails.txt"))
             && File.ReadAllText(state).Contains("70012")));
+        ClickTab("Home"); // the navigation service outlives this window: later starts expect the home page
     }
 }
