@@ -18,11 +18,14 @@ namespace GameLauncher.Tests.Jobs;
 /// <summary>Issue 10: uninstall and the per-game settings window, from the program's start against the stand-in.</summary>
 public class UninstallAndSettingsTests : IDisposable
 {
+    private static readonly FieldInfo StateService = typeof(DownloadStateManager).GetField("_stateService", BindingFlags.NonPublic | BindingFlags.Instance)!;
     private readonly object? _lifetime = EnvironmentAndLibraryTests.Lifetime.GetValue(StandIn.App);
+    private readonly object? _stateService = StateService.GetValue(DownloadStateManager.Instance);
 
     public void Dispose()
     {
         EnvironmentAndLibraryTests.Lifetime.SetValue(StandIn.App, _lifetime);
+        if (_stateService != null) StateService.SetValue(DownloadStateManager.Instance, _stateService); // undoes a test's swap (a start never replaces it)
         DownloadStateManager.Instance.ClearHistory(); // the process-wide download history holds these installs
     }
 
@@ -55,6 +58,40 @@ public class UninstallAndSettingsTests : IDisposable
         Assert.True(await StandIn.Until(() => vm.ProgressPercentage == 100));
         Assert.False(env.IsInstalled);
         Assert.False(app.IsInstalledGlobally);
+    }
+
+    [AvaloniaFact]
+    public async Task VerifyAtStart_SelectingTheInstalledGameAndPlayRestoreADeletedFile()
+    {
+        await using var backend = await StandIn.StartAsync(edit: d => StandIn.EditJson(d, "launchers/1001/manifest.json", m =>
+            (m["advancedSettings"]!["verifyFilesAtLauncherStart"], m["advancedSettings"]!["verifyFilesAtAppStart"]) = (true, true)));
+        // As in a fresh process, this start's download monitor runs the downloads (the one-per-process manager keeps the
+        // first start's otherwise; Dispose puts it back), so its main window hears the verify end and launches.
+        StateService.SetValue(DownloadStateManager.Instance, null);
+        using var desktop = new ClassicDesktopStyleApplicationLifetime();
+        var (main, app, env, dir) = await InstallAsync(desktop);
+        string readme = Path.Combine(dir, "data/readme.txt");
+        try
+        {
+            // Verify at launcher start: selecting the installed game (as the start does) verifies its files.
+            File.Delete(readme);
+            await main.GameSelectionManager.SelectGameAsync(app);
+            Assert.True(await StandIn.Until(() => File.Exists(readme) && !DownloadStateManager.Instance.HasActiveDownload()));
+
+            // Verify at app start: Play verifies first, then runs the game.
+            File.Delete(readme);
+            await main.GameLaunchOrchestrator.HandlePlayButtonClickAsync();
+            Assert.True(await StandIn.Until(() => File.Exists(Path.Combine(dir, "saves/progress.txt"))));
+            Assert.Equal("Star Hopper 1.0.0", File.ReadAllText(readme).Trim());
+            Assert.True(await StandIn.Until(() => !main.OptimizedModeControl.IsVisible && app.CurrentStatus == GameLauncher.Models.Patcher.AppStatus.play));
+        }
+        finally
+        {
+            // As the stand-in's own manifest leaves them, and Star Hopper (still selected) uninstalled again.
+            GameLauncher.Models.Patcher.LauncherConfig.VerifyFilesAtLauncherStart = GameLauncher.Models.Patcher.LauncherConfig.VerifyFilesAtAppStart = false;
+            await main.GameInstallationService.ExecuteUninstallAsync(app);
+        }
+        Assert.False(env.IsInstalled);
     }
 
     [AvaloniaFact]
