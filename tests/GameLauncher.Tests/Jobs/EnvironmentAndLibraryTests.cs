@@ -3,7 +3,9 @@ using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
+using Avalonia.VisualTree;
 using GameLauncher.Models.App;
+using GameLauncher.Models.Patcher.Manifest;
 using GameLauncher.Tests.Startup;
 using GameLauncher.Views;
 using GameLauncher.Views.App;
@@ -11,7 +13,7 @@ using GameLauncher.Views.UI;
 
 namespace GameLauncher.Tests.Jobs;
 
-/// <summary>Issue 9: environments, live server status and the game library, from the program's start against the stand-in.</summary>
+/// <summary>Issue 9: environments, live server status, offline mode and the game library, from the program's start against the stand-in.</summary>
 public class EnvironmentAndLibraryTests : IDisposable
 {
     internal static readonly System.Reflection.FieldInfo Lifetime = typeof(Avalonia.Application).GetField("_applicationLifetime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
@@ -92,5 +94,39 @@ public class EnvironmentAndLibraryTests : IDisposable
         block.FindControl<Button>("FavoriteButton")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
         Assert.True(await StandIn.Until(() => Count("ListElement_Favorites") == (favourites + (was ? -1 : 1)).ToString()));
         Assert.Equal(!was, GameLauncher.Models.SettingsManager.LoadGamesInfo()!.Single(g => g.App.Id == 2).IsFavorite);
+    }
+
+    [AvaloniaFact]
+    public async Task BackendGone_ShowsTheOfflineBannerAndConnectionError_AndRetryAfterItIsBackRestoresTheLibrary()
+    {
+        await using var backend = await StandIn.StartAsync();
+        await backend.StopServerAsync();
+        // No manifest cache, as at a first start (with one, the program shows the cached library).
+        string cache = Path.Combine(GameLauncher.Models.Utility.GetDataDirectory(), "manifest_cache.json");
+        byte[]? cached = File.Exists(cache) ? File.ReadAllBytes(cache) : null;
+        File.Delete(cache);
+        // Nor a manifest loaded yet (another test's, with the sign-in on, may still be held).
+        typeof(LauncherManifestFunctions).GetProperty(nameof(LauncherManifestFunctions.CurrentManifest))!.SetValue(null, null);
+        try
+        {
+            using var desktop = new ClassicDesktopStyleApplicationLifetime();
+            Lifetime.SetValue(StandIn.App, desktop);
+            StandIn.Start(desktop);
+            MainWindow? main = null;
+            bool Banner() => main!.TopNavigation.GetVisualDescendants().OfType<TextBlock>().Any(t => t.Text == "Offline" && t.IsEffectivelyVisible);
+            Assert.True(await StandIn.Until(() => (main = desktop.MainWindow as MainWindow) is { IsVisible: true }
+                && Banner() && main.ConnectionErrorContainer.IsEffectivelyVisible));
+            Assert.Empty(main!.GameLibraryService.AvailableGames);
+
+            await backend.RestartServerAsync();
+            main.ConnectionErrorRetryButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            // Back online, the program itself turns its offline state off again: the banner goes.
+            Assert.True(await StandIn.Until(() => main.GameLibraryService.AvailableGames.Count == 3
+                && !main.ConnectionErrorContainer.IsEffectivelyVisible && !Banner()));
+        }
+        finally
+        {
+            if (cached != null) File.WriteAllBytes(cache, cached); else File.Delete(cache);
+        }
     }
 }

@@ -35,7 +35,8 @@ public sealed class StandIn : IAsyncDisposable
     // Under the test output, emptied once per run.
     private static readonly string Scratch = Path.Combine(AppContext.BaseDirectory, "startup-scratch");
     private static readonly List<Window> OpenedWindows = new();
-    private readonly WebApplication _backend;
+    private readonly string[] _args;
+    private WebApplication _backend;
     private readonly List<string> _keys = new();
     private readonly int _firstWindow = OpenedWindows.Count;
 
@@ -45,7 +46,7 @@ public sealed class StandIn : IAsyncDisposable
         try { Directory.Delete(Scratch, true); } catch (DirectoryNotFoundException) { }
     }
 
-    private StandIn(WebApplication backend) => _backend = backend;
+    private StandIn(string[] args) => _backend = Backend.Program.Create(_args = args);
 
     public static App App => (App)Application.Current!;
 
@@ -68,7 +69,7 @@ public sealed class StandIn : IAsyncDisposable
         var args = new List<string> { "--urls", "http://" + host, "--data", data, "--test-endpoints" };
         if (login) args.Add("--login");
         if (testEndpoints) args.Add("--test-endpoints");
-        var standIn = new StandIn(Backend.Program.Create(args.ToArray()));
+        var standIn = new StandIn(args.ToArray());
         await standIn._backend.StartAsync();
 
         // The program's data folder goes to the scratch folder; its settings to the stand-in.
@@ -147,6 +148,14 @@ public sealed class StandIn : IAsyncDisposable
 
     /// <summary>Stops the server, keeping the program pointed at it (as when the backend goes down).</summary>
     public Task StopServerAsync() => _backend.StopAsync();
+
+    /// <summary>Starts the stopped server again on the same address and data copy (as when the backend is back).</summary>
+    public async Task RestartServerAsync()
+    {
+        await _backend.DisposeAsync();
+        _backend = Backend.Program.Create(_args);
+        await _backend.StartAsync();
+    }
 
     public async ValueTask DisposeAsync()
     {
