@@ -44,6 +44,27 @@ public sealed class StandIn : IAsyncDisposable
     {
         Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => OpenedWindows.Add(w));
         try { Directory.Delete(Scratch, true); } catch (DirectoryNotFoundException) { }
+        GuardRootMediaContext();
+    }
+
+    /// <summary>
+    /// Between two tests no Avalonia scope is active and the UI dispatcher is reset, so a thread-pool task left by an
+    /// earlier test (the live-status poll of its main window, through UIThreadService) takes Dispatcher.UIThread for
+    /// itself and runs its UI work inline; the layout pass that asks for then creates Avalonia's MediaContext in the
+    /// root locator, on a dispatcher nobody runs, and every later test finds that one: its layout, rendering and
+    /// animations (the splash fade) never run and the start waits time out. The root's entry refuses outside a test;
+    /// inside one it leaves the test's own scope to create its own, as before.
+    /// </summary>
+    private static void GuardRootMediaContext()
+    {
+        const BindingFlags Any = BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        var current = typeof(AvaloniaLocator).GetProperty("Current", Any)!;
+        var parent = typeof(AvaloniaLocator).GetField("_parentScope", Any)!;
+        var root = (AvaloniaLocator)current.GetValue(null)!;
+        while (parent.GetValue(root) is AvaloniaLocator p) root = p;
+        var registry = (Dictionary<Type, Func<object?>>)typeof(AvaloniaLocator).GetField("_registry", Any)!.GetValue(root)!;
+        registry[typeof(Avalonia.Media.Color).Assembly.GetType("Avalonia.Media.MediaContext")!] = () =>
+            current.GetValue(null) == root ? throw new InvalidOperationException("UI work outside any test") : null;
     }
 
     private StandIn(string[] args) => _backend = Backend.Program.Create(_args = args);
