@@ -35,6 +35,7 @@ public sealed class StandIn : IAsyncDisposable
     // Under the test output, emptied once per run.
     private static readonly string Scratch = Path.Combine(AppContext.BaseDirectory, "startup-scratch");
     private static readonly List<Window> OpenedWindows = new();
+    private static Thread? UiThread;
     private readonly string[] _args;
     private WebApplication _backend;
     private readonly List<string> _keys = new();
@@ -44,27 +45,32 @@ public sealed class StandIn : IAsyncDisposable
     {
         Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => OpenedWindows.Add(w));
         try { Directory.Delete(Scratch, true); } catch (DirectoryNotFoundException) { }
-        GuardRootMediaContext();
     }
 
     /// <summary>
-    /// Between two tests no Avalonia scope is active and the UI dispatcher is reset, so a thread-pool task left by an
-    /// earlier test (the live-status poll of its main window, through UIThreadService) takes Dispatcher.UIThread for
-    /// itself and runs its UI work inline; the layout pass that asks for then creates Avalonia's MediaContext in the
-    /// root locator, on a dispatcher nobody runs, and every later test finds that one: its layout, rendering and
-    /// animations (the splash fade) never run and the start waits time out. The root's entry refuses outside a test;
-    /// inside one it leaves the test's own scope to create its own, as before.
+    /// Each test gets a fresh Avalonia scope and UI dispatcher; between two tests neither exists, and pool threads left
+    /// by earlier tests (the live-status poll of their main windows, through UIThreadService) then make their own:
+    /// Dispatcher.UIThread, made on such a thread, passes CheckAccess there, the UI work runs inline and its layout
+    /// request puts Avalonia's MediaContext in the root locator, on a dispatcher nobody runs, where every later test
+    /// finds it (no layout, rendering or splash fade: the starts time out one after another); a dispatcher made while
+    /// a test's scope is set up has no run loop and that test fails at once. So, looked up in the root, MediaContext
+    /// refuses outside a test, and the dispatcher refuses other threads than the tests' one while a test is set up;
+    /// each test still makes both in its own scope, and the plain [Fact] tests between them work as before.
     /// </summary>
-    private static void GuardRootMediaContext()
+    private static void GuardRootLocator()
     {
+        if (UiThread != null) return;
+        UiThread = Thread.CurrentThread;
         const BindingFlags Any = BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
         var current = typeof(AvaloniaLocator).GetProperty("Current", Any)!;
-        var parent = typeof(AvaloniaLocator).GetField("_parentScope", Any)!;
         var root = (AvaloniaLocator)current.GetValue(null)!;
-        while (parent.GetValue(root) is AvaloniaLocator p) root = p;
+        while (typeof(AvaloniaLocator).GetField("_parentScope", Any)!.GetValue(root) is AvaloniaLocator parent) root = parent;
         var registry = (Dictionary<Type, Func<object?>>)typeof(AvaloniaLocator).GetField("_registry", Any)!.GetValue(root)!;
-        registry[typeof(Avalonia.Media.Color).Assembly.GetType("Avalonia.Media.MediaContext")!] = () =>
-            current.GetValue(null) == root ? throw new InvalidOperationException("UI work outside any test") : null;
+        registry[typeof(Dispatcher).Assembly.GetType("Avalonia.Media.MediaContext")!] = () =>
+            current.GetValue(null) == root ? throw Refused() : null;
+        registry[typeof(Dispatcher).Assembly.GetType("Avalonia.Threading.IDispatcherImpl")!] = () =>
+            current.GetValue(null) != root && Thread.CurrentThread != UiThread ? throw Refused() : null;
+        static Exception Refused() => new InvalidOperationException("Avalonia UI work off the tests' UI thread");
     }
 
     private StandIn(string[] args) => _backend = Backend.Program.Create(_args = args);
@@ -74,6 +80,7 @@ public sealed class StandIn : IAsyncDisposable
     /// <summary>Starts the stand-in; <paramref name="edit"/> changes the data copy (its folder) before.</summary>
     public static async Task<StandIn> StartAsync(bool login = false, Action<string>? edit = null, bool testEndpoints = false)
     {
+        GuardRootLocator();
         string data = Path.Combine(Scratch, "backend-" + Guid.NewGuid().ToString("N"));
         foreach (var f in Directory.EnumerateFiles(Path.Combine(Root, "stubs/Backend/data"), "*", SearchOption.AllDirectories))
         {
