@@ -35,7 +35,9 @@ public sealed class StandIn : IAsyncDisposable
     // Under the test output, emptied once per run.
     private static readonly string Scratch = Path.Combine(AppContext.BaseDirectory, "startup-scratch");
     private static readonly List<Window> OpenedWindows = new();
-    private readonly WebApplication _backend;
+    private static Thread? UiThread;
+    private readonly string[] _args;
+    private WebApplication _backend;
     private readonly List<string> _keys = new();
     private readonly int _firstWindow = OpenedWindows.Count;
 
@@ -45,13 +47,40 @@ public sealed class StandIn : IAsyncDisposable
         try { Directory.Delete(Scratch, true); } catch (DirectoryNotFoundException) { }
     }
 
-    private StandIn(WebApplication backend) => _backend = backend;
+    /// <summary>
+    /// Each test gets a fresh Avalonia scope and UI dispatcher; between two tests neither exists, and pool threads left
+    /// by earlier tests (the live-status poll of their main windows, through UIThreadService) then make their own:
+    /// Dispatcher.UIThread, made on such a thread, passes CheckAccess there, the UI work runs inline and its layout
+    /// request puts Avalonia's MediaContext in the root locator, on a dispatcher nobody runs, where every later test
+    /// finds it (no layout, rendering or splash fade: the starts time out one after another); a dispatcher made while
+    /// a test's scope is set up has no run loop and that test fails at once. So, looked up in the root, MediaContext
+    /// refuses outside a test, and the dispatcher refuses other threads than the tests' one while a test is set up;
+    /// each test still makes both in its own scope, and the plain [Fact] tests between them work as before.
+    /// </summary>
+    private static void GuardRootLocator()
+    {
+        if (UiThread != null) return;
+        UiThread = Thread.CurrentThread;
+        const BindingFlags Any = BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        var current = typeof(AvaloniaLocator).GetProperty("Current", Any)!;
+        var root = (AvaloniaLocator)current.GetValue(null)!;
+        while (typeof(AvaloniaLocator).GetField("_parentScope", Any)!.GetValue(root) is AvaloniaLocator parent) root = parent;
+        var registry = (Dictionary<Type, Func<object?>>)typeof(AvaloniaLocator).GetField("_registry", Any)!.GetValue(root)!;
+        registry[typeof(Dispatcher).Assembly.GetType("Avalonia.Media.MediaContext")!] = () =>
+            current.GetValue(null) == root ? throw Refused() : null;
+        registry[typeof(Dispatcher).Assembly.GetType("Avalonia.Threading.IDispatcherImpl")!] = () =>
+            current.GetValue(null) != root && Thread.CurrentThread != UiThread ? throw Refused() : null;
+        static Exception Refused() => new InvalidOperationException("Avalonia UI work off the tests' UI thread");
+    }
+
+    private StandIn(string[] args) => _backend = Backend.Program.Create(_args = args);
 
     public static App App => (App)Application.Current!;
 
     /// <summary>Starts the stand-in; <paramref name="edit"/> changes the data copy (its folder) before.</summary>
     public static async Task<StandIn> StartAsync(bool login = false, Action<string>? edit = null, bool testEndpoints = false)
     {
+        GuardRootLocator();
         string data = Path.Combine(Scratch, "backend-" + Guid.NewGuid().ToString("N"));
         foreach (var f in Directory.EnumerateFiles(Path.Combine(Root, "stubs/Backend/data"), "*", SearchOption.AllDirectories))
         {
@@ -68,7 +97,7 @@ public sealed class StandIn : IAsyncDisposable
         var args = new List<string> { "--urls", "http://" + host, "--data", data, "--test-endpoints" };
         if (login) args.Add("--login");
         if (testEndpoints) args.Add("--test-endpoints");
-        var standIn = new StandIn(Backend.Program.Create(args.ToArray()));
+        var standIn = new StandIn(args.ToArray());
         await standIn._backend.StartAsync();
 
         // The program's data folder goes to the scratch folder; its settings to the stand-in.
@@ -147,6 +176,14 @@ public sealed class StandIn : IAsyncDisposable
 
     /// <summary>Stops the server, keeping the program pointed at it (as when the backend goes down).</summary>
     public Task StopServerAsync() => _backend.StopAsync();
+
+    /// <summary>Starts the stopped server again on the same address and data copy (as when the backend is back).</summary>
+    public async Task RestartServerAsync()
+    {
+        await _backend.DisposeAsync();
+        _backend = Backend.Program.Create(_args);
+        await _backend.StartAsync();
+    }
 
     public async ValueTask DisposeAsync()
     {
