@@ -57,9 +57,13 @@ public class AppUtilityManager : IAppUtilityManager
         }
     }
 
-    /// <summary>Marks each environment installed exactly when its folder holds a valid install.</summary>
+    /// <summary>
+    /// Marks each environment installed exactly when its folder holds a valid install; not while the app is
+    /// downloading, as its install marked itself installed up front and the folder fills only as it goes.
+    /// </summary>
     public Task AutoRefreshInstallationPathAsync(AppInfo appInfo)
     {
+        if (appInfo?.App != null && Downloads.DownloadStateManager.Instance.CurrentDownloadingGame?.App.Id == appInfo.App.Id) return Task.CompletedTask;
         foreach (var env in appInfo?.App?.Environments ?? Enumerable.Empty<AppEnvironmentDto>())
         {
             var path = appInfo!.GetFullInstallPathForEnvironment(env);

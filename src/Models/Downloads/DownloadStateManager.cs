@@ -43,7 +43,8 @@ public class DownloadStateManager
     private Services.Monitor.DownloadMonitorService? _downloadMonitorService;
 
     public IDownloadStateService StateService => _stateService!;
-    public AppInfo? CurrentDownloadingGame { get; set; }
+    /// <summary>The current download's game; the cancel paths' null needs nothing more, as the cancel ends that download.</summary>
+    public AppInfo? CurrentDownloadingGame { get => GetCurrentDownload()?.GameInfo; set { } }
     public AppEnvironmentDto? CurrentDownloadingEnvironment { get; set; }
     public string? CurrentDownloadingDirectory { get; set; }
     public string? CurrentDownloadingVersionInfoUrl { get; set; }
