@@ -1727,13 +1727,14 @@ public partial class App : Application
         }
     }
     
+    // Set once the services are cleaned up, or when they are not to be: the exit hook then skips them.
+    private static bool _skipExitCleanup;
+
     /// <summary>
     /// Each step has its own try, so one failure does not skip the rest. Processes are killed
     /// before the provider is disposed, since IAppExecutionService belongs to the provider. The
     /// update and monitor services were created with new and are not owned by the provider.
     /// </summary>
-    private static bool _skipExitCleanup;
-
     private void CleanupServices()
     {
         LogErrorToFile("[App] CleanupServices - Starting global cleanup");
