@@ -23,12 +23,8 @@ using Microsoft.Extensions.DependencyInjection;
 namespace GameLauncher.Tests.Jobs;
 
 /// <summary>Issue 14: the sign-in window's view model and the launcher settings, with the App's services, against the stand-in.</summary>
-public class AccountWindowsTests : IDisposable
+public class AccountWindowsTests
 {
-    private readonly object? _lifetime = EnvironmentAndLibraryTests.Lifetime.GetValue(StandIn.App);
-
-    public void Dispose() => EnvironmentAndLibraryTests.Lifetime.SetValue(StandIn.App, _lifetime);
-
     /// <summary>A left click on a menu item, as the pointer sends it (the menus act on PointerPressed).</summary>
     private static void Press(Control item) => item.RaiseEvent(new PointerPressedEventArgs(item, new Pointer(Pointer.GetNextFreeId(), PointerType.Mouse, true),
         item, default, 0, new PointerPointProperties(RawInputModifiers.LeftMouseButton, PointerUpdateKind.LeftButtonPressed), KeyModifiers.None));

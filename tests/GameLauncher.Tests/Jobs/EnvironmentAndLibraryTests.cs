@@ -14,17 +14,12 @@ using GameLauncher.Views.UI;
 namespace GameLauncher.Tests.Jobs;
 
 /// <summary>Issue 9: environments, live server status, offline mode and the game library, from the program's start against the stand-in.</summary>
-public class EnvironmentAndLibraryTests : IDisposable
+public class EnvironmentAndLibraryTests
 {
-    internal static readonly System.Reflection.FieldInfo Lifetime = typeof(Avalonia.Application).GetField("_applicationLifetime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
-    private readonly object? _lifetime = Lifetime.GetValue(StandIn.App);
-
-    public void Dispose() => Lifetime.SetValue(StandIn.App, _lifetime);
-
     /// <summary>The program's start, with the desktop as the App's lifetime (the settings window and covers look up the main window through it).</summary>
     internal static async Task<MainWindow> StartAsync(ClassicDesktopStyleApplicationLifetime desktop)
     {
-        Lifetime.SetValue(StandIn.App, desktop); // as Program's StartWithClassicDesktopLifetime sets it
+        StandIn.Lifetime.SetValue(StandIn.App, desktop); // as Program's StartWithClassicDesktopLifetime sets it
         StandIn.Start(desktop);
         Assert.True(await StandIn.Until(() => desktop.MainWindow is MainWindow { IsVisible: true } m
             && m.GameEnvironmentService?.CurrentSelectedEnvironment?.Id == 11 && m.NewsSlideshow?.ViewModel?.MainNewsElements?.Count > 0));
@@ -110,7 +105,7 @@ public class EnvironmentAndLibraryTests : IDisposable
         try
         {
             using var desktop = new ClassicDesktopStyleApplicationLifetime();
-            Lifetime.SetValue(StandIn.App, desktop);
+            StandIn.Lifetime.SetValue(StandIn.App, desktop);
             StandIn.Start(desktop);
             MainWindow? main = null;
             bool Banner() => main!.TopNavigation.GetVisualDescendants().OfType<TextBlock>().Any(t => t.Text == "Offline" && t.IsEffectivelyVisible);

@@ -18,12 +18,8 @@ using Microsoft.Extensions.DependencyInjection;
 namespace GameLauncher.Tests.Jobs;
 
 /// <summary>Issue 15: flags, self-update, diagnostics, web pages, analytics, crash handling, window chrome, from the App against the stand-in.</summary>
-public class LauncherJobsTests : IDisposable
+public class LauncherJobsTests
 {
-    private readonly object? _lifetime = EnvironmentAndLibraryTests.Lifetime.GetValue(StandIn.App);
-
-    public void Dispose() => EnvironmentAndLibraryTests.Lifetime.SetValue(StandIn.App, _lifetime);
-
     private static Task Args(params string[] flags) => (Task)typeof(App).GetMethod("ProcessCommandLineArgs", BindingFlags.NonPublic | BindingFlags.Instance)!
         .Invoke(StandIn.App, [new[] { "GameLauncher" }.Concat(flags).ToArray()])!;
 
@@ -70,7 +66,7 @@ public class LauncherJobsTests : IDisposable
         File.Delete(patcher + ".args");
         File.WriteAllText(patcher, "#!/bin/sh\nprintf '%s\\n' \"$@\" > \"$0.args\"\n");
         File.SetUnixFileMode(patcher, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
-        EnvironmentAndLibraryTests.Lifetime.SetValue(StandIn.App, null); // a desktop's Shutdown would end the test session
+        StandIn.Lifetime.SetValue(StandIn.App, null); // a desktop's Shutdown would end the test session
         var before = StandIn.App.LauncherSelfUpdateService;
 
         // The arguments RequestElevationDirectly gives the elevated instance.

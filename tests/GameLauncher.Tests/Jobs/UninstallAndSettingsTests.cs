@@ -19,12 +19,10 @@ namespace GameLauncher.Tests.Jobs;
 public class UninstallAndSettingsTests : IDisposable
 {
     private static readonly FieldInfo StateService = typeof(DownloadStateManager).GetField("_stateService", BindingFlags.NonPublic | BindingFlags.Instance)!;
-    private readonly object? _lifetime = EnvironmentAndLibraryTests.Lifetime.GetValue(StandIn.App);
     private readonly object? _stateService = StateService.GetValue(DownloadStateManager.Instance);
 
     public void Dispose()
     {
-        EnvironmentAndLibraryTests.Lifetime.SetValue(StandIn.App, _lifetime);
         if (_stateService != null) StateService.SetValue(DownloadStateManager.Instance, _stateService); // undoes a test's swap (a start never replaces it)
         DownloadStateManager.Instance.ClearHistory(); // the process-wide download history holds these installs
     }

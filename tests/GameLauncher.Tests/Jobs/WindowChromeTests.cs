@@ -11,12 +11,8 @@ using Microsoft.Extensions.DependencyInjection;
 namespace GameLauncher.Tests.Jobs;
 
 /// <summary>Issue 15: the main window's title bar buttons, its tray icon and hiding to the tray while a game runs, from the program's start against the stand-in.</summary>
-public class WindowChromeTests : IDisposable
+public class WindowChromeTests
 {
-    private readonly object? _lifetime = EnvironmentAndLibraryTests.Lifetime.GetValue(StandIn.App);
-
-    public void Dispose() => EnvironmentAndLibraryTests.Lifetime.SetValue(StandIn.App, _lifetime);
-
     private static void Click(Button button) => button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
     /// <summary>What the platform's tray does when the user picks the item.</summary>

@@ -39,6 +39,9 @@ public sealed class StandIn : IAsyncDisposable
     private readonly string[] _args;
     private WebApplication _backend;
     private readonly List<string> _keys = new();
+    // The App's lifetime as this stand-in found it: a test may set its own desktop (Lifetime), put back at the end.
+    internal static readonly FieldInfo Lifetime = typeof(Application).GetField("_applicationLifetime", BindingFlags.NonPublic | BindingFlags.Instance)!;
+    private readonly object? _lifetime = Lifetime.GetValue(Application.Current);
     private readonly int _firstWindow = OpenedWindows.Count;
 
     static StandIn()
@@ -188,6 +191,7 @@ public sealed class StandIn : IAsyncDisposable
     public async ValueTask DisposeAsync()
     {
         foreach (var key in _keys) LauncherSettings.SetOverride(key, null);
+        Lifetime.SetValue(App, _lifetime);
         await _backend.StopAsync();
         await _backend.DisposeAsync();
     }
