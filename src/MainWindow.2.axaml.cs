@@ -834,8 +834,11 @@ namespace GameLauncher
                     await GameSelectionManager.SelectGameAsync(gameToInstall);
                 }
 
+                // A buy-to-play game the account doesn't own is not installed, as the install window refuses it.
+                AppStatusManager.ApplyEntitlement(gameToInstall, App.ServiceProvider?.GetService<GameLauncher.Services.Licensing.IEntitlementService>());
+
                 // Start installation using default size (10GB)
-                if (GameInstallationService != null)
+                if (GameInstallationService != null && gameToInstall.IsEntitled)
                 {
                     // This is a fixed default size: 10 × 1024³ = 10,737,418,240 bytes. The 10L
                     // literal keeps the multiplication in long, so it does not overflow int.

@@ -308,7 +308,7 @@ namespace GameLauncher.Views
                 var dialogService = _mainWindow.ServiceProvider.GetService(typeof(IDialogService)) as IDialogService;
                 if (dialogService != null)
                 {
-                    await dialogService.ShowMessageAsync(message, "Invalid Location");
+                    await dialogService.ShowMessageAsync("Invalid Location", message);
                     context.SetOutput(Unit.Default);
                     return;
                 }
@@ -530,6 +530,7 @@ namespace GameLauncher.Views
                 if (!string.Equals(ViewModel.LocationPath, existingEnvPath, StringComparison.OrdinalIgnoreCase))
                 {
                     _gameInfo.SetInstallPathForEnvironment(currentEnv, ViewModel.LocationPath);
+                    _mainWindow.GameEnvironmentService.UpdateMainAppDirectory(_gameInfo); // the folder PLAY launches from
                     GameLauncher.App.LogErrorToFile($"[GameSettingsWindow] Install path updated for environment '{currentEnv.Name}' to: {ViewModel.LocationPath}");
                 }
             }

@@ -131,6 +131,8 @@ public class AppStatusManager : IAppStatusManager
     private void ShowStatus(AppStatus status) => OnUi(() =>
     {
         _shownStatus = status;
+        // "Locate the game" is offered while the button shows INSTALL (not installed, not downloading).
+        if (_mainWindow?.LeftPanelVM is { } leftPanel) leftPanel.AlreadyInstalledContentVisible = status == AppStatus.requireInstall;
         var vm = _mainWindow?.PlayButtonVM;
         if (vm == null) return;
 

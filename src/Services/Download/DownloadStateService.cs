@@ -371,8 +371,8 @@ namespace GameLauncher.Services.Download
             // Fire cancelled event AFTER monitor has been reset
             DownloadCancelled?.Invoke(this, currentDownload);
 
-            // Clear current download using Interlocked
-            System.Threading.Interlocked.Exchange(ref _currentDownload, null);
+            // Clear the slot only while it still holds this item: a subscriber may have started the next queued download
+            System.Threading.Interlocked.CompareExchange(ref _currentDownload, null, currentDownload);
 
             // Clear Discord download tracking and return to library view
             _presenceManager?.ClearDownloadTracking();
@@ -465,8 +465,8 @@ namespace GameLauncher.Services.Download
                     break;
             }
 
-            // Clear current download using Interlocked
-            System.Threading.Interlocked.Exchange(ref _currentDownload, null);
+            // Clear the slot only while it still holds this item: a subscriber may have started the next queued download
+            System.Threading.Interlocked.CompareExchange(ref _currentDownload, null, current);
 
             // CRITICAL: Clear Discord download tracking and return to library view
             // SetDownloadingPresence continues to re-apply download tracking presence
@@ -510,8 +510,8 @@ namespace GameLauncher.Services.Download
             // Explicitly clear _currentDownload on failure
             App.LogErrorToFile($"[DownloadStateService] Clearing _currentDownload after failure");
 
-            // Clear current download using Interlocked
-            System.Threading.Interlocked.Exchange(ref _currentDownload, null);
+            // Clear the slot only while it still holds this item: a subscriber may have started the next queued download
+            System.Threading.Interlocked.CompareExchange(ref _currentDownload, null, current);
 
             // Clear Discord download tracking and return to library view
             _presenceManager?.ClearDownloadTracking();

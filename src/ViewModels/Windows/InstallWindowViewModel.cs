@@ -650,6 +650,13 @@ public class InstallWindowViewModel : ReactiveObject
         {
             App.LogErrorToFile("[InstallWindowViewModel] Starting installation process...");
 
+            // A path typed into the location box is applied as the picker's choice is, its checks included.
+            if (LocationPath != _gameInfo.GetFullInstallPathForEnvironment(_currentEnvironment))
+            {
+                await HandleChangeLocationAsync(LocationPath);
+                if (LocationPath != _gameInfo.GetFullInstallPathForEnvironment(_currentEnvironment)) return;
+            }
+
             // Validate installation path before proceeding - prevent system directory installation
             var finalInstallPath = _gameInfo.GetFullInstallPathForEnvironment(_currentEnvironment);
             if (AppInfo.IsProtectedPath(finalInstallPath))

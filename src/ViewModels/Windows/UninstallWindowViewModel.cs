@@ -401,10 +401,10 @@ public class UninstallWindowViewModel : ReactiveObject
             if (Avalonia.Application.Current is GameLauncher.App app)
             {
                 var downloadService = Models.Downloads.DownloadStateManager.Instance;
-                // A running download is cancelled only after the user has confirmed, so pressing
-                // Cancel on the dialog leaves it running. This check only runs when the current
-                // application is GameLauncher.App.
-                if (downloadService.StateService?.HasActiveDownload == true)
+                // This game's running download is cancelled only after the user has confirmed, so pressing
+                // Cancel on the dialog leaves it running; another game's download goes on. This check only
+                // runs when the current application is GameLauncher.App.
+                if (downloadService.StateService?.HasActiveDownload == true && downloadService.CurrentDownloadingGame?.App.Id == _gameInfo.App.Id)
                 {
                     GameLauncher.App.LogErrorToFile("[UninstallWindowViewModel] Cancelling download via DownloadStateManager after user confirmation");
                     await downloadService.CancelCurrentDownloadAsync();

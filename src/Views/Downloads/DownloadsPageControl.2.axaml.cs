@@ -469,6 +469,7 @@ namespace GameLauncher.Views.Downloads
         {
             FlowDirection = DesktopLocalization.CurrentFlowDirection;
             _viewModel?.InitializeLocalizationStrings();
+            CancelDownloadText.Text = DesktopLocalization.Get(DesktopLocalizationID.Desktop_Common_Cancel);
         }
 
         protected override void OnDetachedFromLogicalTree(Avalonia.LogicalTree.LogicalTreeAttachmentEventArgs e)

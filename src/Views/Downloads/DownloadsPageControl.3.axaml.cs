@@ -44,6 +44,7 @@ namespace GameLauncher.Views.Downloads
         private TextBlock DownloadProgressLabel;
         private TextBlock DownloadProgressText;
         private TextBlock DownloadProgressPercentText;
+        private TextBlock CancelDownloadText;
         private ProgressBar DownloadProgressBar;
         private TextBlock InstallProgressLabel;
         private TextBlock InstallProgressText;
@@ -456,13 +457,42 @@ namespace GameLauncher.Views.Downloads
 
             progressCards.Children.Add(CreateProgressCard("SuccessGreen", "fa-cog", InstallProgressLabel, InstallProgressText, installCheckIcon, InstallProgressBar));
 
+            CancelDownloadText = new TextBlock
+            {
+                FontSize = 11,
+                FontWeight = FontWeight.SemiBold,
+                Foreground = textSecondary,
+                Text = DesktopLocalization.Get(DesktopLocalizationID.Desktop_Common_Cancel)
+            };
+
+            var cancelDownloadButton = new Button
+            {
+                HorizontalAlignment = HorizontalAlignment.Center,
+                Margin = new Thickness(0, 12, 0, 0),
+                Padding = new Thickness(12, 6, 12, 6),
+                Background = SolidBrush("#22FFFFFF"),
+                BorderBrush = SolidBrush("#33FFFFFF"),
+                BorderThickness = new Thickness(1),
+                CornerRadius = new CornerRadius(6),
+                Cursor = new Cursor(StandardCursorType.Hand),
+                Content = CancelDownloadText
+            };
+            BindProperty(cancelDownloadButton, Button.CommandProperty, "CancelCommand");
+
             var progressPlayHost = new Border
             {
                 VerticalAlignment = VerticalAlignment.Center,
-                Child = new PlayButtonControl
+                Child = new StackPanel
                 {
-                    HorizontalAlignment = HorizontalAlignment.Center,
-                    VerticalAlignment = VerticalAlignment.Center
+                    Children =
+                    {
+                        new PlayButtonControl
+                        {
+                            HorizontalAlignment = HorizontalAlignment.Center,
+                            VerticalAlignment = VerticalAlignment.Center
+                        },
+                        cancelDownloadButton
+                    }
                 }
             };
             Grid.SetColumn(progressPlayHost, 1);
@@ -477,7 +507,7 @@ namespace GameLauncher.Views.Downloads
                 CornerRadius = new CornerRadius(12),
                 Effect = CreateShadow(20, 0.3, 4)
             });
-            BindProperty(IdleStatusSection, Visual.IsVisibleProperty, "!IsDownloadActive");
+            BindProperty(IdleStatusSection, Visual.IsVisibleProperty, "!HasActiveDownload");
             statusArea.Children.Add(IdleStatusSection);
 
             var idleGrid = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto") };
@@ -769,7 +799,7 @@ namespace GameLauncher.Views.Downloads
 
         /// <summary>
         /// A binding with no Source resolves against the DataContext. A leading "!" in the path
-        /// negates a boolean, as with "!IsDownloadActive".
+        /// negates a boolean, as with "!HasActiveDownload".
         /// </summary>
         private static void BindProperty(AvaloniaObject target, AvaloniaProperty property, string path, IValueConverter converter = null)
         {

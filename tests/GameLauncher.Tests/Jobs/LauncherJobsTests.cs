@@ -49,6 +49,28 @@ public class LauncherJobsTests
     }
 
     [AvaloniaFact]
+    public async Task Flags_InstallGameOfAnUnownedBuyToPlayGame_SelectsItButDownloadsNothing()
+    {
+        await using var backend = await StandIn.StartAsync();
+        await Args("--install-game", "3"); // Castle Siege: buy-to-play, and the stand-in grants nothing
+        bool started = false;
+        EventHandler<DownloadQueueItem> onStarted = (_, item) => started |= item.GameInfo.App.Id == 3;
+        DownloadStateManager.Instance.DownloadStarted += onStarted;
+        using var desktop = new ClassicDesktopStyleApplicationLifetime();
+        StandIn.Start(desktop);
+
+        Assert.True(await StandIn.Until(() => App.PendingAutoInstallAppId == null && desktop.MainWindow is MainWindow { CurrentApp.App.Id: 3 }));
+        var main = (MainWindow)desktop.MainWindow!;
+        DownloadStateManager.Instance.DownloadStarted -= onStarted;
+        Assert.False(started);
+        Assert.DoesNotContain(DownloadStateManager.Instance.GetQueueItems(), i => i.GameInfo.App.Id == 3);
+        Assert.False(Directory.Exists(main.CurrentApp!.GetFullInstallPathForEnvironment(main.CurrentApp.App.Environments[0])));
+        // Star Hopper again, the selection the next start restores.
+        await main.GameSelectionManager.SelectGameAsync(main.GameLibraryService.AvailableGames.Single(g => g.App.Id == 1));
+        Assert.True(await StandIn.Until(() => main.GameEnvironmentService.CurrentSelectedEnvironment?.Id == 11));
+    }
+
+    [AvaloniaFact]
     public async Task Flags_ElevatedRelaunchToApplyThePendingUpdate_StartsTheSelfPatcherOnTheDownloadedBuild()
     {
         await using var backend = await StandIn.StartAsync();

@@ -38,8 +38,6 @@ public class PlayAndCloudSaveTests
         return dir;
     }
 
-    private static string CommandLine(int pid) => File.ReadAllText($"/proc/{pid}/cmdline").Replace('\0', ' ');
-
     [AvaloniaFact]
     public async Task Play_RunsTheGameWithItsArguments_InOptimizedModeUntilItExits_AnUnownedGameStaysLocked_AndCloseWaitsForTheUpload()
     {
@@ -57,7 +55,9 @@ public class PlayAndCloudSaveTests
 
         await main.GameLaunchOrchestrator.HandlePlayButtonClickAsync();
 
-        Assert.Contains("bin/run.sh --from-launcher", CommandLine(execution.GetMonitoredProcess(1)!.Id));
+        var game = execution.GetMonitoredProcess(1)!.StartInfo;
+        Assert.Equal(Path.Combine(star, "bin/run.sh"), game.FileName);
+        Assert.StartsWith("--from-launcher", game.Arguments);
         Assert.True(main.OptimizedModeControl.IsVisible);
         Assert.True(await StandIn.Until(() => !main.OptimizedModeControl.IsVisible && main.GameLibraryService.CurrentApp!.CurrentStatus == AppStatus.play));
         Assert.True(File.Exists(Path.Combine(star, "saves/progress.txt")));

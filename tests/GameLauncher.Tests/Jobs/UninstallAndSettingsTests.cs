@@ -35,7 +35,7 @@ public class UninstallAndSettingsTests : IDisposable
         string dir = Path.Combine(Directory.CreateTempSubdirectory("job-uninst").FullName, "1", "Production");
         app.SetInstallPathForEnvironment(env, dir);
         main.GameEnvironmentService.UpdateMainAppDirectory(app);
-        Assert.True(main.PatchingService.StartMainAppPatch(false, DownloadOperationKind.Install));
+        Assert.True(await main.GameInstallationService.StartGameInstallationAsync(app, 0)); // as the install window starts it
         Assert.True(await StandIn.Until(() => env.IsInstalled && File.Exists(Path.Combine(dir, "data/readme.txt")) && !DownloadStateManager.Instance.HasActiveDownload()));
         return (main, app, env, dir);
     }
@@ -118,10 +118,68 @@ public class UninstallAndSettingsTests : IDisposable
         Assert.Equal(moved, saved.GetFullInstallPathForEnvironment(saved.App.Environments.Single(e => e.Id == 11)));
         Assert.Equal(("-windowed", true), (saved.AdditionalLaunchArgs, saved.UseAdditionalLaunchArgs));
 
+        // PLAY runs the game from the new folder.
+        Environment.SetEnvironmentVariable("GAME_SECONDS", "1");
+        await main.GameLaunchOrchestrator.HandlePlayButtonClickAsync();
+        var game = GameLauncher.App.ServiceProvider!.GetRequiredService<GameLauncher.Services.App.IAppExecutionService>().GetMonitoredProcess(1);
+        Assert.Equal(Path.Combine(moved, "bin/run.sh"), game?.StartInfo.FileName);
+        Assert.True(await StandIn.Until(() => game!.HasExited && !main.OptimizedModeControl.IsVisible));
+        Environment.SetEnvironmentVariable("GAME_SECONDS", null);
+
         // Locate the game: the folder the picker returns is searched for the install.
         var locate = main.LeftPanelContainer.GetType().GetMethod("FindValidInstallationPath", BindingFlags.NonPublic | BindingFlags.Instance)!;
         Assert.Equal(moved, locate.Invoke(main.LeftPanelContainer, [root, app, env]));
         Assert.Null(locate.Invoke(main.LeftPanelContainer, [Directory.CreateTempSubdirectory("job-empty").FullName, app, env]));
+    }
+
+    [AvaloniaFact]
+    public async Task Queue_TheSecondInstallIsTheCurrentDownloadWhileItRuns_AndBothEndInstalledWithPlay()
+    {
+        // Bigger files in the data copy and the launcher's speed limit keep each download running.
+        await using var backend = await StandIn.StartAsync(edit: d =>
+        {
+            foreach (var build in new[] { "1/Builds/101", "2/Builds/201" })
+                File.WriteAllBytes(Path.Combine(d, $"users/local-dev/Apps/{build}/files/data/big.bin"), new byte[1_500_000]);
+        });
+        StateService.SetValue(DownloadStateManager.Instance, null); // this start's download monitor runs the downloads, as in a fresh process
+        using var desktop = new ClassicDesktopStyleApplicationLifetime();
+        var main = await EnvironmentAndLibraryTests.StartAsync(desktop);
+        string root = Directory.CreateTempSubdirectory("job-queue").FullName, play = GameLauncher.Localization.DesktopLocalization.Get(GameLauncher.Localization.DesktopLocalizationID.Desktop_PlayButton_Play);
+        var games = new List<(AppInfo App, AppEnvironmentDto Env)>();
+        async Task Select(AppInfo app)
+        {
+            await main.GameSelectionManager.SelectGameAsync(app);
+            Assert.True(await StandIn.Until(() => main.GameEnvironmentService.CurrentSelectedEnvironment?.Id == app.App.Id * 10 + 1));
+        }
+        GameLauncherCore.PatchParameters.MaxBandwidthBytesPerSecond = 500_000;
+        try
+        {
+            // Install Star Hopper, then Block Puzzle while Star Hopper downloads: the second waits in the queue.
+            foreach (var app in main.GameLibraryService.AvailableGames.Where(g => g.App.Id is 1 or 2).OrderBy(g => g.App.Id))
+            {
+                await Select(app);
+                var env = main.GameEnvironmentService.CurrentSelectedEnvironment!;
+                app.SetInstallPathForEnvironment(env, Path.Combine(root, app.App.Id.ToString()));
+                Assert.True(await main.GameInstallationService.StartGameInstallationAsync(app, 0));
+                games.Add((app, env));
+            }
+            Assert.Equal(2, Assert.Single(DownloadStateManager.Instance.GetQueueItems()).GameInfo.App.Id);
+            Assert.True(await StandIn.Until(() => DownloadStateManager.Instance.GetCurrentDownload()?.GameInfo.App.Id == 2));
+        }
+        finally { GameLauncherCore.PatchParameters.MaxBandwidthBytesPerSecond = 0; }
+
+        // Both end installed, and the selected Block Puzzle's button shows PLAY, as Star Hopper's does once selected again.
+        Assert.True(await StandIn.Until(() => games[1].App.CurrentStatus == GameLauncher.Models.Patcher.AppStatus.play && main.PlayButtonVM!.PlayButtonText == play));
+        Assert.All(games, g => Assert.True(File.Exists(Path.Combine(g.App.GetFullInstallPathForEnvironment(g.Env), "data/big.bin"))));
+        await Select(games[0].App);
+        Assert.True(await StandIn.Until(() => games[0].App.CurrentStatus == GameLauncher.Models.Patcher.AppStatus.play && main.PlayButtonVM!.PlayButtonText == play));
+
+        // Uninstalled again, Star Hopper selected last (the selection the next start restores).
+        foreach (var (app, _) in Enumerable.Reverse(games))
+        {
+            await Select(app);
+            await main.GameInstallationService.ExecuteUninstallAsync(app);
+        }
     }
 
     [AvaloniaFact]
@@ -138,7 +196,7 @@ public class UninstallAndSettingsTests : IDisposable
         GameLauncherCore.PatchParameters.MaxBandwidthBytesPerSecond = 500_000;
         try
         {
-            Assert.True(main.PatchingService.StartMainAppPatch(false, DownloadOperationKind.Install));
+            Assert.True(await main.GameInstallationService.StartGameInstallationAsync(app, 0)); // as the install window starts it
             Assert.True(await StandIn.Until(() => File.Exists(part) && new FileInfo(part).Length > 0));
             await main.GameLaunchOrchestrator.HandlePlayButtonClickAsync();
             Assert.Equal(GameLauncher.Models.Patcher.AppStatus.downloadingPaused, app.CurrentStatus);

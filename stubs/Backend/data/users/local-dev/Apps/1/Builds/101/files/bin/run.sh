@@ -3,4 +3,4 @@
 echo "Star Hopper 1.0.0 running with: $*"
 # Cloud saves: each run appends a line to saves/progress.txt beside bin/.
 mkdir -p "$(dirname "$0")/../saves" && date -u +"played %FT%TZ" >> "$(dirname "$0")/../saves/progress.txt"
-sleep "${GAME_SECONDS:-5}"
+exec sleep "${GAME_SECONDS:-5}"
