@@ -359,12 +359,9 @@ namespace GameLauncher
 
                 GameLibraryService = serviceProvider.GetRequiredService<IAppLibraryManager>();
                 GameLibraryService.SetMainWindow(this);
-                // Category filter and search act on the cover tiles the library shows at that moment.
-                var appCovers = new System.Collections.Generic.List<Views.App.AppCoverControl>();
-                GameCategoryService = new AppCategoryService(this, appCovers);
-                void TakeCovers() { appCovers.Clear(); appCovers.AddRange(GamesCovers_List!.Children.OfType<Views.App.AppCoverControl>()); }
-                GameLibraryContent.CategorySelected += category => { TakeCovers(); GameCategoryService.SelectCategory(category); };
-                GameLibraryContent.SearchTextChanged += text => { TakeCovers(); GameCategoryService.SearchFieldTextChanged(text); };
+                GameCategoryService = new AppCategoryService(this, new System.Collections.Generic.List<Views.App.AppCoverControl>());
+                GameLibraryContent.CategorySelected += category => GameCategoryService.SelectCategory(category);
+                GameLibraryContent.SearchTextChanged += text => GameCategoryService.SearchFieldTextChanged(text);
                 GameUtilityService = serviceProvider.GetRequiredService<IAppUtilityManager>();
 
                 GameEnvironmentService = serviceProvider.GetRequiredService<IAppEnvironmentManager>();

@@ -150,6 +150,9 @@ namespace GameLauncher.Models.App
             {
                 App.LogErrorToFile($"GameEnvironmentManager: Skipping mainAppDirectory update - download in progress for this game");
             }
+
+            // The version under PLAY follows the selected game, not only an environment change.
+            _mainWindow.VersionDisplayService?.UpdateRegionVersionDisplay(MainAppDirectory);
             
             // Check if currentSelectedEnvironment is null before processing
             if (CurrentSelectedEnvironment == null)

@@ -148,6 +148,8 @@ public class AppLibraryManager : IAppLibraryManager
         Console.WriteLine($"[FLOW-6] ========== GameLibraryManager.LoadGamesInfoAsync() - Install Check Complete ==========");
         Console.WriteLine($"[FLOW-6.1] GameLibraryManager.LoadGamesInfoAsync(): Loaded {AvailableGames.Count} games ({installedCount} installed, {AvailableGames.Count - installedCount} not installed)");
 
+        // The covers come back all visible: the selected category is applied to them again, after their posts above.
+        Dispatcher.UIThread.Post(() => _mainWindow!.GameCategoryService?.SelectCategory(_mainWindow.GameCategoryService.SelectedCategory));
         this.PopulateFavoriteGamesSection();
         this.UpdateCategoryListsCount();
     }

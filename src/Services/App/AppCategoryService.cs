@@ -24,6 +24,7 @@ public class AppCategoryService : IAppCategoryService
     /// </summary>
     public void SelectCategory(Models.Patcher.Category category)
     {
+        TakeCovers();
         if (category == Models.Patcher.Category.All)
         {
             foreach (var control in _appCovers)
@@ -65,6 +66,13 @@ public class AppCategoryService : IAppCategoryService
         _mainWindow.GameLibraryContent?.SetSelectedCategory(category);
     }
 
+    /// <summary>Category filter and search act on the cover tiles the library shows at that moment.</summary>
+    private void TakeCovers()
+    {
+        _appCovers.Clear();
+        _appCovers.AddRange(_mainWindow.GamesCovers_List?.Children.OfType<AppCoverControl>() ?? Enumerable.Empty<AppCoverControl>());
+    }
+
     public void UpdateLabelCategory()
     {
         _mainWindow.GameLibraryContent?.UpdateCurrentCategoryLabel(SelectedCategory);
@@ -77,6 +85,7 @@ public class AppCategoryService : IAppCategoryService
     /// </summary>
     public void SearchFieldTextChanged(string searchText = "")
     {
+        TakeCovers();
         foreach (var control in _appCovers)
         {
             var appName = control.GameDisplayTitle.Text.ToLower();

@@ -235,6 +235,7 @@ namespace GameLauncher.Views.App
                 if (existingIcon != null)
                 {
                     GameLauncher.App.LogErrorToFile($"[FavoriteGamesControl] Updating existing icon for {appInfo?.App?.Title}");
+                    existingIcon.GameInfo = appInfo; // the reloaded game object, not the one from before a refresh
                     var cachedIcon = GetCachedIcon(appInfo.App.Id);
                     if (cachedIcon != null)
                     {

@@ -27,7 +27,7 @@ public partial class AppIconControl : UserControl
     /// </summary>
     private const double DragThreshold = 5;
 
-    public AppInfo GameInfo { get; }
+    public AppInfo GameInfo { get; set; }
 
     public static readonly StyledProperty<string> ImageURLProperty =
 AvaloniaProperty.Register<AppIconControl, string>(nameof(ImageURL));

@@ -92,6 +92,59 @@ public class EnvironmentAndLibraryTests
     }
 
     [AvaloniaFact]
+    public async Task Refresh_KeepsTheFavoritesCategory_AndTheFavouritesBarPicksTheReloadedGameWithItsUnlockedEnvironment()
+    {
+        await using var backend = await StandIn.StartAsync();
+        using var desktop = new ClassicDesktopStyleApplicationLifetime();
+        var main = await StartAsync(desktop);
+        var library = main.GameLibraryContent;
+        List<AppCoverControl> Covers() => library.GamesCoversPanel.Children.OfType<AppCoverControl>().ToList();
+        AppInfo Game(long id) => main.GameLibraryService.AvailableGames.Single(g => g.App.Id == id);
+        var found = main.GameLibraryService.AvailableGames.ToDictionary(g => g.App.Id, g => g.IsFavorite);
+        bool hadBeta = Game(1).UnlockedEnvironmentIds.Remove(12); // Beta still locked, as at a first start
+        main.GameLibraryService.SaveGamesInfo();
+        async Task Favourite(long id, bool on)
+        {
+            var cover = Covers().Single(c => c.GameInfo!.App.Id == id);
+            if (cover.GameInfo!.IsFavorite != on) cover.FindControl<Button>("FavoriteButton")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            Assert.True(await StandIn.Until(() => Game(id).IsFavorite == on));
+        }
+        try
+        {
+            // Two of three games favourite, the Favorites category selected, then the top-right refresh.
+            await Favourite(1, true);
+            await Favourite(2, true);
+            await Favourite(3, false);
+            main.GameCategoryService.SelectCategory(GameLauncher.Models.Patcher.Category.Favorites);
+            var star = Game(1);
+            main.FindControl<RefreshButtonControl>("RefreshButton")!.FindControl<Button>("Button_RefreshAll_Copy")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            Assert.True(await StandIn.Until(() => Game(1) != star && main.CurrentApp == Game(1) && Covers().Count == 3));
+            Assert.True(await StandIn.Until(() => Covers().Where(c => c.IsVisible).Select(c => c.GameInfo!.App.Id).OrderBy(i => i).SequenceEqual(new long[] { 1, 2 })));
+
+            // After the refresh: Beta unlocked with its code, another game picked, then Star Hopper from the favourites bar.
+            AppSettingsWindow.ShowFor(main);
+            var settings = Assert.Single(backend.Opened<AppSettingsWindow>());
+            settings.ViewModel.BetaAccessCode = "BETA-2024";
+            await settings.ViewModel.VerifyBetaCodeCommand.Execute();
+            settings.Close();
+            await main.GameSelectionManager.SelectGameAsync(Game(2));
+            Assert.True(await StandIn.Until(() => main.GameEnvironmentService.CurrentSelectedEnvironment?.Id == 21));
+            var icon = main.AppFavoritesSection.GameIconsContainer.Children.OfType<AppIconControl>().Single(i => i.GameInfo.App.Id == 1);
+            await main.GameSelectionManager.SelectGameAsync(icon.GameInfo); // what the icon's click selects
+            Assert.True(await StandIn.Until(() => main.GameEnvironmentService.CurrentSelectedEnvironment?.Id == 11
+                && EnvironmentNames(main).SequenceEqual(new[] { "Production", "Beta" })));
+        }
+        finally
+        {
+            // Favourites, unlocks and category as found; Star Hopper (Production) stays selected.
+            if (!hadBeta) Game(1).UnlockedEnvironmentIds.Remove(12);
+            foreach (var (id, on) in found) Game(id).IsFavorite = on;
+            main.GameLibraryService.SaveGamesInfo();
+            main.GameCategoryService.SelectCategory(GameLauncher.Models.Patcher.Category.All);
+        }
+    }
+
+    [AvaloniaFact]
     public async Task BackendGone_ShowsTheOfflineBannerAndConnectionError_AndRetryAfterItIsBackRestoresTheLibrary()
     {
         await using var backend = await StandIn.StartAsync();
