@@ -28,6 +28,7 @@ public static class Program
             ?? (Directory.Exists("data") ? "data" : Path.Combine(AppContext.BaseDirectory, "data")));
         var app = builder.Build();
         var store = new Store(data, app.Logger);
+        store.LoadSessions();
         var log = app.Logger;
 
         // /mirror/... serves the same tree, so SystemMirrorHostUrl and BuildUrls mirrors have a second origin.
@@ -453,10 +454,16 @@ public sealed class Store(string data, ILogger log)
         var expires = DateTimeOffset.UtcNow.AddHours(1);
         _sessions[access] = (u, expires);
         _refresh[refresh] = u;
+        SaveSessions();
         return new { access_token = access, token_type = "bearer", expires_in = 3600, expires_at = expires.ToUnixTimeSeconds(), refresh_token = refresh, user = UserJson(u) };
     }
 
-    public Account? TakeRefresh(string? token) => token != null && _refresh.TryRemove(token, out var u) ? u : null;
+    public Account? TakeRefresh(string? token)
+    {
+        if (token == null || !_refresh.TryRemove(token, out var u)) return null;
+        SaveSessions();
+        return u;
+    }
 
     public Account? SessionUser(string? token) =>
         token != null && _sessions.TryGetValue(token, out var s) && s.Expires > DateTimeOffset.UtcNow && !s.User.Banned ? s.User : null;
@@ -469,6 +476,44 @@ public sealed class Store(string data, ILogger log)
         if (UserOf(c) is not { } u) return;
         foreach (var s in _sessions.Where(s => s.Value.User == u)) _sessions.TryRemove(s.Key, out _);
         foreach (var r in _refresh.Where(r => r.Value == u)) _refresh.TryRemove(r.Key, out _);
+        SaveSessions();
+    }
+
+    // Sessions outlive a restart, as on a real auth server: tokens, refresh tokens and expiry are kept in
+    // auth/sessions.json under the data folder (ignored by git), with the account each was made for.
+    string SessionsFile => System.IO.Path.Combine(data, "auth/sessions.json");
+
+    void SaveSessions()
+    {
+        static JsonObject Who(Account u) => new() { ["id"] = u.Id, ["email"] = u.Email, ["username"] = u.Username, ["anonymous"] = u.Anonymous };
+        lock (_sessions)
+            System.IO.File.WriteAllText(SessionsFile, new JsonObject
+            {
+                ["sessions"] = new JsonArray(_sessions.Select(s => (JsonNode)new JsonObject { ["token"] = s.Key, ["expires"] = s.Value.Expires.ToUnixTimeSeconds(), ["user"] = Who(s.Value.User) }).ToArray()),
+                ["refresh"] = new JsonArray(_refresh.Select(r => (JsonNode)new JsonObject { ["token"] = r.Key, ["user"] = Who(r.Value) }).ToArray())
+            }.ToJsonString());
+    }
+
+    public void LoadSessions()
+    {
+        if (!System.IO.File.Exists(SessionsFile)) return;
+        var saved = JsonNode.Parse(System.IO.File.ReadAllText(SessionsFile))!;
+        foreach (var s in saved["sessions"]!.AsArray())
+            _sessions[(string)s!["token"]!] = (Known(s["user"]!), DateTimeOffset.FromUnixTimeSeconds((long)s["expires"]!));
+        foreach (var r in saved["refresh"]!.AsArray())
+            _refresh[(string)r!["token"]!] = Known(r["user"]!);
+
+        // An account of users.json, else the guest or signed-up account the session was made for, back in memory.
+        Account Known(JsonNode u)
+        {
+            lock (this)
+            {
+                if (Accounts().FirstOrDefault(a => a.Id == (string)u["id"]!) is { } known) return known;
+                var a = AddUser((string?)u["email"], null, (string?)u["username"], (bool)u["anonymous"]!);
+                a.Id = (string)u["id"]!;
+                return a;
+            }
+        }
     }
 
     /// <summary>Makes a 6-digit code and prints it to the log in place of an e-mail. Unknown addresses get none (and no error).</summary>

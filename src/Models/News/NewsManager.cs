@@ -86,11 +86,11 @@ using App = GameLauncher.App;
         // INITIALIZE
         public void Initialize(MainWindow mainWindow)
         {
-            // Singleton: only initialize once
-            if (_mainWindow != null)
+            // Each main window binds the manager to itself (one opened after a sign-in again replaces
+            // the closed one); the news service's handler is moved over, not added twice.
+            if (_mainWindow?._newsService != null)
             {
-                App.LogErrorToFile("NewsManager: Already initialized, skipping re-initialization");
-                return;
+                _mainWindow._newsService.NewsFetched -= OnNewsServiceNewsFetched;
             }
 
             _mainWindow = mainWindow;

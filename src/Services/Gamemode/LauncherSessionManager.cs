@@ -27,6 +27,8 @@ namespace GameLauncher.Services.Gamemode
         private long? _gameAppId;
         private DateTime _gameStartedUtc;
         private int _closed;
+        // Taken once, as AnalyticsService takes it: with tracking off no session event is posted.
+        private readonly bool _trackingEnabled = GameLauncher.Models.Patcher.LauncherConfig.AnalyticsTrackingEnabled;
 
         public string SessionId { get; } = Guid.NewGuid().ToString();
         public string GuestId { get; } = GuestIdManager.Instance.GuestId;
@@ -71,7 +73,7 @@ namespace GameLauncher.Services.Gamemode
 
         private async Task PostAsync(string eventType, long? appId, string? appTitle, long? appBuildId, string? appVersion, long? durationSeconds)
         {
-            if (string.IsNullOrEmpty(_url) || !_url.StartsWith("http", StringComparison.OrdinalIgnoreCase)) return;
+            if (!_trackingEnabled || string.IsNullOrEmpty(_url) || !_url.StartsWith("http", StringComparison.OrdinalIgnoreCase)) return;
             try
             {
                 var payload = new

@@ -13,7 +13,7 @@ namespace GameLauncher.Services.Navigation;
 public class NavigationService
 {
     /// <summary>
-    /// Set once by Initialize and never replaced; Instance throws until then.
+    /// Set by Initialize, anew for each main window; Instance throws until the first call.
     /// </summary>
     private static NavigationService? _instance;
 
@@ -53,12 +53,9 @@ public class NavigationService
     /// </summary>
     public static void Initialize(MainWindowViewModel viewModel)
     {
-        // Later calls are ignored, so the first view model passed in stays bound for the rest of
-        // the run.
-        if (_instance == null)
-        {
-            _instance = new NavigationService(viewModel);
-        }
+        // Each call binds to the view model it is given, starting from its first page: a main window
+        // opened after a sign-out and a sign-in again replaces the closed one.
+        _instance = new NavigationService(viewModel);
     }
 
     /// <summary>

@@ -1579,6 +1579,7 @@ namespace GameLauncher.ViewModels.Auth
 
                 IsPasswordChangeStatusVisible = false;
                 PasswordChangeStatusMessage = string.Empty;
+                IsRecoveryStatusVisible = false;
 
                 App.LogErrorToFile("[SignInWindow] Verifying recovery code");
                 var result = await _supabaseAuthService.VerifyRecoveryOtpAsync(ForgotPasswordEmail, RecoveryCode);
@@ -1595,15 +1596,16 @@ namespace GameLauncher.ViewModels.Auth
                 else
                 {
                     App.LogErrorToFile($"[SignInWindow] Recovery code verification failed: {result.ErrorMessage}");
-                    PasswordChangeStatusMessage = result.ErrorMessage ?? DesktopLocalization.Get(DesktopLocalizationID.Desktop_SignIn_InvalidRecoveryCode);
-                    IsPasswordChangeStatusVisible = true;
+                    // Shown where the code step shows its status; the new-password panel is still hidden.
+                    RecoveryStatusMessage = result.ErrorMessage ?? DesktopLocalization.Get(DesktopLocalizationID.Desktop_SignIn_InvalidRecoveryCode);
+                    IsRecoveryStatusVisible = true;
                 }
             }
             catch (Exception ex)
             {
                 App.LogErrorToFile($"[SignInWindow] Verify recovery code error: {ex.Message}\nStackTrace: {ex.StackTrace}");
-                PasswordChangeStatusMessage = "An error occurred: " + ex.Message;
-                IsPasswordChangeStatusVisible = true;
+                RecoveryStatusMessage = "An error occurred: " + ex.Message;
+                IsRecoveryStatusVisible = true;
             }
             finally
             {

@@ -59,6 +59,66 @@ public class AccountWindowsTests
     }
 
     [AvaloniaFact]
+    public async Task PasswordRecovery_AWrongCodeShowsTheServersRefusalAtTheCodeStep()
+    {
+        await using var backend = await StandIn.StartAsync(login: true);
+        await LoadAsync(backend);
+        var vm = (SignInWindowViewModel)new SignInWindow().DataContext!;
+        vm.ForgotPasswordEmail = "player@example.test";
+        await vm.SendRecoveryCodeCommand.Execute();
+        Assert.True(vm.ShowRecoveryCodeInput);
+
+        vm.RecoveryCode = "WRONG1"; // never the six digits the stand-in made
+        await vm.VerifyRecoveryCodeCommand.Execute();
+
+        Assert.True(vm.ShowRecoveryCodeInput && !vm.ShowPasswordFields);
+        Assert.True(vm.IsRecoveryStatusVisible);
+        Assert.Equal("Token has expired or is invalid", vm.RecoveryStatusMessage);
+    }
+
+    [AvaloniaFact]
+    public async Task SignOutAndSignInAgain_TheNewMainWindowNavigatesToLibraryAndDownloadsAndBackHome_WithItsNews()
+    {
+        await using var backend = await StandIn.StartAsync(login: true);
+        using var desktop = new ClassicDesktopStyleApplicationLifetime();
+        StandIn.Lifetime.SetValue(StandIn.App, desktop); // the logo menu and the sign-in window swap the desktop's main window
+        StandIn.Start(desktop);
+        async Task<MainWindow> SignIn()
+        {
+            Assert.True(await StandIn.Until(() => desktop.MainWindow is SignInWindow { IsVisible: true }));
+            var vm = (SignInWindowViewModel)desktop.MainWindow!.DataContext!;
+            vm.LoginEmail = "player@example.test";
+            vm.LoginPassword = "player-pass";
+            await vm.LoginCommand.Execute();
+            Assert.True(await StandIn.Until(() => desktop.MainWindow is MainWindow { IsVisible: true } m && m.CurrentApp != null
+                && m.AlertNotification?.ViewModel?.IsVisible == true && m.NewsSlideshow?.ViewModel?.IsSlideshowPlaying == true));
+            return (MainWindow)desktop.MainWindow!;
+        }
+        var first = await SignIn();
+        try
+        {
+            // Log out from the logo menu: the sign-in window replaces the main window; signing in again opens a new one.
+            typeof(GameLauncher.Views.Navigation.LogoDropdownMenuControl).GetMethod("MenuItem_Logout_Click", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
+                .Invoke(first.TopNavigation.LogoDropdownMenu, [null, new RoutedEventArgs()]);
+            var main = await SignIn();
+            Assert.NotSame(first, main);
+
+            var navigation = GameLauncher.Services.Navigation.NavigationService.Instance;
+            navigation.NavigateTo(GameLauncher.Services.Navigation.NavigationPage.GameLibrary);
+            Assert.True(main.ViewModel.GameLibraryContentVisible && !main.ViewModel.PatchAndNewsContentVisible);
+            navigation.NavigateTo(GameLauncher.Services.Navigation.NavigationPage.Downloads);
+            Assert.True(main.ViewModel.DownloadsPageContentVisible && main.LeftPanelVM!.IsVisible == false);
+            navigation.NavigateTo(GameLauncher.Services.Navigation.NavigationPage.PatchAndNews);
+            Assert.True(main.ViewModel.PatchAndNewsContentVisible && main.LeftPanelVM!.IsVisible);
+        }
+        finally
+        {
+            // No session kept for the next start.
+            await GameLauncher.App.ServiceProvider!.GetRequiredService<ISupabaseAuthService>().ClearSessionAsync();
+        }
+    }
+
+    [AvaloniaFact]
     public async Task LauncherSettings_SpeedLimitReachesThePatcherAndIsSaved_AndATakenUsernameIsNeverSent()
     {
         await using var backend = await StandIn.StartAsync(login: true, testEndpoints: true);
