@@ -118,7 +118,9 @@ public class EnvironmentAndLibraryTests
             main.GameCategoryService.SelectCategory(GameLauncher.Models.Patcher.Category.Favorites);
             var star = Game(1);
             main.FindControl<RefreshButtonControl>("RefreshButton")!.FindControl<Button>("Button_RefreshAll_Copy")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-            Assert.True(await StandIn.Until(() => Game(1) != star && main.CurrentApp == Game(1) && Covers().Count == 3));
+            // The library is empty for a moment while it reloads.
+            Assert.True(await StandIn.Until(() => main.GameLibraryService.AvailableGames.FirstOrDefault(g => g.App.Id == 1) is { } reloaded
+                && reloaded != star && main.CurrentApp == reloaded && Covers().Count == 3));
             Assert.True(await StandIn.Until(() => Covers().Where(c => c.IsVisible).Select(c => c.GameInfo!.App.Id).OrderBy(i => i).SequenceEqual(new long[] { 1, 2 })));
 
             // After the refresh: Beta unlocked with its code, another game picked, then Star Hopper from the favourites bar.
