@@ -457,26 +457,11 @@ namespace GameLauncher.Views.Downloads
 
             progressCards.Children.Add(CreateProgressCard("SuccessGreen", "fa-cog", InstallProgressLabel, InstallProgressText, installCheckIcon, InstallProgressBar));
 
-            CancelDownloadText = new TextBlock
-            {
-                FontSize = 11,
-                FontWeight = FontWeight.SemiBold,
-                Foreground = textSecondary,
-                Text = DesktopLocalization.Get(DesktopLocalizationID.Desktop_Common_Cancel)
-            };
-
-            var cancelDownloadButton = new Button
-            {
-                HorizontalAlignment = HorizontalAlignment.Center,
-                Margin = new Thickness(0, 12, 0, 0),
-                Padding = new Thickness(12, 6, 12, 6),
-                Background = SolidBrush("#22FFFFFF"),
-                BorderBrush = SolidBrush("#33FFFFFF"),
-                BorderThickness = new Thickness(1),
-                CornerRadius = new CornerRadius(6),
-                Cursor = new Cursor(StandardCursorType.Hand),
-                Content = CancelDownloadText
-            };
+            CancelDownloadText = CreateSmallButtonText(textSecondary);
+            CancelDownloadText.Text = DesktopLocalization.Get(DesktopLocalizationID.Desktop_Common_Cancel);
+            var cancelDownloadButton = CreateSmallButton(CancelDownloadText);
+            cancelDownloadButton.HorizontalAlignment = HorizontalAlignment.Center;
+            cancelDownloadButton.Margin = new Thickness(0, 12, 0, 0);
             BindProperty(cancelDownloadButton, Button.CommandProperty, "CancelCommand");
 
             var progressPlayHost = new Border
@@ -690,25 +675,11 @@ namespace GameLauncher.Views.Downloads
             BindProperty(completedTitle, TextBlock.TextProperty, "CompletedText");
             completedTitlePanel.Children.Add(completedTitle);
 
-            var clearAllText = new TextBlock
-            {
-                FontSize = 11,
-                FontWeight = FontWeight.SemiBold,
-                Foreground = textSecondary
-            };
+            var clearAllText = CreateSmallButtonText(textSecondary);
             BindProperty(clearAllText, TextBlock.TextProperty, "ClearAllText");
 
-            ClearAllButton = Register(nameScope, "ClearAllButton", new Button
-            {
-                HorizontalAlignment = HorizontalAlignment.Right,
-                Padding = new Thickness(12, 6, 12, 6),
-                Background = SolidBrush("#22FFFFFF"),
-                BorderBrush = SolidBrush("#33FFFFFF"),
-                BorderThickness = new Thickness(1),
-                CornerRadius = new CornerRadius(6),
-                Cursor = new Cursor(StandardCursorType.Hand),
-                Content = clearAllText
-            });
+            ClearAllButton = Register(nameScope, "ClearAllButton", CreateSmallButton(clearAllText));
+            ClearAllButton.HorizontalAlignment = HorizontalAlignment.Right;
             BindProperty(ClearAllButton, Button.CommandProperty, "ClearHistoryCommand");
             BindProperty(ClearAllButton, Visual.IsVisibleProperty, "ShowCompletedList");
             completedHeaderGrid.Children.Add(ClearAllButton);
@@ -848,6 +819,32 @@ namespace GameLauncher.Views.Downloads
                 FontSize = 14,
                 FontWeight = FontWeight.SemiBold,
                 Foreground = Brushes.White
+            };
+        }
+
+        /// <summary>The text of a small translucent button (Clear all, Cancel).</summary>
+        private static TextBlock CreateSmallButtonText(IBrush foreground)
+        {
+            return new TextBlock
+            {
+                FontSize = 11,
+                FontWeight = FontWeight.SemiBold,
+                Foreground = foreground
+            };
+        }
+
+        /// <summary>A small translucent button around its text (Clear all, Cancel).</summary>
+        private static Button CreateSmallButton(TextBlock text)
+        {
+            return new Button
+            {
+                Padding = new Thickness(12, 6, 12, 6),
+                Background = SolidBrush("#22FFFFFF"),
+                BorderBrush = SolidBrush("#33FFFFFF"),
+                BorderThickness = new Thickness(1),
+                CornerRadius = new CornerRadius(6),
+                Cursor = new Cursor(StandardCursorType.Hand),
+                Content = text
             };
         }
 
