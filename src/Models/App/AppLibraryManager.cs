@@ -148,8 +148,14 @@ public class AppLibraryManager : IAppLibraryManager
         Console.WriteLine($"[FLOW-6] ========== GameLibraryManager.LoadGamesInfoAsync() - Install Check Complete ==========");
         Console.WriteLine($"[FLOW-6.1] GameLibraryManager.LoadGamesInfoAsync(): Loaded {AvailableGames.Count} games ({installedCount} installed, {AvailableGames.Count - installedCount} not installed)");
 
-        // The covers come back all visible: the selected category is applied to them again, after their posts above.
-        Dispatcher.UIThread.Post(() => _mainWindow!.GameCategoryService?.SelectCategory(_mainWindow.GameCategoryService.SelectedCategory));
+        // The covers come back all visible: the selected category, then the typed search, are applied to them again, after their posts above.
+        Dispatcher.UIThread.Post(() =>
+        {
+            var categories = _mainWindow!.GameCategoryService;
+            categories?.SelectCategory(categories.SelectedCategory);
+            var search = _mainWindow.GameLibraryContent?.SearchBarControl.SearchTextBox.Text;
+            if (!string.IsNullOrWhiteSpace(search)) categories?.SearchFieldTextChanged(search);
+        });
         this.PopulateFavoriteGamesSection();
         this.UpdateCategoryListsCount();
     }

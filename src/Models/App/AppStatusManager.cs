@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using Avalonia.Threading;
 using GameLauncher.Localization;
 using GameLauncher.Models.App.Interfaces;
@@ -24,6 +25,7 @@ public class AppStatusManager : IAppStatusManager
     private readonly IAppExecutionService _executionService;
     private MainWindow? _mainWindow;
     private AppStatus _shownStatus = AppStatus.checkingForUpdates;
+    private AppInfo? _watchedApp;
 
     public AppStatusManager(MainWindow? mainWindow, IAppLibraryManager libraryManager, IAppExecutionService executionService)
     {
@@ -120,12 +122,38 @@ public class AppStatusManager : IAppStatusManager
             && !_executionService.IsExecutableRunning(appInfo.App.Id, true))
             appInfo.IsPlaying = false;
 
-        var status = appInfo.GetAppropriateStatus(env);
+        // A game that is the current download or waits in the queue keeps its own status (queued, downloading, paused).
+        var status = IsInDownload(appInfo) ? appInfo.CurrentStatus : appInfo.GetAppropriateStatus(env);
         if (status != appInfo.CurrentStatus)
             appInfo.UpdateGameStatus(status, appInfo.OverallProgress, appInfo.StatusText);
 
         if (_libraryManager.CurrentApp == null || _libraryManager.CurrentApp.App.Id == appInfo.App.Id)
+        {
+            WatchStatus(appInfo);
             ShowStatus(status);
+        }
+    }
+
+    private static bool IsInDownload(AppInfo appInfo)
+    {
+        var downloads = DownloadStateManager.Instance;
+        return (downloads.HasActiveDownload() && downloads.GetCurrentDownload()?.GameInfo?.App?.Id == appInfo.App.Id)
+            || downloads.GetQueueItems().Any(item => item.GameInfo?.App?.Id == appInfo.App.Id);
+    }
+
+    /// <summary>The button is redrawn whenever the shown game's status changes (the download's progress events among them).</summary>
+    private void WatchStatus(AppInfo appInfo)
+    {
+        if (ReferenceEquals(_watchedApp, appInfo)) return;
+        if (_watchedApp != null) _watchedApp.PropertyChanged -= OnWatchedAppChanged;
+        _watchedApp = appInfo;
+        appInfo.PropertyChanged += OnWatchedAppChanged;
+    }
+
+    private void OnWatchedAppChanged(object? sender, PropertyChangedEventArgs e)
+    {
+        if (e.PropertyName == nameof(AppInfo.CurrentStatus) && sender is AppInfo app && ReferenceEquals(app, _libraryManager.CurrentApp))
+            ShowStatus(app.CurrentStatus);
     }
 
     private void ShowStatus(AppStatus status) => OnUi(() =>
@@ -163,9 +191,9 @@ public class AppStatusManager : IAppStatusManager
         vm.PlayPrimaryButtonEnabled = enabled;
         vm.PlaySecondaryButtonEnabled = enabled && status == AppStatus.play;
         vm.PlayButtonTooltip = tooltipId.HasValue ? DesktopLocalization.Get(tooltipId.Value) : string.Empty;
-        vm.PlayButtonLoadingIconVisible = status is AppStatus.checkingForUpdates or AppStatus.patching or AppStatus.verifyingFiles;
-        vm.PlayButtonPauseIconVisible = status == AppStatus.downloadingUpdate;
-        vm.PlayButtonPlayIconVisible = status is AppStatus.play or AppStatus.downloadingPaused;
+        vm.PlayButtonLoadingIconVisible = vm.PlayPrimaryButtonLoadingIconVisible = status is AppStatus.checkingForUpdates or AppStatus.patching or AppStatus.verifyingFiles;
+        vm.PlayButtonPauseIconVisible = vm.PlayPrimaryButtonPauseIconVisible = status == AppStatus.downloadingUpdate;
+        vm.PlayButtonPlayIconVisible = vm.PlayPrimaryButtonPlayIconVisible = status is AppStatus.play or AppStatus.downloadingPaused;
     });
 
     private static void OnUi(Action action)

@@ -225,6 +225,7 @@ public class DownloadStateManager
 
         await _stateService.CancelCurrentDownloadAsync();
         await SaveStateAsync();
+        Dispatcher.UIThread.Post(() => _mainWindow?.GameStatusManager?.UpdateGameStatus()); // the button leaves DOWNLOADING
 
         // Process next item in queue
         ProcessQueue();
@@ -416,6 +417,9 @@ public class DownloadStateManager
         Dispatcher.UIThread.Post(() =>
         {
             _mainWindow?.GameStatusManager?.UpdateGameStatus();
+            // The version under PLAY is read from the selected game's newly installed folder.
+            if (e?.GameInfo?.App != null && e.GameInfo.App.Id == _mainWindow?.CurrentApp?.App?.Id && e.Environment?.Id == _mainWindow.GameEnvironmentService?.CurrentSelectedEnvironment?.Id)
+                _mainWindow.VersionDisplayService?.UpdateRegionVersionDisplay(e.InstallDirectory);
             GameLauncher.App.LogErrorToFile($"[DownloadStateManager] Called UpdateGameStatus() after download completed for '{e?.GameInfo?.App?.Title}'");
         });
 
@@ -425,7 +429,7 @@ public class DownloadStateManager
     }
         
     /// <summary>
-    /// Same steps as completion, except no UI status refresh is posted here.
+    /// Same steps as completion, except for the version display.
     /// </summary>
     private void OnDownloadFailed(object? s, DownloadQueueItem e)
     {
@@ -439,6 +443,7 @@ public class DownloadStateManager
 
         // Process queue immediately so next queued item starts downloading
         ProcessQueue();
+        Dispatcher.UIThread.Post(() => _mainWindow?.GameStatusManager?.UpdateGameStatus());
 
         DownloadFailed?.Invoke(this, e!);
     }

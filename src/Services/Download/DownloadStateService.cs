@@ -1,4 +1,5 @@
 using Microsoft.Extensions.Logging;
+using GameLauncher.Models.App.Interfaces;
 using GameLauncher.Models.Downloads;
 using GameLauncher.Services.Analytics;
 using GameLauncher.Services.App;
@@ -348,8 +349,16 @@ namespace GameLauncher.Services.Download
             currentDownload.State = DownloadState.Cancelled;
             currentDownload.CompletedAt = DateTime.Now;
 
-            // Reset game status to NotInstalled to clean up download status
-            currentDownload.GameInfo.ResetGameStatus();
+            // A cancelled install leaves the environment not installed again (saved), with INSTALL on the
+            // button; a cancelled update or repair leaves the installed game installed.
+            if (currentDownload.OperationKind == Models.Downloads.DownloadOperationKind.Install && currentDownload.Environment != null)
+            {
+                currentDownload.Environment.IsInstalled = false;
+                App.ServiceProvider.GetService<IAppLibraryManager>()?.SaveGamesInfo();
+                currentDownload.GameInfo.UpdateGameStatus(GameLauncher.Models.Patcher.AppStatus.requireInstall);
+            }
+            else
+                currentDownload.GameInfo.ResetGameStatus();
 
             App.LogErrorToFile($"[DownloadStateService] State AFTER cancel: {currentDownload.State}");
 

@@ -101,7 +101,12 @@ public class AppSettingsWindowViewModel : ReactiveObject
         if (string.Equals(Path.GetFullPath(selectedPath), string.IsNullOrEmpty(LocationPath) ? string.Empty : Path.GetFullPath(LocationPath), StringComparison.OrdinalIgnoreCase))
             return;
 
-        if (AppInfo.IsProtectedPath(selectedPath) || _gameInfo.GetEnvironmentUsingPath(selectedPath, _currentEnvironment) != null)
+        if (AppInfo.IsProtectedPath(selectedPath))
+        {
+            await ShowError.Handle(DesktopLocalization.Get(DesktopLocalizationID.Desktop_Install_ProtectedPath));
+            return;
+        }
+        if (_gameInfo.GetEnvironmentUsingPath(selectedPath, _currentEnvironment) != null)
         {
             await ShowError.Handle(DesktopLocalization.Get(DesktopLocalizationID.Desktop_GameSettings_InvalidPathMessage));
             return;

@@ -247,18 +247,18 @@ namespace GameLauncher.Views.Downloads
                         // Refresh the active download status
                         UpdateActiveDownloadStatus();
 
-                        // Reset download progress and statistics
+                        // The next queued download may already run: the page follows whether one
+                        // does, and progress, statistics and the badge reset only when none does.
+                        var stillDownloading = DownloadStateManager.Instance.HasActiveDownload();
                         if (_viewModel != null)
+                            _viewModel.HasActiveDownload = stillDownloading;
+                        if (_viewModel != null && !stillDownloading)
                         {
                             // Progress and speed figures reset only after the delay, so the
                             // finished state stays visible for about half a second.
                             _viewModel.ResetStatistics();
                             _viewModel.DownloadProgress = 0.0;
                             _viewModel.InstallProgress = 0.0;
-                            // HasActiveDownload is cleared unconditionally after
-                            // UpdateActiveDownloadStatus, so it stays false even if another item
-                            // is still queued until the next queue change recomputes it.
-                            _viewModel.HasActiveDownload = false;
 
                             // Update status badge to show game is installed
                             if (item?.GameInfo != null)

@@ -4,6 +4,7 @@ using System.Reactive.Threading.Tasks;
 using System.Reflection;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
+using GameLauncher.Localization;
 using GameLauncher.Models;
 using GameLauncher.Models.App;
 using GameLauncher.Models.Downloads;
@@ -144,7 +145,7 @@ public class UninstallAndSettingsTests : IDisposable
         StateService.SetValue(DownloadStateManager.Instance, null); // this start's download monitor runs the downloads, as in a fresh process
         using var desktop = new ClassicDesktopStyleApplicationLifetime();
         var main = await EnvironmentAndLibraryTests.StartAsync(desktop);
-        string root = Directory.CreateTempSubdirectory("job-queue").FullName, play = GameLauncher.Localization.DesktopLocalization.Get(GameLauncher.Localization.DesktopLocalizationID.Desktop_PlayButton_Play);
+        string root = Directory.CreateTempSubdirectory("job-queue").FullName, play = DesktopLocalization.Get(DesktopLocalizationID.Desktop_PlayButton_Play);
         var games = new List<(AppInfo App, AppEnvironmentDto Env)>();
         async Task Select(AppInfo app)
         {
@@ -163,8 +164,11 @@ public class UninstallAndSettingsTests : IDisposable
                 Assert.True(await main.GameInstallationService.StartGameInstallationAsync(app, 0));
                 games.Add((app, env));
             }
+            // The selected Block Puzzle's button: CHECKING while it waits, DOWNLOADING while it downloads.
             Assert.Equal(2, Assert.Single(DownloadStateManager.Instance.GetQueueItems()).GameInfo.App.Id);
-            Assert.True(await StandIn.Until(() => DownloadStateManager.Instance.GetCurrentDownload()?.GameInfo.App.Id == 2));
+            Assert.True(await StandIn.Until(() => main.PlayButtonVM!.PlayButtonText == DesktopLocalization.Get(DesktopLocalizationID.Desktop_PlayButton_Checking)));
+            Assert.True(await StandIn.Until(() => DownloadStateManager.Instance.GetCurrentDownload()?.GameInfo.App.Id == 2
+                && main.PlayButtonVM!.PlayButtonText == DesktopLocalization.Get(DesktopLocalizationID.Desktop_PlayButton_Downloading)));
         }
         finally { GameLauncherCore.PatchParameters.MaxBandwidthBytesPerSecond = 0; }
 
@@ -180,6 +184,40 @@ public class UninstallAndSettingsTests : IDisposable
             await Select(app);
             await main.GameInstallationService.ExecuteUninstallAsync(app);
         }
+    }
+
+    [AvaloniaFact]
+    public async Task CancellingAFreshInstall_LeavesTheGameNotInstalled_WithInstallOnTheButton()
+    {
+        await using var backend = await StandIn.StartAsync(edit: d => File.WriteAllBytes(Path.Combine(d, "users/local-dev/Apps/2/Builds/201/files/data/big.bin"), new byte[3_000_000]));
+        StateService.SetValue(DownloadStateManager.Instance, null); // this start's download monitor runs the download, as in a fresh process
+        using var desktop = new ClassicDesktopStyleApplicationLifetime();
+        var main = await EnvironmentAndLibraryTests.StartAsync(desktop);
+        var app = main.GameLibraryService.AvailableGames.Single(g => g.App.Id == 2);
+        await main.GameSelectionManager.SelectGameAsync(app);
+        Assert.True(await StandIn.Until(() => main.GameEnvironmentService.CurrentSelectedEnvironment?.Id == 21));
+        var env = main.GameEnvironmentService.CurrentSelectedEnvironment!;
+        string dir = Path.Combine(Directory.CreateTempSubdirectory("job-cancel").FullName, "Production"), part = Path.Combine(dir, "data/big.bin.part");
+        app.SetInstallPathForEnvironment(env, dir);
+        main.GameEnvironmentService.UpdateMainAppDirectory(app);
+        var page = (GameLauncher.ViewModels.Downloads.DownloadsPageViewModel)main.DownloadsPageContent.DataContext!;
+        GameLauncherCore.PatchParameters.MaxBandwidthBytesPerSecond = 500_000;
+        try
+        {
+            Assert.True(await main.GameInstallationService.StartGameInstallationAsync(app, 0));
+            Assert.True(await StandIn.Until(() => File.Exists(part) && new FileInfo(part).Length > 0));
+            await page.CancelCommand.Execute(); // the downloads page's Cancel
+        }
+        finally { GameLauncherCore.PatchParameters.MaxBandwidthBytesPerSecond = 0; }
+
+        // Not installed (and saved so), INSTALL on the button at once, and the page doesn't call it installed.
+        Assert.False(env.IsInstalled);
+        Assert.False(SettingsManager.LoadGamesInfo()!.Single(g => g.App.Id == 2).App.Environments.Single(e => e.Id == 21).IsInstalled);
+        Assert.True(await StandIn.Until(() => main.PlayButtonVM!.PlayButtonText == DesktopLocalization.Get(DesktopLocalizationID.Desktop_PlayButton_Install)
+            && page.StatusMessageText == DesktopLocalization.Get(DesktopLocalizationID.Desktop_Common_NotInstalled)));
+
+        await main.GameInstallationService.ExecuteUninstallAsync(app); // clears the partial folder and its path
+        await main.GameSelectionManager.SelectGameAsync(main.GameLibraryService.AvailableGames.Single(g => g.App.Id == 1)); // the next start restores Star Hopper
     }
 
     [AvaloniaFact]
