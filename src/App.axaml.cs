@@ -141,8 +141,7 @@ public partial class App : Application
             if (!IsValidLocation())
             {
                 // A disallowed location ends the process with exit code 0, before any service is
-                // built.
-                ForceShutdown(0);
+                // built. ShowLocationError does so once its message has been closed.
                 return;
             }
             
@@ -1632,15 +1631,31 @@ public partial class App : Application
         var message = $"The application is running from a disallowed location: {disallowed}. The application will now exit.";
         LogErrorToFile(message);
         
-        // Use DialogService if available, otherwise fallback to Console
-        var dialogService = _serviceProvider?.GetService<IDialogService>();
-        if (dialogService != null)
+        // Use DialogService if available, otherwise fallback to a message box
+        try
         {
-            await dialogService.ShowErrorAsync("Invalid Location", message);
+            var dialogService = _serviceProvider?.GetService<IDialogService>();
+            if (dialogService != null)
+            {
+                await dialogService.ShowErrorAsync("Invalid Location", message);
+            }
+            else
+            {
+                Console.WriteLine(message);
+                await MessageBoxManager.GetMessageBoxStandard(
+                    "Invalid Location",
+                    message,
+                    ButtonEnum.Ok,
+                    MsBox.Avalonia.Enums.Icon.Error).ShowAsync();
+            }
         }
-        else
+        catch (Exception ex)
         {
-            Console.WriteLine(message);
+            Console.WriteLine($"[LOCATION] Failed to show location error: {ex.Message}");
+        }
+        finally
+        {
+            ForceShutdown(0);
         }
     }
     
