@@ -12,7 +12,7 @@ public partial class PasswordInputFieldControl : UserControl
 {
     public static readonly StyledProperty<string> PasswordProperty =
         AvaloniaProperty.Register<PasswordInputFieldControl, string>(nameof(Password), string.Empty,
-            defaultBindingMode: Avalonia.Data.BindingMode.OneWay);
+            defaultBindingMode: Avalonia.Data.BindingMode.TwoWay);
 
     public static readonly StyledProperty<bool> IsPasswordVisibleProperty =
         AvaloniaProperty.Register<PasswordInputFieldControl, bool>(nameof(IsPasswordVisible),
