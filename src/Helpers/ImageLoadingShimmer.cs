@@ -111,8 +111,12 @@ namespace GameLauncher.Helpers
                         Hide(image);
                 });
                 // This static dictionary holds a strong reference to each Image until AutoShimmer
-                // is set back to false.
+                // is set back to false or the Image leaves the visual tree.
                 _autoShimmerSubscriptions[image] = subscription;
+                image.DetachedFromVisualTree -= OnImageDetached;
+                image.DetachedFromVisualTree += OnImageDetached;
+                image.AttachedToVisualTree -= OnImageAttached;
+                image.AttachedToVisualTree += OnImageAttached;
 
                 // Initial state check
                 if (image.Source == null)
@@ -125,9 +129,27 @@ namespace GameLauncher.Helpers
                     sub.Dispose();
                     _autoShimmerSubscriptions.Remove(image);
                 }
+                image.DetachedFromVisualTree -= OnImageDetached;
+                image.AttachedToVisualTree -= OnImageAttached;
                 // Hide does nothing unless the Tag marks an active shimmer.
                 Hide(image);
             }
+        }
+
+        private static void OnImageDetached(object sender, VisualTreeAttachmentEventArgs e)
+        {
+            if (sender is Image image && _autoShimmerSubscriptions.TryGetValue(image, out var sub))
+            {
+                sub.Dispose();
+                _autoShimmerSubscriptions.Remove(image);
+                Hide(image);
+            }
+        }
+
+        private static void OnImageAttached(object sender, VisualTreeAttachmentEventArgs e)
+        {
+            if (sender is Image image && GetAutoShimmer(image) && !_autoShimmerSubscriptions.ContainsKey(image))
+                OnAutoShimmerChanged(image, true);
         }
 
         /// <summary>
@@ -327,9 +349,9 @@ namespace GameLauncher.Helpers
                 _ = FadeOutAndRemoveAsync(overlay);
             }
 
-            // Undoes the fallback case where the Image itself was animated; it is set at animation
-            // priority so it overrides the last animated opacity value.
-            imageControl.SetValue(Visual.OpacityProperty, 1.0, BindingPriority.Animation);
+            // Undoes the fallback case where the Image itself was animated; the animation-priority
+            // value is released at once so styled or local opacity applies again.
+            imageControl.SetValue(Visual.OpacityProperty, 1.0, BindingPriority.Animation)?.Dispose();
             Console.WriteLine("[IMAGE/SHIMMER] Stopped — fade-out started");
         }
 
