@@ -23,6 +23,7 @@ namespace GameLauncher.Helpers
         private readonly LauncherManifestJSON? _manifest;
         private readonly int _port;
         private bool _disposed;
+        private volatile bool _stopped;
 
         public OAuthCallbackListener(string listenerPrefix, LauncherManifestJSON? manifest = null)
         {
@@ -68,6 +69,7 @@ namespace GameLauncher.Helpers
 
                 // Throws if the port is already in use; the catch below turns that into a null
                 // result.
+                _stopped = false;
                 _tcpListener.Start();
 
                 App.LogErrorToFile($"[OAuthCallback] TcpListener started successfully on http://localhost:{_port}/");
@@ -107,20 +109,32 @@ namespace GameLauncher.Helpers
                                     break;
                                 }
 
-                                using var client = await acceptTask;
+                                var client = await acceptTask;
                                 App.LogErrorToFile($"[OAuthCallback] TCP connection received from {client.Client.RemoteEndPoint}");
 
-                                // Connections are handled one at a time. A request without
-                                // callback data gets a page, and the loop goes back to accepting.
-                                await HandleTcpCallbackAsync(client);
+                                // Each connection is handled on its own task, so an idle one does
+                                // not hold up the next. A request without callback data gets a page.
+                                _ = Task.Run(async () =>
+                                {
+                                    using (client)
+                                    {
+                                        await HandleTcpCallbackAsync(client);
+                                    }
+                                });
 
-                                // Stop after the connection that supplied the result.
+                                // Stop once a connection has supplied the result. One still being
+                                // handled ends the loop through Stop, which breaks the next accept.
                                 if (_callbackReceivedSource.Task.IsCompleted)
                                 {
                                     break;
                                 }
                             }
                             catch (SocketException socketEx) when (socketEx.SocketErrorCode == SocketError.Interrupted)
+                            {
+                                App.LogErrorToFile("[OAuthCallback] Listener was stopped (expected)");
+                                break;
+                            }
+                            catch (Exception) when (_stopped)
                             {
                                 App.LogErrorToFile("[OAuthCallback] Listener was stopped (expected)");
                                 break;
@@ -137,6 +151,7 @@ namespace GameLauncher.Helpers
                         }
 
                         App.LogErrorToFile("[OAuthCallback] Listener loop ended");
+                        _callbackReceivedSource.TrySetCanceled();
                     }
                     catch (Exception listenerEx)
                     {
@@ -180,6 +195,7 @@ namespace GameLauncher.Helpers
         {
             try
             {
+                _stopped = true;
                 _tcpListener.Stop();
             }
             catch (Exception)

@@ -41,6 +41,9 @@ public class SignInAndSettingsTests
         var listenerUrl = $"http://localhost:{FreePort()}/";
         using var listener = new OAuthCallbackListener(listenerUrl);
         var callback = listener.WaitForCallbackAsync(new CancellationTokenSource(TimeSpan.FromSeconds(30)).Token);
+        // A browser may open a spare connection first and send nothing on it.
+        using var spare = new TcpClient();
+        await spare.ConnectAsync(IPAddress.Loopback, new Uri(listenerUrl).Port);
 
         // Stands in for the browser: the authorize URL redirects to the listener with a code.
         using (var browser = new HttpClient())
