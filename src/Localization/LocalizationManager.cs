@@ -86,7 +86,8 @@ public static class LocalizationManager
             var activeReferences = new List<WeakReference<ILocalizable>>();
             int refreshedCount = 0;
             
-            foreach (var weakRef in _components)
+            var snapshot = _components.ToArray();
+            foreach (var weakRef in snapshot)
             {
                 if (weakRef.TryGetTarget(out var component))
                 {
@@ -106,9 +107,8 @@ public static class LocalizationManager
                 }
             }
             
-            // Rebuild list with only active references
-            _components.Clear();
-            _components.AddRange(activeReferences);
+            // Drop dead or failed references; ones registered during the refresh are kept
+            _components.RemoveAll(wr => Array.IndexOf(snapshot, wr) >= 0 && !activeReferences.Contains(wr));
             
             System.Console.WriteLine($"[LocalizationManager] Refreshed {refreshedCount} components");
         }
