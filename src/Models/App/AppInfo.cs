@@ -473,7 +473,11 @@ namespace GameLauncher.Models.App
                     // 1) The configured location IS a complete game installation itself - accept it as-is. This is
                     // the typical case (e.g. %LOCALAPPDATA%\<Game>, with the game exe directly inside), so we
                     // deliberately do NOT require an environment subdirectory at the configured root.
-                    if (IsValidGameInstallation(basePath))
+                    var envSubfolderPath = Path.Combine(basePath, environmentName);
+                    var appIdSubfolderPath = string.IsNullOrEmpty(appId) ? null : Path.Combine(basePath, appId);
+                    var hasGameSubfolder = (Directory.Exists(envSubfolderPath) && IsValidGameInstallation(envSubfolderPath)) ||
+                        (appIdSubfolderPath != null && Directory.Exists(appIdSubfolderPath) && IsValidGameInstallation(appIdSubfolderPath));
+                    if (!hasGameSubfolder && IsValidGameInstallation(basePath))
                     {
                         // Relocation happens only when the resolved path is exactly the launcher
                         // root. A placeholder path pointing deeper is adopted as found.
@@ -506,7 +510,7 @@ namespace GameLauncher.Models.App
                     // 2) Otherwise the location is a parent folder: look for the game inside a same-named
                     // environment subfolder, then under the app id.
                     var environmentInstallPath = Path.Combine(basePath, environmentName);
-                    // Subfolders are reached only when the location itself is not a valid install.
+                    // Subfolders are reached when the location itself is not accepted above.
                     if (Directory.Exists(environmentInstallPath) && IsValidGameInstallation(environmentInstallPath))
                     {
                         GameLauncher.App.LogErrorToFile($"[AppInfo.TryFindPreviousInstallation] Found at {environmentInstallPath}");
