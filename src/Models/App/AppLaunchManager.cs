@@ -40,6 +40,9 @@ namespace GameLauncher.Models.App
         private readonly IAppLibraryManager _gameLibraryManager;
         private bool _shouldLaunchAfterVerification = false;
         private DateTime? _gameStartTime;
+        private AppInfo _launchedApp;
+        private AppEnvironmentDto _launchedEnvironment;
+        private string _launchedAppDirectory;
 
         public bool IsGameRunning => _gameExecutionService.IsAnyGameRunning();
         public long? CurrentPlayingGameId { get; private set; }
@@ -565,6 +568,9 @@ namespace GameLauncher.Models.App
                 {
                     GameLauncher.App.LogErrorToFile($"[LAUNCH_MANAGER] Game started callback - PID: {process.Id}");
                     CurrentPlayingGameId = currentGame.App.Id;
+                    _launchedApp = currentGame;
+                    _launchedEnvironment = _mainWindow.GameEnvironmentService?.CurrentSelectedEnvironment;
+                    _launchedAppDirectory = _mainWindow.GameEnvironmentService?.MainAppDirectory;
                     _gameStartTime = DateTime.UtcNow;
 
                     // Fire-and-forget game-session-start event (never blocks launch).
@@ -719,25 +725,26 @@ namespace GameLauncher.Models.App
 
             try
             {
-                var currentGame = _gameLibraryManager.CurrentApp;
+                var currentGame = _launchedApp ?? _gameLibraryManager.CurrentApp;
                 // This is cleared on every exit callback, even while other instances keep running.
                 CurrentPlayingGameId = null;
 
                 if (currentGame != null)
                 {
                     // Check if any process is still running before exiting
-                    var platformSettings = currentGame.GetPlatformSettings(_mainWindow.GameEnvironmentService?.CurrentSelectedEnvironment);
+                    var platformSettings = currentGame.GetPlatformSettings(_launchedEnvironment ?? _mainWindow.GameEnvironmentService?.CurrentSelectedEnvironment);
+                    var appDirectory = _launchedAppDirectory ?? _mainWindow.GameEnvironmentService.MainAppDirectory;
 
                     // Respect extension setting: if resolved extension is empty, there's no real separate executable.
                     var primaryExtension = ExecutableExtensionHelper.Resolve(platformSettings.ExecutableExtension);
                     var secondaryExtension = ExecutableExtensionHelper.Resolve(platformSettings.SecondaryExecutableExtension);
                     string mainExecutablePath = Path.Combine(
-                        _mainWindow.GameEnvironmentService.MainAppDirectory,
+                        appDirectory,
                         platformSettings.ExecutableName + primaryExtension
                     );
 
                     string secondaryExecutablePath = !string.IsNullOrEmpty(platformSettings.SecondaryExecutableName)
-                        ? Path.Combine(_mainWindow.GameEnvironmentService.MainAppDirectory, platformSettings.SecondaryExecutableName + secondaryExtension)
+                        ? Path.Combine(appDirectory, platformSettings.SecondaryExecutableName + secondaryExtension)
                         : "";
 
                     var primaryFullArgs = BuildLaunchArguments(currentGame, platformSettings, false);
@@ -800,7 +807,7 @@ namespace GameLauncher.Models.App
                         // Post-launch cloud save sync up — fire-and-forget, registered as in flight.
                         var cloudSaveSyncUp = GameLauncher.App.ServiceProvider?.GetService<ICloudSaveSyncService>();
                         var exitedApp = currentGame.App;
-                        var exitedInstallDir = _mainWindow?.GameEnvironmentService?.MainAppDirectory;
+                        var exitedInstallDir = appDirectory;
                         if (cloudSaveSyncUp != null && cloudSaveSyncUp.IsEligible(exitedApp, exitedInstallDir))
                         {
                             var syncUpTask = Task.Run(async () =>

@@ -59,11 +59,14 @@ public class PlayAndCloudSaveTests
         Assert.Equal(Path.Combine(star, "bin/run.sh"), game.FileName);
         Assert.StartsWith("--from-launcher", game.Arguments);
         Assert.True(main.OptimizedModeControl.IsVisible);
-        Assert.True(await StandIn.Until(() => !main.OptimizedModeControl.IsVisible && main.GameLibraryService.CurrentApp!.CurrentStatus == AppStatus.play));
+        // Castle Siege is picked while the game runs: the game's exit still ends Star Hopper's run, not Castle Siege's.
+        var starHopper = main.GameLibraryService.CurrentApp!;
+        await main.GameSelectionManager.SelectGameAsync(main.GameLibraryService.AvailableGames.Single(g => g.App.Id == 3));
+        Assert.NotNull(execution.GetMonitoredProcess(1)); // still running
+        Assert.True(await StandIn.Until(() => !main.OptimizedModeControl.IsVisible && starHopper.CurrentStatus == AppStatus.play));
         Assert.True(File.Exists(Path.Combine(star, "saves/progress.txt")));
 
         // Castle Siege is buy-to-play and not owned: installed, it shows locked and Play opens the redeem dialog instead.
-        await main.GameSelectionManager.SelectGameAsync(main.GameLibraryService.AvailableGames.Single(g => g.App.Id == 3));
         Assert.True(await StandIn.Until(() => main.GameLibraryService.CurrentApp!.CurrentStatus == AppStatus.locked));
         Assert.False(main.GameLibraryService.CurrentApp!.IsEntitled);
         _ = main.GameLaunchOrchestrator.HandlePlayButtonClickAsync();
