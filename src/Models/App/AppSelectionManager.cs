@@ -51,11 +51,11 @@ public class AppSelectionManager
     }
 
     /// <summary>
-    /// Only the first call takes effect; later calls are ignored even with a different window.
+    /// Only the first successful call takes effect; later calls are ignored even with a different window.
     /// </summary>
     public void Initialize(MainWindow mainWindow)
     {
-        if (_mainWindow != null)
+        if (_gameSelectionService != null)
         {
             GameLauncher.App.LogErrorToFile("GameSelectionManager: Already initialized, skipping re-initialization");
             return;
