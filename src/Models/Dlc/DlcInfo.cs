@@ -42,6 +42,8 @@ namespace GameLauncher.Models.Dlc
         private bool _isUninstalling;
         private bool _isOwned;
         private bool _isExpanded;
+        private string? _serverPatchVersion;
+        private long? _fileSizeInBytes;
 
         public DlcDto Dlc { get; set; } = new();
 
@@ -99,10 +101,32 @@ namespace GameLauncher.Models.Dlc
 
         // Version fields from the owning class (base or DLC)
         [JsonIgnore]
-        public string? ServerPatchVersion { get; set; }
+        public string? ServerPatchVersion
+        {
+            get => _serverPatchVersion;
+            set
+            {
+                if (_serverPatchVersion == value) return;
+                _serverPatchVersion = value;
+                OnPropertyChanged(nameof(ServerPatchVersion));
+                OnPropertyChanged(nameof(HasUpdate));
+                OnPropertyChanged(nameof(StatusText));
+                OnPropertyChanged(nameof(BuildVersionText));
+            }
+        }
 
         [JsonIgnore]
-        public long? FileSizeInBytes { get; set; }
+        public long? FileSizeInBytes
+        {
+            get => _fileSizeInBytes;
+            set
+            {
+                if (_fileSizeInBytes == value) return;
+                _fileSizeInBytes = value;
+                OnPropertyChanged(nameof(FileSizeInBytes));
+                OnPropertyChanged(nameof(SizeText));
+            }
+        }
 
         [JsonIgnore]
         public bool IsDownloading
