@@ -25,6 +25,10 @@ namespace GameLauncher.Models.News
         /// write holding the cache list.
         /// </summary>
         private static readonly object _saveLock = new object();
+        /// <summary>
+        /// Serializes disk writes. Taken before _saveLock and _cacheLock, never while holding them.
+        /// </summary>
+        private static readonly object _writeLock = new object();
         private static System.Threading.Timer _saveTimer;
         private static bool _pendingSave = false;
         /// <summary>
@@ -406,10 +410,13 @@ namespace GameLauncher.Models.News
         /// </summary>
         private static void SaveCacheInternal()
         {
-            lock (_saveLock)
+            lock (_writeLock)
             {
-                if (!_pendingSave) return;
-                _pendingSave = false;
+                lock (_saveLock)
+                {
+                    if (!_pendingSave) return;
+                    _pendingSave = false;
+                }
 
                 try
                 {
