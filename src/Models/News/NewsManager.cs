@@ -351,33 +351,41 @@ using App = GameLauncher.App;
                 // Load main news slideshow and sub-news on UI thread
                 Dispatcher.UIThread.Post(async () =>
                 {
-                    if (newsContent.News != null && newsContent.News.Count > 0)
+                    try
                     {
-                        App.LogErrorToFile($"NewsManager: OnNewsServiceNewsFetched - Loading main news slideshow with {newsContent.News.Count} items");
-                        await LoadMainNewsAsync(newsContent);
-                    }
-                    else
-                    {
-                        App.LogErrorToFile("NewsManager: No main news - hiding NewsSlideshow");
-                        if (_mainWindow.NewsSlideshow?.ViewModel != null)
+                        if (newsContent.News != null && newsContent.News.Count > 0)
                         {
-                            _mainWindow.NewsSlideshow.ViewModel.ClearNews();
+                            App.LogErrorToFile($"NewsManager: OnNewsServiceNewsFetched - Loading main news slideshow with {newsContent.News.Count} items");
+                            await LoadMainNewsAsync(newsContent);
+                        }
+                        else
+                        {
+                            App.LogErrorToFile("NewsManager: No main news - hiding NewsSlideshow");
+                            if (_mainWindow.NewsSlideshow?.ViewModel != null)
+                            {
+                                _mainWindow.NewsSlideshow.ViewModel.ClearNews();
+                            }
+                        }
+
+                        // Load alerts (if any)
+                        await LoadAlertsAsync(newsContent);
+
+                        // An empty SubNews list clears the sub-news panel instead of leaving the
+                        // previous app's items.
+                        if (newsContent.SubNews != null && newsContent.SubNews.Count > 0)
+                        {
+                            await LoadSubNewsAsync(newsContent);
+                        }
+                        else
+                        {
+                            App.LogErrorToFile("NewsManager: No SubNews to load");
+                            ClearSubNewsUI();
                         }
                     }
-
-                    // Load alerts (if any)
-                    await LoadAlertsAsync(newsContent);
-
-                    // An empty SubNews list clears the sub-news panel instead of leaving the
-                    // previous app's items.
-                    if (newsContent.SubNews != null && newsContent.SubNews.Count > 0)
+                    catch (Exception ex)
                     {
-                        await LoadSubNewsAsync(newsContent);
-                    }
-                    else
-                    {
-                        App.LogErrorToFile("NewsManager: No SubNews to load");
-                        ClearSubNewsUI();
+                        App.LogErrorToFile($"NewsManager: Error loading news on UI thread: {ex.Message}");
+                        App.LogErrorToFile($"NewsManager: Stack trace: {ex.StackTrace}");
                     }
                 });
             }
