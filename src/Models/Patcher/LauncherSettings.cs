@@ -43,7 +43,7 @@ public static class LauncherSettings
     /// True once the sidecar layer has been consulted (present or not). Lets the lazy load
     /// run exactly once per launcher lifetime without re-probing the filesystem on every Get.
     /// </summary>
-    private static bool _sidecarLoadAttempted;
+    private static volatile bool _sidecarLoadAttempted;
 
     /// <summary>
     /// Full path the sidecar was resolved at (also when absent), for diagnostics.
@@ -192,8 +192,9 @@ public static class LauncherSettings
     private static void EnsureSidecarLoaded()
     {
         // Double-checked: the fast path avoids the lock after the first load, and the second check
-        // inside the lock stops two threads from both reading the file.
-        if (_sidecarLoadAttempted)
+        // inside the lock stops two threads from both reading the file. A call from the load
+        // itself (its error log reads settings) returns at once instead of loading again.
+        if (_sidecarLoadAttempted || Monitor.IsEntered(_gate))
         {
             return;
         }
@@ -205,8 +206,6 @@ public static class LauncherSettings
                 return;
             }
 
-            // Set before the attempt so a failing read is not retried on every Get.
-            _sidecarLoadAttempted = true;
             try
             {
                 string executableDirectory = ResolveExecutableDirectory();
@@ -234,6 +233,12 @@ public static class LauncherSettings
                 Console.WriteLine(message);
                 // Logging is wrapped so a failing logger cannot break settings lookups.
                 try { App.LogErrorToFile(message); } catch { }
+            }
+            finally
+            {
+                // Set after the attempt, failing or not, so a read is not retried on every Get
+                // and other threads see the flag only once the values are in place.
+                _sidecarLoadAttempted = true;
             }
         }
     }
@@ -293,7 +298,7 @@ public static class LauncherSettings
     /// when no valid trailer is embedded.
     /// </summary>
     private static Dictionary<string, string>? _trailerValues;
-    private static bool _trailerLoadAttempted;
+    private static volatile bool _trailerLoadAttempted;
 
     /// <summary>
     /// Reads a flat JSON object embedded at the end of the executable before the
@@ -302,7 +307,7 @@ public static class LauncherSettings
     /// </summary>
     private static void EnsureTrailerLoaded()
     {
-        if (_trailerLoadAttempted)
+        if (_trailerLoadAttempted || Monitor.IsEntered(_gate))
         {
             return;
         }
@@ -314,7 +319,6 @@ public static class LauncherSettings
                 return;
             }
 
-            _trailerLoadAttempted = true;
             try
             {
                 string? exePath = Environment.ProcessPath;
@@ -373,6 +377,10 @@ public static class LauncherSettings
                 string message = "LauncherSettings.EnsureTrailerLoaded(): Could not read the identity trailer - " + ex.Message;
                 Console.WriteLine(message);
                 try { App.LogErrorToFile(message); } catch { }
+            }
+            finally
+            {
+                _trailerLoadAttempted = true;
             }
         }
     }
