@@ -424,13 +424,12 @@ namespace GameLauncher.Models.Patcher.Manifest
         {
             var launcherStatus = await FetchLauncherStatusJSON();
             // Without a status response, the update, maintenance and disabled checks are all
-            // skipped. The launcher config service is not passed on, so link, navigation and
-            // watermark settings are not applied on this path; only the cache-then-network load,
-            // basic config, appearance, control panel and Discord steps run.
+            // skipped. The launcher config service is still passed on, so the cache-then-network
+            // load applies link, navigation, watermark and appearance settings as usual.
             if (launcherStatus == null)
             {
                 // Status unavailable: fall back to cached or remote manifest
-                return await ApplyManifestChanges(null, null);
+                return await ApplyManifestChanges(null, launcherConfigService);
             }
 
             // 1) Required update by commit timestamp
@@ -546,9 +545,10 @@ namespace GameLauncher.Models.Patcher.Manifest
                         try
                         {
                             await criticalUpdateApp.LauncherSelfUpdateService.CheckForUpdatesAsync(launcherStatus);
-                            // Unlike the timestamp path, any update already marked ready is
-                            // applied without checking its build id against the minimum.
-                            if (!criticalUpdateApp.LauncherSelfUpdateService.IsUpdateReadyToInstall)
+                            // A ready update is reused only when its build id meets the minimum.
+                            bool cachedBuildMeetsMinimum = criticalUpdateApp.LauncherSelfUpdateService.IsUpdateReadyToInstall &&
+                                criticalUpdateApp.LauncherSelfUpdateService.CachedUpdate?.BuildInfo?.LauncherBuildId >= launcherStatus.MinimumRequiredBuildId.Value;
+                            if (!cachedBuildMeetsMinimum)
                             {
                                 await criticalUpdateApp.LauncherSelfUpdateService.DownloadUpdateAsync();
                             }
@@ -1153,8 +1153,7 @@ namespace GameLauncher.Models.Patcher.Manifest
             if (launcherManifest.AppearanceSettings != null)
             {
                 App.LogErrorToFile("[ManifestLoad] ⚠️ STARTING ApplyLauncherAppearanceAsync - Now fully async!");
-                // Appearance is applied even when no config service was passed, for example on the
-                // status-unavailable path.
+                // Appearance is applied even when no config service was passed.
                 await Models.Window.ThemeManager.ApplyLauncherAppearanceAsync(launcherManifest.AppearanceSettings);
                 App.LogErrorToFile("[ManifestLoad] ✓ FINISHED ApplyLauncherAppearanceAsync without blocking UI");
             }
