@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.NetworkInformation;
 using System.Net.Security;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -712,7 +713,7 @@ public static class Utility
                                 // a new file instead of reusing an earlier one.
                                 text = $"cached_{Guid.NewGuid()}.gif";
                             }
-                            string cachedFilePath = Path.Combine(cacheDir, text);
+                            string cachedFilePath = Path.Combine(cacheDir, Convert.ToHexString(SHA256.HashData(array)) + "_" + text);
                             SemaphoreSlim fileLock;
                             // One semaphore per file path, created under a shared lock, so
                             // concurrent loads of the same GIF do not write the file at the same
@@ -728,8 +729,8 @@ public static class Utility
                             await fileLock.WaitAsync();
                             try
                             {
-                                // An existing file is reused as is; two URLs with the same file
-                                // name share one cache file.
+                                // An existing file is reused as is; the file name includes a
+                                // hash of the content, so only identical bytes share one file.
                                 if (!File.Exists(cachedFilePath))
                                 {
                                     await File.WriteAllBytesAsync(cachedFilePath, array);
