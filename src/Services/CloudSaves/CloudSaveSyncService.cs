@@ -534,10 +534,22 @@ public sealed class CloudSaveSyncService : ICloudSaveSyncService
             else
             {
                 TryDelete(pendingZip);
-                // Any answer other than UseLocal drops the pending zip and rebases on the
-                // conflicting head. The local hash is left alone, so the divergence check that
-                // follows still compares the files.
-                state.LastSyncedVersionId = begin.ConflictHead.Id;
+                // Any answer other than UseLocal drops the pending zip. UseCloud marks the current
+                // files as in step, so the download that follows applies the cloud head without
+                // asking again; any other answer rebases on the conflicting head and leaves the
+                // local hash alone, so the divergence check that follows still compares the files.
+                if (choice == CloudSaveConflictChoice.UseCloud)
+                {
+                    var resolution = _pathResolver.Resolve(app.CloudSaveSettings, installDir);
+                    if (resolution != null)
+                    {
+                        state.LastSyncedLocalHash = ComputeLocalHash(resolution.EnumerateFiles());
+                    }
+                }
+                else
+                {
+                    state.LastSyncedVersionId = begin.ConflictHead.Id;
+                }
                 ClearPendingUpload(state);
                 return;
             }
