@@ -530,7 +530,10 @@ namespace GameLauncher.Services.Configuration
                 _mainWindow.StatusTextVM.FilesDownloadedCount = "";
             }
             // The news area shows the localized "no news" text until news content replaces it.
-            _mainWindow.NewsSlideshow.ViewModel.News_Content = DesktopLocalization.Get(DesktopLocalizationID.Desktop_MainUI_NoNewsAtTheMoment);
+            if (_mainWindow?.NewsSlideshow?.ViewModel != null)
+            {
+                _mainWindow.NewsSlideshow.ViewModel.News_Content = DesktopLocalization.Get(DesktopLocalizationID.Desktop_MainUI_NoNewsAtTheMoment);
+            }
             if (_mainWindow?.LeftPanelVM != null)
             {
                 // The region and version text in the left panel is hidden as part of the idle
