@@ -688,7 +688,7 @@ namespace GameLauncher.Services.Download
 
             // Check if download was paused before updating GameInfo status
             // This prevents progress events from overwriting "Paused" status
-            if (currentDownload.State == DownloadState.Paused)
+            if (currentDownload.State == DownloadState.Paused || currentDownload.State == DownloadState.Cancelled)
             {
                 App.LogErrorToFile($"[DownloadStateService] Progress event received but download is paused - ignoring status update");
                 return;
@@ -743,7 +743,7 @@ namespace GameLauncher.Services.Download
 
             // Don't allow stage changes to overwrite paused state
             // SDK keeps firing events after We pause, which would change state from Paused to Downloading
-            if (currentDownload.State == DownloadState.Paused)
+            if (currentDownload.State == DownloadState.Paused || currentDownload.State == DownloadState.Cancelled)
             {
                 Console.WriteLine($"[DownloadStateService] Stage change event received but download is paused, ignoring");
                 return;
