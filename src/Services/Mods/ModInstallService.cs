@@ -697,10 +697,11 @@ namespace GameLauncher.Services.Mods
         private static string SanitizeFileName(string name)
         {
             var invalidChars = Path.GetInvalidFileNameChars();
-            // Trimming can leave nothing, so an empty or all-space name falls back to "mod".
+            // Trimming can leave nothing, so an empty or all-space name falls back to "mod", as
+            // does a name of dots only, which would name the folder itself or its parent.
             // Invalid characters become '_', for example "a:b" becomes "a_b".
             var sanitized = new string(name.Select(c => invalidChars.Contains(c) ? '_' : c).ToArray()).Trim();
-            return string.IsNullOrEmpty(sanitized) ? "mod" : sanitized;
+            return string.IsNullOrEmpty(sanitized.Trim('.')) ? "mod" : sanitized;
         }
 
         private static void TryDeleteFile(string path)
