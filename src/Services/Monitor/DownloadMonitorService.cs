@@ -142,6 +142,7 @@ namespace GameLauncher.Services.Monitor
             // even if every candidate then fails.
             await CancelDownloadAsync();
             _cts = new CancellationTokenSource();
+            CancellationToken token = _cts.Token;
 
             // Null covers two cases: every candidate failed, or a failure ended the chain early.
             // Both reach the same exception below.
@@ -166,7 +167,7 @@ namespace GameLauncher.Services.Monitor
                 installDirectory,
                 versionInfo,
                 checkpointPath,
-                _cts.Token);
+                token);
         }
 
         /// <summary>
