@@ -71,7 +71,7 @@ namespace GameLauncher.Services.News
                     newsContent = await NewsManifestFunctions.FetchNewsWithManifest(
                         gameInfo.App.Id,
                         environment.Id,
-                        DesktopLocalization.CurrentLanguage
+                        language
                     ).ConfigureAwait(false);
                     if (newsContent != null)
                     {
