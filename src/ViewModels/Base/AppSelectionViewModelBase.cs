@@ -61,10 +61,11 @@ namespace GameLauncher.ViewModels.Base
         private void SetupSearchFilter()
         {
             // Throttle waits for 300 ms without a change before firing, so typing "abc" quickly
-            // causes one filter pass instead of three. The callback runs on a timer thread, not
-            // the UI thread.
+            // causes one filter pass instead of three. The callback is moved back onto the UI
+            // thread.
             this.WhenAnyValue(x => x.SearchText)
                 .Throttle(TimeSpan.FromMilliseconds(300))
+                .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(_ => OnSearchTextChanged())
                 .DisposeWith(Disposables);
         }
