@@ -759,12 +759,12 @@ public sealed class LauncherPopupDialogViewModel : ReactiveObject
         {
             if (!string.IsNullOrWhiteSpace(content.BackgroundImageUrl))
             {
-                // ConfigureAwait(false) means the property setters after it may run off the UI
-                // thread.
+                // ConfigureAwait(false) means code after it may run off the UI thread, so the
+                // property setters are posted to the UI thread.
                 var bmp = await LoadBitmapSafeAsync(content.BackgroundImageUrl!).ConfigureAwait(false);
                 if (bmp is not null)
                 {
-                    BackgroundImage = bmp;
+                    Dispatcher.UIThread.Post(() => BackgroundImage = bmp);
                 }
             }
 
@@ -773,7 +773,7 @@ public sealed class LauncherPopupDialogViewModel : ReactiveObject
                 var bmp = await LoadBitmapSafeAsync(content.LogoImageUrl!).ConfigureAwait(false);
                 if (bmp is not null)
                 {
-                    LogoImage = bmp;
+                    Dispatcher.UIThread.Post(() => LogoImage = bmp);
                 }
             }
 
@@ -782,7 +782,7 @@ public sealed class LauncherPopupDialogViewModel : ReactiveObject
                 var bmp = await LoadBitmapSafeAsync(content.SimpleImageUrl!).ConfigureAwait(false);
                 if (bmp is not null)
                 {
-                    SimpleImage = bmp;
+                    Dispatcher.UIThread.Post(() => SimpleImage = bmp);
                 }
             }
         }
