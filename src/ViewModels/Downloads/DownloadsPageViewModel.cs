@@ -79,8 +79,8 @@ namespace GameLauncher.ViewModels.Downloads
 
         private string? _currentGameId;
         /// <summary>
-        /// This is the throttle window for the progress streams, so the UI gets at most one update
-        /// per quiet 100 ms.
+        /// This is the sampling interval for the progress streams, so the UI gets at most one update
+        /// per 100 ms.
         /// </summary>
         private const int UI_UPDATE_INTERVAL_MS = 100;
         private DateTime _lastUpdateTime = DateTime.MinValue;
@@ -499,11 +499,11 @@ namespace GameLauncher.ViewModels.Downloads
 
             try
             {
-                // Throttle forwards a value only after 100 ms with no newer one. A steady stream
-                // faster than that can hold the display back until the stream pauses. ObserveOn
-                // then moves the bound-property writes onto the UI thread.
+                // Sample forwards the latest value once every 100 ms, so a steady stream keeps
+                // the display moving. ObserveOn then moves the bound-property writes onto the UI
+                // thread.
                 var combinedProgressSubscription = _progressService.CombinedProgress
-                    .Throttle(TimeSpan.FromMilliseconds(UI_UPDATE_INTERVAL_MS))
+                    .Sample(TimeSpan.FromMilliseconds(UI_UPDATE_INTERVAL_MS))
                     .ObserveOn(RxApp.MainThreadScheduler)
                     .Subscribe(combinedProgress =>
                     {
@@ -516,11 +516,11 @@ namespace GameLauncher.ViewModels.Downloads
 
                 subscriptions.Add(combinedProgressSubscription);
 
-                // Null updates are dropped before throttling, so a null cannot replace the last
+                // Null updates are dropped before sampling, so a null cannot replace the last
                 // real sample.
                 var progressUpdateSubscription = _progressService.ProgressUpdates
                     .Where(p => p != null)
-                    .Throttle(TimeSpan.FromMilliseconds(UI_UPDATE_INTERVAL_MS))
+                    .Sample(TimeSpan.FromMilliseconds(UI_UPDATE_INTERVAL_MS))
                     .ObserveOn(RxApp.MainThreadScheduler)
                     .Subscribe(progress =>
                     {
@@ -536,7 +536,7 @@ namespace GameLauncher.ViewModels.Downloads
 
                 subscriptions.Add(progressUpdateSubscription);
 
-                // The file counts are not throttled and only update fields. Nothing bound to the
+                // The file counts are not sampled and only update fields. Nothing bound to the
                 // view changes, so no change notification is raised here.
                 var filesDownloadedSubscription = _progressService.FilesDownloadedUpdates
                     .Where(f => f != null)
