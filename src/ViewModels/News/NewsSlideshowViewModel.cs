@@ -1133,9 +1133,8 @@ namespace GameLauncher.ViewModels.News
             News_UseHorizontalLayout = news.UseHorizontalImageLayout;
             
             News_Video_Visible = news.ShowVideo && !string.IsNullOrEmpty(news.VideoURL);
-            // new Uri throws on a relative or malformed URL, so a bad VideoURL makes
-            // UpdateCurrentNewsElement fail for that slide.
-            News_Video_Source = string.IsNullOrEmpty(news.VideoURL) ? null : new Uri(news.VideoURL);
+            // A relative or malformed VideoURL leaves the video source empty for that slide.
+            News_Video_Source = Uri.TryCreate(news.VideoURL, UriKind.Absolute, out var videoUri) ? videoUri : null;
             
             // Subtitle color
             if (news.UseSubtitleCustomColor && !string.IsNullOrEmpty(news.SubtitleColor))
