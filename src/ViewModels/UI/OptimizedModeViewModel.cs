@@ -661,8 +661,8 @@ namespace GameLauncher.ViewModels.UI
 
         /// <summary>
         /// executableType is "primary" or any other value, which means secondary. The close needs a
-        /// tracked process for the slot's path and base arguments, and it asks for confirmation
-        /// first.
+        /// tracked process for the slot, found the same way as in UpdateButtonStates, and it asks
+        /// for confirmation first.
         /// </summary>
         private async Task CloseExecutableAsync(string executableType, CancellationToken ct)
         {
@@ -691,19 +691,26 @@ namespace GameLauncher.ViewModels.UI
                     var primaryExtension = ExecutableExtensionHelper.Resolve(platformSettings.ExecutableExtension);
                     executablePath = Path.Combine(mainAppDirectory, platformSettings.ExecutableName + primaryExtension);
                     processDisplayName = GetDisplayName(platformSettings.DisplayName, platformSettings.AbbreviatedName, _primaryFallbackText);
-                    argsForMatching = BuildLaunchArguments(currentGame, platformSettings, useSecondaryExecutable: false);
+                    argsForMatching = LaunchArgumentsHelper.GetArgsForProcessMatching(BuildLaunchArguments(currentGame, platformSettings, useSecondaryExecutable: false), platformSettings.InstanceArgumentOverrides);
                 }
                 else
                 {
                     var secondaryExtension = ExecutableExtensionHelper.Resolve(platformSettings.SecondaryExecutableExtension);
                     executablePath = Path.Combine(mainAppDirectory, platformSettings.SecondaryExecutableName + secondaryExtension);
                     processDisplayName = GetDisplayName(platformSettings.SecondaryDisplayName, platformSettings.SecondaryAbbreviatedName, _secondaryFallbackText);
-                    argsForMatching = BuildLaunchArguments(currentGame, platformSettings, useSecondaryExecutable: true);
+                    argsForMatching = LaunchArgumentsHelper.GetArgsForProcessMatching(BuildLaunchArguments(currentGame, platformSettings, useSecondaryExecutable: true), platformSettings.SecondaryInstanceArgumentOverrides);
                 }
 
-                // Matching here uses the base launch arguments, without the instance overrides
-                // applied in UpdateButtonStates.
-                var process = _executionService.GetMonitoredProcessByExecutable(currentGame.App.Id, executablePath, argsForMatching);
+                // Matching here uses the arguments after instance overrides, as in
+                // UpdateButtonStates. When both slots share file and base arguments, per-slot
+                // tracking is used instead.
+                string primaryExecPath = Path.Combine(mainAppDirectory, platformSettings.ExecutableName + ExecutableExtensionHelper.Resolve(platformSettings.ExecutableExtension));
+                string secondaryExecPath = Path.Combine(mainAppDirectory, platformSettings.SecondaryExecutableName + ExecutableExtensionHelper.Resolve(platformSettings.SecondaryExecutableExtension));
+                bool sameExecutable = string.Equals(primaryExecPath, secondaryExecPath, StringComparison.OrdinalIgnoreCase)
+                    && string.Equals(BuildLaunchArguments(currentGame, platformSettings, useSecondaryExecutable: false), BuildLaunchArguments(currentGame, platformSettings, useSecondaryExecutable: true), StringComparison.OrdinalIgnoreCase);
+                var process = sameExecutable
+                    ? _executionService.GetAllMonitoredProcesses(currentGame.App.Id, isSecondaryExecutable: executableType != "primary").FirstOrDefault()
+                    : _executionService.GetMonitoredProcessByExecutable(currentGame.App.Id, executablePath, argsForMatching);
 
                 // A process that is missing or has already exited ends the method with no prompt
                 // and no refresh.
