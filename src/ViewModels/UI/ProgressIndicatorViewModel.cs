@@ -248,14 +248,14 @@ public class ProgressIndicatorViewModel : ReactiveObject, IDisposable
         
         var subscriptions = new List<IDisposable>();
         
-        // Throttle emits a value only after 100 ms with no newer one, so a steady stream faster
-        // than that can hold back bar updates until it pauses; ObserveOn then moves the handlers
-        // onto the UI thread, which the bound properties need.
+        // Sample emits the latest value at most once every 100 ms, so a steady stream still keeps
+        // the bars moving; ObserveOn then moves the handlers onto the UI thread, which the bound
+        // properties need.
         try
         {
             // Subscribe to combined progress for overall progress bar
             var combinedProgressSub = _progressService.CombinedProgress
-                .Throttle(TimeSpan.FromMilliseconds(100))
+                .Sample(TimeSpan.FromMilliseconds(100))
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(new System.Action<double>(combinedProgress =>
                 {
@@ -269,7 +269,7 @@ public class ProgressIndicatorViewModel : ReactiveObject, IDisposable
             // Subscribe to progress updates for single process progress bar
             var progressUpdatesSub = _progressService.ProgressUpdates
                 .Where(p => p != null)
-                .Throttle(TimeSpan.FromMilliseconds(100))
+                .Sample(TimeSpan.FromMilliseconds(100))
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(new System.Action<DownloadProgressEventArgs>(progress =>
                 {
