@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Security.Cryptography.X509Certificates;
+using System.Threading;
 using System.Threading.Tasks;
 using GameLauncher.Localization;
 using GameLauncher.Models.Patcher;
@@ -571,14 +572,15 @@ namespace GameLauncher.ViewModels.Windows
                     else
                     {
                         using var sslClient = new TcpClient();
+                        using var sslCts = new CancellationTokenSource(httpClient.Timeout);
                         var sw = System.Diagnostics.Stopwatch.StartNew();
-                        await sslClient.ConnectAsync(sslHost, sslPort);
+                        await sslClient.ConnectAsync(sslHost, sslPort, sslCts.Token);
                         // The validation callback accepts every certificate, so the handshake
                         // completes even for expired or untrusted certificates; this lets the
                         // check read and report the expiry date instead of failing with a generic
                         // TLS error. Trust is not judged here, only the remaining lifetime.
                         using var sslStream = new SslStream(sslClient.GetStream(), false, (_, _, _, _) => true);
-                        await sslStream.AuthenticateAsClientAsync(sslHost);
+                        await sslStream.AuthenticateAsClientAsync(new SslClientAuthenticationOptions { TargetHost = sslHost }, sslCts.Token);
                         sw.Stop();
 
                         var cert = sslStream.RemoteCertificate;
