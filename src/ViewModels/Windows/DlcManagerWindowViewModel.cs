@@ -262,7 +262,7 @@ public sealed class DlcManagerWindowViewModel : ReactiveObject
         if (string.IsNullOrEmpty(dlcInfo.BuildBaseUrl))
         {
             LogMessage($"No BuildBaseUrl for DLC '{dlcInfo.Dlc.Title}'");
-            dlcInfo.IsEnabled = false;
+            RevertToggle(dlcInfo, false);
             return;
         }
 
@@ -387,7 +387,7 @@ public sealed class DlcManagerWindowViewModel : ReactiveObject
         catch (Exception ex)
         {
             LogMessage($"DLC '{dlcInfo.Dlc.Title}' install failed: {ex.Message}");
-            dlcInfo.IsEnabled = false;
+            RevertToggle(dlcInfo, false);
         }
         finally
         {
