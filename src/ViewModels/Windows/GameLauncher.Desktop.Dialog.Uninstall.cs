@@ -281,9 +281,8 @@ public class UninstallWindowViewModel : ViewModelBase
         ConfirmText = DesktopUI.UninstallConfirmButton ?? "Uninstall";
         UninstallText = DesktopUI.UninstallingGame ?? "Uninstalling game...";
         UninstallingText = DesktopUI.UninstallingText ?? "Uninstalling...";
-        // The progress text starts from the error-message resource when it exists, and from the
-        // English "Preparing" text only when that resource is null.
-        ProgressMessage = DesktopUI.UninstallErrorMessage ?? "Preparing to uninstall...";
+        // The progress text starts from the English "Preparing" text.
+        ProgressMessage = "Preparing to uninstall...";
         // This placeholder is replaced by a percentage as soon as the first progress report
         // arrives.
         FilesProgressText = "0/0 files";
