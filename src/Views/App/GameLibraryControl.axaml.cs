@@ -156,9 +156,9 @@ namespace GameLauncher.Views.App
                 ListElement_Installed.LabelContent = DesktopLocalization.Get(DesktopLocalizationID.Desktop_Common_Installed);
                 ListElement_Favorites.LabelContent = DesktopLocalization.Get(DesktopLocalizationID.Desktop_Library_Favorites);
 
-                // Every call, including each RefreshLocalization, sets the heading to the All
-                // text.
-                UpdateCurrentCategoryLabel(Category.All);
+                // The heading follows the selected category, or the All text when none is selected.
+                var selectedElement = categoryElements?.FirstOrDefault(x => x.IsSelected);
+                UpdateCurrentCategoryLabel(selectedElement?.Category ?? Category.All);
                 SearchBar?.RefreshLocalization();
             }
             catch (Exception)
