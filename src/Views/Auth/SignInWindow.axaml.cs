@@ -106,10 +106,19 @@ public partial class SignInWindow : Window, ILocalizable
 
     public SignInWindow(SignInWindowViewModel viewModel) : this()
     {
-        // Replaces the view model created by the parameterless constructor, which has already run
-        // all the wiring in its body.
+        // Replaces the view model created by the parameterless constructor, so the view model
+        // wiring is repeated here for the supplied model.
         _viewModel = viewModel ?? throw new ArgumentNullException(nameof(viewModel));
         DataContext = _viewModel;
+
+        RegisterInteractionHandlers();
+        _viewModel.WhenAnyValue(vm => vm.SelectedTabIndex)
+            .Subscribe(tabIndex =>
+            {
+                UpdateViewBoxSizeFromContent();
+
+                SetFocusToFirstInputInCurrentTab(tabIndex);
+            });
     }
 
     #endregion
