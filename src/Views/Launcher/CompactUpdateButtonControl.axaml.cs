@@ -69,6 +69,7 @@ public partial class CompactUpdateButtonControl : UserControl, ILocalizable
         // Disposing here means a later re-attach must replace DataContext, which
         // InitializeViewModel does.
         ViewModel?.Dispose();
+        DataContext = null;
     }
 
     /// <summary>
@@ -205,7 +206,7 @@ public partial class CompactUpdateButtonControl : UserControl, ILocalizable
                     updateButton.Background = gradientBrush;
                 }
             }
-            else if (stateClass == "Download")
+            else
             {
                 // Clear custom background override so CSS class can take effect
                 updateButton.ClearValue(TemplatedControl.BackgroundProperty);
