@@ -53,6 +53,7 @@ public partial class NewsDetailControl : UserControl, INotifyPropertyChanged
             if (_viewModel != null)
             {
                 _viewModel.PropertyChanged += ViewModel_PropertyChanged;
+                UpdateMarkdownContent();
             }
         }
     }
