@@ -267,7 +267,7 @@ namespace GameLauncher.Views
             if (string.IsNullOrWhiteSpace(splashSource))
             {
                 SplashImageSource = null;
-                ShowImageFallbackToTitle();
+                Dispatcher.UIThread.InvokeAsync(() => ShowImageFallbackToTitle());
             }
             else
             {
@@ -303,7 +303,7 @@ namespace GameLauncher.Views
 
         public void ShowTitleOnly()
         {
-            ShowImageFallbackToTitle();
+            Dispatcher.UIThread.InvokeAsync(() => ShowImageFallbackToTitle());
         }
 
         /// <summary>
