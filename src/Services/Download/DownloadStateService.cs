@@ -695,7 +695,7 @@ namespace GameLauncher.Services.Download
             }
 
             // Update game status - Combine download (70%) + processing (30%) for "Installing" state
-            var allDownloadoProgress = e.DownloadProgress * 0.7 + e.ProcessingProgress * 0.3;
+            var combinedProgress = e.DownloadProgress * 0.7 + e.ProcessingProgress * 0.3;
 
             // Map stage to game status
             var appStatus = e.CurrentStage switch
@@ -710,8 +710,8 @@ namespace GameLauncher.Services.Download
             var stageMessage = e.CurrentStage switch
             {
                 DownloadStage.VerifyingFileHash => e.StatusMessage,
-                DownloadStage.Downloading => $"Downloading: {allDownloadoProgress:F1}%",
-                DownloadStage.Processing => $"Downloading: {allDownloadoProgress:F1}%",
+                DownloadStage.Downloading => $"Downloading: {combinedProgress:F1}%",
+                DownloadStage.Processing => $"Downloading: {combinedProgress:F1}%",
                 DownloadStage.Verifying => "Verifying files...",
                 _ => e.StatusMessage
             };
@@ -721,7 +721,7 @@ namespace GameLauncher.Services.Download
             // forward through both phases instead of restarting at zero.
             currentDownload.GameInfo.UpdateGameStatus(
                 appStatus,
-                allDownloadoProgress,  // Combined progress (download 0-70% + processing 0-30%)
+                combinedProgress,  // Combined progress (download 0-70% + processing 0-30%)
                 stageMessage
             );
 

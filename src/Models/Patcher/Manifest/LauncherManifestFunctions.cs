@@ -814,7 +814,7 @@ namespace GameLauncher.Models.Patcher.Manifest
         /// Returns the manifest alongside the HTTP status it came from, so callers can tell a legitimate
         /// 404 (manifest does not exist yet) apart from other failures (network down, 500, etc.).
         /// </summary>
-        private static async Task<(LauncherManifestJSON? LauncherManifestJSON, HttpStatusCode? SatusCode)> FetchManifestFromUrlAsync(string url, bool useApiResponse)
+        private static async Task<(LauncherManifestJSON? LauncherManifestJSON, HttpStatusCode? StatusCode)> FetchManifestFromUrlAsync(string url, bool useApiResponse)
         {
             HttpStatusCode? statusCode = null;
             try
