@@ -22,7 +22,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace GameLauncher.Tests.Jobs;
 
-/// <summary>Issue 14: the sign-in window's view model and the launcher settings, with the App's services, against the stand-in.</summary>
+/// <summary>The sign-in window's view model and the launcher settings, with the App's services, against the stand-in.</summary>
 public class AccountWindowsTests
 {
     /// <summary>A left click on a menu item, as the pointer sends it (the menus act on PointerPressed).</summary>

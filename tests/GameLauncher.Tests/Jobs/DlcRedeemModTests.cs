@@ -19,7 +19,7 @@ using Newtonsoft.Json.Linq;
 
 namespace GameLauncher.Tests.Jobs;
 
-/// <summary>Jobs 10, 11, 21: DLC manager, mods (mod.io) and key redeem, from the program's start against the stand-in.</summary>
+/// <summary>DLC manager, mods (mod.io) and key redeem, from the program's start against the stand-in.</summary>
 public class DlcRedeemModTests
 {
     /// <summary>Starts the program and returns its main window with Star Hopper, installed (as located) in a fresh folder.</summary>

@@ -13,7 +13,7 @@ using GameLauncher.Views.UI;
 
 namespace GameLauncher.Tests.Jobs;
 
-/// <summary>Issue 9: environments, live server status, offline mode and the game library, from the program's start against the stand-in.</summary>
+/// <summary>Environments, live server status, offline mode and the game library, from the program's start against the stand-in.</summary>
 public class EnvironmentAndLibraryTests
 {
     /// <summary>The program's start, with the desktop as the App's lifetime (the settings window and covers look up the main window through it).</summary>

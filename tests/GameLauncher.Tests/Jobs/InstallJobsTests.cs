@@ -17,7 +17,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 
 namespace GameLauncher.Tests.Jobs;
 
-/// <summary>Jobs 5, 6, 8, 9: install, downloads page, update/repair, through the launcher's own classes.</summary>
+/// <summary>Install, downloads page, update/repair, through the launcher's own classes.</summary>
 [Collection("Foundation")]
 public class InstallJobsTests
 {

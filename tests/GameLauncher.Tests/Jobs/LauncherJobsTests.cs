@@ -17,7 +17,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace GameLauncher.Tests.Jobs;
 
-/// <summary>Issue 15: flags, self-update, diagnostics, web pages, analytics, crash handling, window chrome, from the App against the stand-in.</summary>
+/// <summary>Flags, self-update, diagnostics, web pages, analytics, crash handling, window chrome, from the App against the stand-in.</summary>
 public class LauncherJobsTests
 {
     private static Task Args(params string[] flags) => (Task)typeof(App).GetMethod("ProcessCommandLineArgs", BindingFlags.NonPublic | BindingFlags.Instance)!

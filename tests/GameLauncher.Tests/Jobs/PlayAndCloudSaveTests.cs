@@ -23,7 +23,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace GameLauncher.Tests.Jobs;
 
-/// <summary>Jobs 7, 12, 23: play, cloud saves and Discord presence from the program's start against the stand-in.</summary>
+/// <summary>Play, cloud saves and Discord presence from the program's start against the stand-in.</summary>
 public class PlayAndCloudSaveTests
 {
     internal static readonly string Scratch = Path.Combine(AppContext.BaseDirectory, "play-scratch", Guid.NewGuid().ToString("N"));

@@ -16,7 +16,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace GameLauncher.Tests.Jobs;
 
-/// <summary>Issue 10: uninstall and the per-game settings window, from the program's start against the stand-in.</summary>
+/// <summary>Uninstall and the per-game settings window, from the program's start against the stand-in.</summary>
 public class UninstallAndSettingsTests : IDisposable
 {
     private static readonly FieldInfo StateService = typeof(DownloadStateManager).GetField("_stateService", BindingFlags.NonPublic | BindingFlags.Instance)!;

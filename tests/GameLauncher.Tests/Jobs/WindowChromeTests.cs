@@ -10,7 +10,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace GameLauncher.Tests.Jobs;
 
-/// <summary>Issue 15: the main window's title bar buttons, its tray icon and hiding to the tray while a game runs, from the program's start against the stand-in.</summary>
+/// <summary>The main window's title bar buttons, its tray icon and hiding to the tray while a game runs, from the program's start against the stand-in.</summary>
 public class WindowChromeTests
 {
     private static void Click(Button button) => button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));

@@ -8,7 +8,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace GameLauncher.Tests.Startup;
 
-/// <summary>Issue 7: status check and manifest load, through LauncherManifestFunctions.LoadAndApply with the App's configuration service.</summary>
+/// <summary>Status check and manifest load, through LauncherManifestFunctions.LoadAndApply with the App's configuration service.</summary>
 public class ManifestStatusTests
 {
     private const string Manifest = "launchers/1001/manifest.json", Status = "launchers/1001/status.json";

@@ -4,7 +4,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace GameLauncher.Tests.Startup;
 
-/// <summary>Issue 6: every registration App.ConfigureServices makes can be resolved.</summary>
+/// <summary>Every registration App.ConfigureServices makes can be resolved.</summary>
 public class ServiceRegistrationTests
 {
     [AvaloniaFact]

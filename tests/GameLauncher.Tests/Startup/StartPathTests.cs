@@ -4,7 +4,7 @@ using GameLauncher.Views.Auth;
 
 namespace GameLauncher.Tests.Startup;
 
-/// <summary>Issue 8: the App's start path (services, MainWindow, its content) against the stand-in.</summary>
+/// <summary>The App's start path (services, MainWindow, its content) against the stand-in.</summary>
 public class StartPathTests
 {
     [AvaloniaFact]
