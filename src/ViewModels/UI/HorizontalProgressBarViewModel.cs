@@ -253,9 +253,9 @@ namespace GameLauncher.ViewModels.UI
             // returned for disposal.
             try
             {
-                // Subscribe to combined progress updates (throttled)
+                // Subscribe to combined progress updates (sampled)
                 var combinedProgressSub = _progressService.CombinedProgress
-                    .Throttle(TimeSpan.FromMilliseconds(100))
+                    .Sample(TimeSpan.FromMilliseconds(100))
                     .ObserveOn(RxApp.MainThreadScheduler)
                     .Subscribe(
                         onNext: combinedProgress =>
@@ -277,7 +277,7 @@ namespace GameLauncher.ViewModels.UI
                     .CombineLatest(_progressService.IsDownloadActive, (progress, isActive) => new { progress, isActive })
                     .Where(x => x.isActive)
                     .Select(x => x.progress)
-                    .Throttle(TimeSpan.FromMilliseconds(100))
+                    .Sample(TimeSpan.FromMilliseconds(100))
                     .ObserveOn(RxApp.MainThreadScheduler)
                     .Subscribe(
                         onNext: progress =>
@@ -350,7 +350,7 @@ namespace GameLauncher.ViewModels.UI
                     .Subscribe(
                         onNext: filesCount =>
                         {
-                            // Not throttled, unlike the progress streams, so each count change
+                            // Not sampled, unlike the progress streams, so each count change
                             // reaches the UI.
                             FilesDownloadedCount = $"{filesCount.CurrentCount} / {filesCount.TotalCount} files downloaded";
                             FilesDownloadedCountVisible = true;

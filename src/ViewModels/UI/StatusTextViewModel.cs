@@ -197,13 +197,13 @@ public class StatusTextViewModel : ReactiveObject, IDisposable
                 .CombineLatest(_progressService.IsDownloadActive, (progress, isActive) => new { progress, isActive })
                 .Where(x => x.isActive)
                 .Select(x => x.progress)
-                .Throttle(TimeSpan.FromMilliseconds(100))
+                .Sample(TimeSpan.FromMilliseconds(100))
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(progress =>
                 {
                     // Critical: Check if download is still active before updating visibility flags
                     // This prevents race condition where CompleteDownload() sets IsActive=false
-                    // but throttled events still arrive and set StatusTextVisible back to true
+                    // but sampled events still arrive and set StatusTextVisible back to true
                     if (_progressService == null || !_progressService.IsDownloadActive.FirstAsync().Wait())
                     {
                         // The check above blocks on the first value IsDownloadActive gives a new
