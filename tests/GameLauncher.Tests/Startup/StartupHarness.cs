@@ -12,6 +12,9 @@ using GameLauncher.Models.Patcher;
 using GameLauncher.Tests.Startup;
 using GameLauncher.Views;
 using Microsoft.AspNetCore.Builder;
+using ReactiveUI;
+using System.Reactive.Concurrency;
+using System.Reactive.Disposables;
 
 [assembly: AvaloniaTestApplication(typeof(HeadlessApp))]
 
@@ -21,7 +24,26 @@ namespace GameLauncher.Tests.Startup;
 public static class HeadlessApp
 {
     public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<App>().UseSkia().UseReactiveUI()
-        .UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
+        .UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false })
+        .AfterSetup(_ => RxApp.MainThreadScheduler = new RefusalDroppingScheduler(RxApp.MainThreadScheduler));
+
+    /// <summary>
+    /// The UI scheduler, less StandIn's refusal: the view models of earlier tests' windows still post progress from Rx
+    /// timer threads, and a post that the refusal meets is dropped instead of ending the test host as an unhandled exception.
+    /// </summary>
+    private sealed class RefusalDroppingScheduler(IScheduler ui) : IScheduler
+    {
+        public DateTimeOffset Now => ui.Now;
+        public IDisposable Schedule<TState>(TState state, Func<IScheduler, TState, IDisposable> action) => Try(() => ui.Schedule(state, action));
+        public IDisposable Schedule<TState>(TState state, TimeSpan dueTime, Func<IScheduler, TState, IDisposable> action) => Try(() => ui.Schedule(state, dueTime, action));
+        public IDisposable Schedule<TState>(TState state, DateTimeOffset dueTime, Func<IScheduler, TState, IDisposable> action) => Try(() => ui.Schedule(state, dueTime, action));
+
+        private static IDisposable Try(Func<IDisposable> schedule)
+        {
+            try { return schedule(); }
+            catch (InvalidOperationException e) when (e.Message == StandIn.RefusedMessage) { return Disposable.Empty; }
+        }
+    }
 }
 
 /// <summary>
@@ -73,8 +95,10 @@ public sealed class StandIn : IAsyncDisposable
             current.GetValue(null) == root ? throw Refused() : null;
         registry[typeof(Dispatcher).Assembly.GetType("Avalonia.Threading.IDispatcherImpl")!] = () =>
             current.GetValue(null) != root && Thread.CurrentThread != UiThread ? throw Refused() : null;
-        static Exception Refused() => new InvalidOperationException("Avalonia UI work off the tests' UI thread");
+        static Exception Refused() => new InvalidOperationException(RefusedMessage);
     }
+
+    internal const string RefusedMessage = "Avalonia UI work off the tests' UI thread";
 
     private StandIn(string[] args) => _backend = Backend.Program.Create(_args = args);
 
