@@ -682,32 +682,34 @@ namespace GameLauncher.ViewModels.UI
                 var platformSettings = currentGame.GetPlatformSettings(currentEnv);
                 var mainAppDirectory = _getMainAppDirectory();
 
+                // Paths and arguments of both slots, as in UpdateButtonStates.
+                string primaryExecPath = Path.Combine(mainAppDirectory, platformSettings.ExecutableName + ExecutableExtensionHelper.Resolve(platformSettings.ExecutableExtension));
+                string secondaryExecPath = Path.Combine(mainAppDirectory, platformSettings.SecondaryExecutableName + ExecutableExtensionHelper.Resolve(platformSettings.SecondaryExecutableExtension));
+                string primaryLaunchArgs = BuildLaunchArguments(currentGame, platformSettings, useSecondaryExecutable: false);
+                string secondaryLaunchArgs = BuildLaunchArguments(currentGame, platformSettings, useSecondaryExecutable: true);
+
                 string executablePath = "";
                 var processDisplayName = "";
                 string argsForMatching = "";
 
                 if (executableType == "primary")
                 {
-                    var primaryExtension = ExecutableExtensionHelper.Resolve(platformSettings.ExecutableExtension);
-                    executablePath = Path.Combine(mainAppDirectory, platformSettings.ExecutableName + primaryExtension);
+                    executablePath = primaryExecPath;
                     processDisplayName = GetDisplayName(platformSettings.DisplayName, platformSettings.AbbreviatedName, _primaryFallbackText);
-                    argsForMatching = LaunchArgumentsHelper.GetArgsForProcessMatching(BuildLaunchArguments(currentGame, platformSettings, useSecondaryExecutable: false), platformSettings.InstanceArgumentOverrides);
+                    argsForMatching = LaunchArgumentsHelper.GetArgsForProcessMatching(primaryLaunchArgs, platformSettings.InstanceArgumentOverrides);
                 }
                 else
                 {
-                    var secondaryExtension = ExecutableExtensionHelper.Resolve(platformSettings.SecondaryExecutableExtension);
-                    executablePath = Path.Combine(mainAppDirectory, platformSettings.SecondaryExecutableName + secondaryExtension);
+                    executablePath = secondaryExecPath;
                     processDisplayName = GetDisplayName(platformSettings.SecondaryDisplayName, platformSettings.SecondaryAbbreviatedName, _secondaryFallbackText);
-                    argsForMatching = LaunchArgumentsHelper.GetArgsForProcessMatching(BuildLaunchArguments(currentGame, platformSettings, useSecondaryExecutable: true), platformSettings.SecondaryInstanceArgumentOverrides);
+                    argsForMatching = LaunchArgumentsHelper.GetArgsForProcessMatching(secondaryLaunchArgs, platformSettings.SecondaryInstanceArgumentOverrides);
                 }
 
                 // Matching here uses the arguments after instance overrides, as in
                 // UpdateButtonStates. When both slots share file and base arguments, per-slot
                 // tracking is used instead.
-                string primaryExecPath = Path.Combine(mainAppDirectory, platformSettings.ExecutableName + ExecutableExtensionHelper.Resolve(platformSettings.ExecutableExtension));
-                string secondaryExecPath = Path.Combine(mainAppDirectory, platformSettings.SecondaryExecutableName + ExecutableExtensionHelper.Resolve(platformSettings.SecondaryExecutableExtension));
                 bool sameExecutable = string.Equals(primaryExecPath, secondaryExecPath, StringComparison.OrdinalIgnoreCase)
-                    && string.Equals(BuildLaunchArguments(currentGame, platformSettings, useSecondaryExecutable: false), BuildLaunchArguments(currentGame, platformSettings, useSecondaryExecutable: true), StringComparison.OrdinalIgnoreCase);
+                    && string.Equals(primaryLaunchArgs, secondaryLaunchArgs, StringComparison.OrdinalIgnoreCase);
                 var process = sameExecutable
                     ? _executionService.GetAllMonitoredProcesses(currentGame.App.Id, isSecondaryExecutable: executableType != "primary").FirstOrDefault()
                     : _executionService.GetMonitoredProcessByExecutable(currentGame.App.Id, executablePath, argsForMatching);
