@@ -154,7 +154,7 @@ public sealed class CloudSaveSyncService : ICloudSaveSyncService
             var state = _localState.Get(app.Id, playerId);
 
             // A finished-but-unsent upload from an earlier session goes up before anything else.
-            await RecoverPendingUploadAsync(app, state, installDir, conflictPrompt, cancellationToken);
+            await RecoverPendingUploadAsync(app, state, resolution, installDir, conflictPrompt, cancellationToken);
 
             var statusResult = await _apiClient.GetStatusAsync(app.Id, cancellationToken);
             if (!statusResult.IsSuccess || statusResult.Data == null)
@@ -484,7 +484,7 @@ public sealed class CloudSaveSyncService : ICloudSaveSyncService
     /// before the next download compares states. The zip is reused as built.
     /// </summary>
     private async Task RecoverPendingUploadAsync(
-        AppDto app, CloudSaveLocalState state, string installDir,
+        AppDto app, CloudSaveLocalState state, SavePathResolution resolution, string installDir,
         Func<CloudSaveConflictContext, Task<CloudSaveConflictChoice>> conflictPrompt,
         CancellationToken cancellationToken)
     {
@@ -540,11 +540,7 @@ public sealed class CloudSaveSyncService : ICloudSaveSyncService
                 // local hash alone, so the divergence check that follows still compares the files.
                 if (choice == CloudSaveConflictChoice.UseCloud)
                 {
-                    var resolution = _pathResolver.Resolve(app.CloudSaveSettings, installDir);
-                    if (resolution != null)
-                    {
-                        state.LastSyncedLocalHash = ComputeLocalHash(resolution.EnumerateFiles());
-                    }
+                    state.LastSyncedLocalHash = ComputeLocalHash(resolution.EnumerateFiles());
                 }
                 else
                 {
