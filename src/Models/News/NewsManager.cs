@@ -436,13 +436,15 @@ using App = GameLauncher.App;
             // The key is the app id's digits followed by the environment id left-padded to six
             // digits, e.g. app 12 and environment 7 give "12000007" and so 12000007. An
             // environment id longer than six digits is not padded and shifts the result, and a key
-            // too long for long makes Parse throw.
+            // too long for long makes Parse throw. The cache also keeps one file per language, the
+            // language of the URL above.
             long cacheKey = long.Parse(_mainWindow.CurrentApp.App.Id + (_environmentService?.CurrentSelectedEnvironment?.Id ?? 0).ToString().PadLeft(6, '0'));
-            NewsContent newsContentFromCache = await NewsCache.LoadAsync(cacheKey);
+            string cacheLanguage = GameLauncherCore.Localization.CurrentLanguageISOCode;
+            NewsContent newsContentFromCache = await NewsCache.LoadAsync(cacheKey, cacheLanguage);
 
             if (newsContentFromCache != null)
             {
-                var cacheTime = NewsCache.GetCacheTimestampUtc(cacheKey);
+                var cacheTime = NewsCache.GetCacheTimestampUtc(cacheKey, cacheLanguage);
                 // Cache entries count as fresh for CACHE_LIFETIME_MINUTES after being written. A
                 // missing timestamp (null) is treated as expired, so the host is asked again.
                 if (cacheTime is DateTime t && t > DateTime.UtcNow.AddMinutes(-CACHE_LIFETIME_MINUTES))
@@ -469,7 +471,7 @@ using App = GameLauncher.App;
                             // Only a successfully deserialized result is cached. A null from
                             // DeserializeObject (for example a body of "null") is passed to
                             // SaveAsync as is.
-                            await NewsCache.SaveAsync(cacheKey, newsContent);
+                            await NewsCache.SaveAsync(cacheKey, cacheLanguage, newsContent);
                             App.LogErrorToFile("NewsManager: News fetched from host and cached");
                         }
                         catch (Exception ex)
@@ -504,7 +506,7 @@ using App = GameLauncher.App;
                             NullValueHandling = NullValueHandling.Ignore,
                             MissingMemberHandling = MissingMemberHandling.Ignore
                         });
-                        await NewsCache.SaveAsync(cacheKey, newsContent);
+                        await NewsCache.SaveAsync(cacheKey, cacheLanguage, newsContent);
                         App.LogErrorToFile("NewsManager: News fetched from host (no cache)");
                     }
                     catch (Exception ex)
@@ -645,8 +647,8 @@ using App = GameLauncher.App;
     internal static class NewsManifestCache
     {
         /// <summary>
-        /// One file per app and environment name; an environment name containing path characters
-        /// changes where the file is written.
+        /// One file per app and environment key (the environment id and the language); a key
+        /// containing path characters changes where the file is written.
         /// </summary>
         public static string CacheFilePath(long appId, string environment)
         {

@@ -49,9 +49,9 @@ public static class NewsManifestFunctions
         // If backend fetch failed, try cache as fallback
         Console.WriteLine($"[NEWS_MANIFEST/CACHE] Backend fetch failed (network error), trying cache...");
         App.LogErrorToFile("NewsManifestFunctions: Backend fetch failed (network error), attempting to load from cache");
-        // The cache is keyed by the environment ID as a string, matching the key SaveAsync uses
-        // after a successful fetch.
-        manifest = await NewsManifestCache.LoadAsync(appId, environmentId.ToString()).ConfigureAwait(false);
+        // The cache is keyed by the environment ID and the language as a string, matching the key
+        // SaveAsync uses after a successful fetch.
+        manifest = await NewsManifestCache.LoadAsync(appId, $"{environmentId}_{language}").ConfigureAwait(false);
         
         if (manifest != null)
         {
@@ -160,7 +160,7 @@ public static class NewsManifestFunctions
                 }
                 
                 // Cache the manifest for offline access
-                await NewsManifestCache.SaveAsync(appId, environmentId.ToString(), manifest).ConfigureAwait(false);
+                await NewsManifestCache.SaveAsync(appId, $"{environmentId}_{language}", manifest).ConfigureAwait(false);
                 Console.WriteLine($"[NEWS_MANIFEST/CACHE] Manifest saved to cache");
             }
             else 
@@ -308,7 +308,7 @@ public static class NewsManifestFunctions
                 
                 // Save to cache
                 var cacheKey = long.Parse($"{appId}{environmentId.ToString().PadLeft(6, '0')}");
-                await NewsCache.SaveAsync(cacheKey, newsContent).ConfigureAwait(false);
+                await NewsCache.SaveAsync(cacheKey, language, newsContent).ConfigureAwait(false);
                 App.LogErrorToFile($"NewsManifestFunctions: News cached with key {cacheKey}");
             }
             
