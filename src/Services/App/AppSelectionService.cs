@@ -144,15 +144,25 @@ namespace GameLauncher.Services.App
                 // Environments must be filled first; SetupEnvironmentsAsync throws when there are
                 // none, which aborts the whole selection and is rethrown to the caller.
                 await SetupEnvironmentsAsync(appInfo);
+                // A game selected while this one awaited owns the UI and the saved choice from then
+                // on, so this older selection stops at each of its awaits.
+                if (_currentGame != appInfo) return;
                 await _utilityService.RefreshAppDataFromManifestAsync(appInfo);
+                if (_currentGame != appInfo) return;
                 await _utilityService.RefreshAppBuildsFromServerAsync(appInfo);
+                if (_currentGame != appInfo) return;
                 // Runs after the manifest and build refreshes so the selector is populated from
                 // the refreshed environment list.
                 await SetupEnvironmentAsync(appInfo);
+                if (_currentGame != appInfo) return;
                 await _visualsService.ApplyGameVisualsAsync(appInfo);
+                if (_currentGame != appInfo) return;
                 await _utilityService.AutoRefreshInstallationPathAsync(appInfo);
+                if (_currentGame != appInfo) return;
                 await _visualsService.LoadGameLogoAsync(appInfo);
+                if (_currentGame != appInfo) return;
                 await _environmentService.LoadEnvironmentAsync(appInfo);
+                if (_currentGame != appInfo) return;
                 // The live status badge follows the selected game and environment.
                 Avalonia.Threading.Dispatcher.UIThread.Post(() => _mainWindow.RefreshLiveStatus());
                 _statusService.RestoreGameStatus(appInfo);
@@ -169,6 +179,7 @@ namespace GameLauncher.Services.App
 
                 // Wait for preloading to complete
                 await preloadTask;
+                if (_currentGame != appInfo) return;
 
                 _mainWindow.AppFavoritesSection?.SetSelectedGame(appInfo);
 

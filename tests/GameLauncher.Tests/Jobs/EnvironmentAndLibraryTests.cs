@@ -135,6 +135,18 @@ public class EnvironmentAndLibraryTests
             await main.GameSelectionManager.SelectGameAsync(icon.GameInfo); // what the icon's click selects
             Assert.True(await StandIn.Until(() => main.GameEnvironmentService.CurrentSelectedEnvironment?.Id == 11
                 && EnvironmentNames(main).SequenceEqual(new[] { "Production", "Beta" })));
+
+            // Another game picked and, while it still loads, Star Hopper again: the older pick stops, so only
+            // Star Hopper is announced and saved.
+            var announced = new List<long>();
+            EventHandler<AppInfo?> onSelected = (_, game) => announced.Add(game!.App.Id);
+            main.GameSelectionManager.GameSelected += onSelected;
+            var older = main.GameSelectionManager.SelectGameAsync(Game(2));
+            await main.GameSelectionManager.SelectGameAsync(icon.GameInfo);
+            await older;
+            main.GameSelectionManager.GameSelected -= onSelected;
+            Assert.Equal([1L], announced);
+            Assert.Equal(1, GameLauncher.Models.SettingsManager.Settings.LastSelectedAppId);
         }
         finally
         {
