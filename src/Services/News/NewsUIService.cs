@@ -177,10 +177,9 @@ namespace GameLauncher.Services.News
                     {
                         if (!string.IsNullOrEmpty(news.ImageURL))
                         {
-                            // The Uri constructor throws on a malformed ImageURL. Because this
-                            // runs inside the posted callback, the thumbnail and video then do not
-                            // load.
-                            _ = new Uri(news.ImageURL);
+                            // A malformed ImageURL is only tried, not thrown on, so the thumbnail
+                            // and video still load inside this posted callback.
+                            _ = Uri.TryCreate(news.ImageURL, UriKind.Absolute, out _);
                             string thumbnailVideoID = Models.Utility.ExtractIDFromYoutubeURL(news.VideoURL);
                             LoadNewsImageWithFallback(Models.Utility.GetVideoThumbnail(thumbnailVideoID));
                         }
@@ -321,8 +320,13 @@ namespace GameLauncher.Services.News
                     }
                 }
 
-                // Fields with their Show flag turned off are not cleared here, so they keep the
+                // The text fields are cleared first, so one whose Show flag is off does not keep the
                 // previous story's value in the view model.
+                _mainWindow.NewsSlideshow.ViewModel.News_Header = "";
+                _mainWindow.NewsSlideshow.ViewModel.News_Title = "";
+                _mainWindow.NewsSlideshow.ViewModel.News_SubTitle = "";
+                _mainWindow.NewsSlideshow.ViewModel.News_Date = "";
+                _mainWindow.NewsSlideshow.ViewModel.News_ButtonContent = "";
                 if (news.ShowHeader)
                 {
                     _mainWindow.NewsSlideshow.ViewModel.News_Header = news.Header;
@@ -501,8 +505,8 @@ namespace GameLauncher.Services.News
 
         /// <summary>
         /// Reloads the current main story image and the sub-news tiles, and restarts the slideshow.
-        /// Sub-news controls are paired with content.SubNews by position, and pairing stops at the
-        /// shorter of the two lists.
+        /// Each sub-news control is reloaded with the sub-news it was loaded with, since the
+        /// controls are listed in load order and pinned tiles are taken out of the rows.
         /// </summary>
         public void ResumeAllGifAnimations()
         {
@@ -533,8 +537,8 @@ namespace GameLauncher.Services.News
                     {
                         for (int i = 0; i < _subNewsControlList.Count && i < content.SubNews.Count; i++)
                         {
-                            var subNews = content.SubNews[i];
                             var control = _subNewsControlList[i];
+                            var subNews = (Models.News.SubNews)control?.Tag;
                             if (control?.ViewModel != null)
                             {
                                 if (!string.IsNullOrEmpty(subNews.ImageURL))
@@ -568,6 +572,7 @@ namespace GameLauncher.Services.News
                     control.ViewModel.UpdateFromModelAsync(subNews);
                 }
 
+                control.Tag = subNews;
                 if (!_subNewsControlList.Contains(control))
                 {
                     _subNewsControlList.Add(control);
