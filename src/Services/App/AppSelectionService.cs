@@ -172,8 +172,10 @@ namespace GameLauncher.Services.App
                 SaveGameSelection(appInfo);
                 _hasAutoVerifiedCurrentGame = false;
                 // A newer build named by the manifest starts the update; otherwise, with verify-at-launcher-start
-                // on, the installed game is verified once for this selection.
+                // on, the installed game is verified once for this selection. A newer build left to the user
+                // (automatic updates off) is not verified, since verifying against it installs it.
                 if (!_statusService.TryStartUpdateForNewerBuild(appInfo) && Models.Patcher.LauncherConfig.VerifyFilesAtLauncherStart
+                    && appInfo.CurrentStatus != Models.Patcher.AppStatus.readyToUpdate
                     && _mainWindow.GameEnvironmentService?.CurrentSelectedEnvironment?.IsInstalled == true)
                     _hasAutoVerifiedCurrentGame = _mainWindow.PatchingService?.StartMainAppPatch(false, Models.Downloads.DownloadOperationKind.Verify) == true;
 

@@ -63,7 +63,7 @@ public class UninstallAndSettingsTests : IDisposable
     public async Task VerifyAtStart_SelectingTheInstalledGameAndPlayRestoreADeletedFile()
     {
         await using var backend = await StandIn.StartAsync(edit: d => StandIn.EditJson(d, "launchers/1001/manifest.json", m =>
-            (m["advancedSettings"]!["verifyFilesAtLauncherStart"], m["advancedSettings"]!["verifyFilesAtAppStart"]) = (true, true)));
+            (m["advancedSettings"]!["verifyFilesAtLauncherStart"], m["advancedSettings"]!["verifyFilesAtAppStart"]) = (true, true)), testEndpoints: true);
         // As in a fresh process, this start's download monitor runs the downloads (the one-per-process manager keeps the
         // first start's otherwise; Dispose puts it back), so its main window hears the verify end and launches.
         StateService.SetValue(DownloadStateManager.Instance, null);
@@ -83,10 +83,20 @@ public class UninstallAndSettingsTests : IDisposable
             Assert.True(await StandIn.Until(() => File.Exists(Path.Combine(dir, "saves/progress.txt"))));
             Assert.Equal("Star Hopper 1.0.0", File.ReadAllText(readme).Trim());
             Assert.True(await StandIn.Until(() => !main.OptimizedModeControl.IsVisible && app.CurrentStatus == GameLauncher.Models.Patcher.AppStatus.play));
+
+            // A newer build with automatic updates off: selecting the game offers the update, and its verify does not install it.
+            app.AutomaticUpdates = false;
+            using var http = new HttpClient();
+            (await http.PostAsync(GameLauncher.Models.Patcher.LauncherConfig.BACKEND_URL.Replace("/api/", "/test/environments/11/build/102"), null)).EnsureSuccessStatusCode();
+            Assert.True(await main.GameUtilityService.RefreshAppBuildsFromServerAsync(app, TimeSpan.Zero)); // as a later start fetches it
+            await main.GameSelectionManager.SelectGameAsync(app);
+            Assert.Equal(GameLauncher.Models.Patcher.AppStatus.readyToUpdate, app.CurrentStatus);
+            Assert.False(DownloadStateManager.Instance.HasActiveDownload());
         }
         finally
         {
             // As the stand-in's own manifest leaves them, and Star Hopper (still selected) uninstalled again.
+            app.AutomaticUpdates = true;
             GameLauncher.Models.Patcher.LauncherConfig.VerifyFilesAtLauncherStart = GameLauncher.Models.Patcher.LauncherConfig.VerifyFilesAtAppStart = false;
             await main.GameInstallationService.ExecuteUninstallAsync(app);
         }
