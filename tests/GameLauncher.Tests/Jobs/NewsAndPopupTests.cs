@@ -110,10 +110,7 @@ public class NewsAndPopupTests : IClassFixture<StandInFixture>
             Assert.Equal("Star Hopper est sorti", (await service.FetchNewsAsync(StarHopper, Env(11), "fr_FR")).News[0].Title);
             Assert.Equal("Star Hopper launches", (await service.FetchNewsAsync(StarHopper, Env(11), "en_US")).News[0].Title);
             // With the backend gone, the cached news answers in the language asked for, not in the last one fetched.
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            LauncherSettings.SetOverride("BackendUrl", $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/api/");
-            probe.Stop();
+            LauncherSettings.SetOverride("BackendUrl", $"http://127.0.0.1:{SignInAndSettingsTests.FreePort()}/api/");
             Assert.Equal("Star Hopper est sorti", (await service.FetchNewsAsync(StarHopper, Env(11), "fr_FR")).News[0].Title);
         }
         finally { DesktopLocalization.Initialize("en_US"); _f.Apply(); }

@@ -11,7 +11,7 @@ namespace GameLauncher.Tests.Jobs;
 [Collection("Backend")]
 public class SignInAndSettingsTests
 {
-    private static int FreePort()
+    internal static int FreePort()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
